@@ -1,0 +1,20 @@
+using UnityEngine;
+[System.Serializable]
+public partial class ChangeColor : MonoBehaviour
+{
+    public ChangeColor()
+    {
+        // Yellow stays unless the inspector saves another color over it.
+        this.color = Color.yellow;
+    }
+    public virtual void Start()
+    {
+        Renderer mat = this.GetComponent<Renderer>();
+        // Sets "_TintColor" on this renderer's own material instance, so other objects sharing the
+        // material keep their tint.
+        this.GetComponent<Renderer>().material.SetColor("_TintColor", this.color);
+    }
+    public virtual void Update()
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using PMCore;
+
+/// <summary>
+/// Adds nothing over PMNetworkFB; the duels build uses the Facebook network layer unchanged.
+/// </summary>
+public class PMNetworkDuels : PMNetworkFB
+{
+  public PMNetworkDuels()
+  {
+  }
+}

@@ -1,0 +1,240 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using Facebook.Unity;
+using PMCore;
+
+public class PMNetworkFB : PMNetworkIAP
+{
+  public PMNetworkFB()
+  {
+  }
+
+  protected override void CustomStart()
+  {
+    InitFacebook();
+    base.CustomStart();
+  }
+
+  protected override IEnumerator CustomInit()
+  {
+    // Shows the loading indicator and holds base initialization until FBInitSucceeded sets
+    // fbInitialized, so later steps never run before the SDK is ready.
+    if (!fbInitialized)
+    {
+      PMComponent.GetInstance<PMLoadingIndicator>(true, true);
+      while (!fbInitialized)
+        yield return 0;
+    }
+    yield return this.StartCoroutine(base.CustomInit());
+  }
+
+  protected override IEnumerator AttemptLogin()
+  {
+    yield return this.StartCoroutine(base.AttemptLogin());
+  }
+
+  protected void ResetAvatar()
+  {
+    if ((bool) PMSharedData.thumbnailCache.ContainsKey((string) PMSharedData.currentPlayerID))
+      PMSharedData.thumbnailCache.Remove((string) PMSharedData.currentPlayerID);
+    if (!PMPlayerPrefs.HasKey("thumbnail"))
+      return;
+    PMPlayerPrefs.DeleteKey("thumbnail");
+  }
+
+  public IEnumerator PostFacebookAccessToken(string token, bool newsletter)
+  {
+    if ((bool) ((Object) Analytics.Instance))
+      Analytics.Instance.SendEventHit("facebook.login", "Facebook Events");
+    if (!PMNetworkCore.deviceAuthed)
+      yield return this.StartCoroutine(LoginDevice());
+    // Checked again after LoginDevice because that attempt can fail; linking needs an authed
+    // device.
+    if (!PMNetworkCore.deviceAuthed)
+    {
+      Debug.LogError((object) "Device unauthorized");
+    }
+    else
+    {
+      // Cleared before the post so nothing treats the player as authed while the link request is
+      // in flight.
+      PMNetworkCore.playerAuthed = false;
+      WWWForm form = new WWWForm();
+      form.AddField("token", token);
+      form.AddField("email_opt_in", !newsletter ? "false" : "true");
+      form.AddField("appID", FB.AppId);
+      // Captured before the request so the avatar is reset only when this login newly connects the
+      // account.
+      bool wasConnected = PMSharedData.connectedToFB;
+      PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = (PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>) null;
+      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action) null, 0.0f));
+      // A null response means the request produced nothing, so both device and player auth are
+      // dropped to force a fresh login.
+      if (response == null)
+      {
+        Debug.LogError((object) "Failed to login user. Null response from server");
+        PMNetworkCore.deviceAuthed = false;
+        PMNetworkCore.playerAuthed = false;
+      }
+      else if (response.meta.status == "ok")
+      {
+        PMNetworkCore.sessionExists = false;
+        // Runs before the new key is stored, so a prefs reset cannot wipe the key written just
+        // below.
+        this.CheckPrefsReset();
+        this.tokenKey = response.data.auth.device_player_key;
+        PMPlayerPrefs.SetString("tokenkey", PMNetworkCore.Encode(this.tokenKey));
+        PMPlayerPrefs.SetString("id", (string) PMSharedData.currentPlayerID);
+        PMPlayerPrefs.Save();
+        if (!wasConnected)
+          this.ResetAvatar();
+        PMNetworkCore.playerAuthed = true;
+        PMSharedData.currentPlayerID.UpdateListeners();
+        yield return this.StartCoroutine(RetrieveUserData());
+        this.VerifyBalance(0.0);
+        PMNetworkFB.pendingFBToken = (string) null;
+        // RetrieveUserData can clear playerAuthed, so listeners are refreshed only if the player
+        // is still authed.
+        if (PMNetworkCore.playerAuthed)
+          PMSharedData.refreshPlayerInfo.UpdateListeners();
+      }
+      else
+        PMNetworkCore.playerAuthed = false;
+    }
+  }
+
+  public IEnumerator LogoutFacebook()
+  {
+    FB.LogOut();
+    // Ticking is paused while the session changes and re-enabled at the end.
+    this.canTick = false;
+    PMNetworkCore.httpGenericData result = (PMNetworkCore.httpGenericData) null;
+    yield return this.StartCoroutine(this.TalkToServer<PMNetworkCore.httpGenericData>("a/logoff_facebook.php", (WWWForm) null, (System.Action<float>) null, (System.Action<PMNetworkCore.httpGenericData>) (value => result = value), (System.Action) null, (System.Action) null, (System.Action) null, 0.0f));
+    // The avatar is reset and the player re-checked only when the server call left the account
+    // disconnected.
+    if (!PMSharedData.connectedToFB)
+    {
+      this.ResetAvatar();
+      PMNetworkCore.playerAuthed = false;
+      yield return this.StartCoroutine(CheckPlayer());
+      if (PMNetworkCore.playerAuthed)
+        PMSharedData.refreshPlayerInfo.UpdateListeners();
+    }
+    this.canTick = true;
+  }
+
+  public IEnumerator DeleteAccount()
+  {
+    FB.LogOut();
+    this.canTick = false;
+    // Local prefs are cleared before the anonymous login so it starts without the old player's
+    // key.
+    this.ResetPreferences();
+    PMNetworkCore.playerAuthed = false;
+    yield return this.StartCoroutine(AnonymousLogin((System.Action) null));
+    if (PMNetworkCore.playerAuthed)
+      PMSharedData.refreshPlayerInfo.UpdateListeners();
+    this.canTick = true;
+  }
+
+  private void FBCallback(IResult result)
+  {
+    Debug.Log((object) result.RawResult);
+  }
+
+  private IEnumerator FBLoginCallback(IResult result)
+  {
+    if (result.Error == null)
+    {
+      if (FB.IsLoggedIn)
+      {
+        PMNetworkFB.pendingFBToken = AccessToken.CurrentAccessToken.TokenString;
+        // If the player is not authed yet, the token is only kept in pendingFBToken and not posted
+        // now.
+        if (PMNetworkCore.playerAuthed)
+          yield return this.StartCoroutine(PostFacebookAccessToken(AccessToken.CurrentAccessToken.TokenString, this.joinNewsletter));
+      }
+    }
+    else
+    {
+      Debug.LogError((object) ("FBError: " + result.Error));
+      // Logging out after an error keeps FB.IsLoggedIn from reporting a half-finished login.
+      FB.LogOut();
+    }
+    this.canTick = true;
+  }
+
+  private void FBHideUnity(bool show)
+  {
+  }
+
+  private void OnApplicationPause(bool paused)
+  {
+    // Activation is sent on resume only, and only once the SDK is initialized.
+    if (paused || !PMNetworkFB.fbInitialized)
+      return;
+    FB.ActivateApp();
+  }
+
+  private void FBInitSucceeded()
+  {
+    FB.ActivateApp();
+    FB.Mobile.FetchDeferredAppLinkData((FacebookDelegate<IAppLinkResult>) null);
+    PMNetworkFB.fbInitialized = true;
+  }
+
+  private IEnumerator InitFailsafe(System.Action onInit)
+  {
+    // After a 2 second grace period, polls every 0.5 seconds until init succeeds, skipping the
+    // app-link probe in the editor.
+    yield return (object) new WaitForSeconds(2f);
+    while (!PMNetworkFB.fbInitialized)
+    {
+      try
+      {
+        if (!Application.isEditor)
+          FB.GetAppLink((FacebookDelegate<IAppLinkResult>) (r => this.DeepLinkCallback(r, onInit)));
+      }
+      catch (System.Exception ex)
+      {
+        if (Debug.isDebugBuild)
+          Debug.LogError((object) ex.Message);
+      }
+      yield return (object) new WaitForSeconds(0.5f);
+    }
+  }
+
+  private void DeepLinkCallback(IAppLinkResult r, System.Action onInit)
+  {
+    // onInit runs only for a non-empty app-link result that arrives before normal init has
+    // finished.
+    if (r == null || r.RawResult == null || PMNetworkFB.fbInitialized)
+      return;
+    onInit();
+  }
+
+  private void InitFacebook()
+  {
+    // FB.Init is skipped once initialized, so repeated starts do not re-init the SDK.
+    if (PMNetworkFB.fbInitialized)
+      return;
+    FB.Init(new InitDelegate(this.FBInitSucceeded), new HideUnityDelegate(this.FBHideUnity), (string) null);
+  }
+
+  public void FBLogin(bool newsletter = false)
+  {
+    this.canTick = false;
+    this.joinNewsletter = newsletter;
+    FB.LogInWithReadPermissions((IEnumerable<string>) PMNetworkFB.fb_permissions, (FacebookDelegate<ILoginResult>) (r => this.StartCoroutine(this.FBLoginCallback((IResult) r))));
+  }
+
+  public void SendFBInvite(string friendID)
+  {
+    FB.AppRequest((string) PMSharedData.fullPlayerName + " invites you to play the amazing Players Paradise Slots!", (IEnumerable<string>) new string[1]{ friendID });
+  }
+
+  private static List<string> fb_permissions = new List<string>((IEnumerable<string>) new string[2]{ "email", "user_friends" });
+  private static string pendingFBToken = (string) null;
+  private static bool fbInitialized = false;
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SetState : MonoBehaviour
+{
+	[System.Serializable]
+	public class StatePair
+	{
+		public GameObject target;
+
+		public bool newState;
+	}
+
+	public List<StatePair> targets = new List<StatePair>();
+
+	private void OnClick()
+	{
+		foreach (StatePair target in targets)
+		{
+			// Empty entries are skipped so one unset slot does not stop the rest.
+			if (!(target.target == null))
+			{
+				target.target.SetActive(target.newState);
+			}
+		}
+	}
+}

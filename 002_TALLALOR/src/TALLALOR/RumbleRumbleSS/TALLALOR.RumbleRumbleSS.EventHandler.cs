@@ -1,0 +1,12 @@
+using UnityEngine;
+using TALLALOR.AudioHelper;
+
+namespace TALLALOR.RumbleRumbleSS
+{
+    /// <summary>
+    /// Event handler for this game, using the base behaviour unchanged.
+    /// </summary>
+    public class EventHandler : SweetZoneEventHandler<Gameplay, Screens, GameNetwork>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TALLALOR.RumbleRumbleSS
+{
+    /// <summary>
+    /// Screens for this game.
+    /// </summary>
+    public class Screens : PMBaseScreens
+    {
+    }
+}

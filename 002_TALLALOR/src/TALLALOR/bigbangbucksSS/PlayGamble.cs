@@ -1,0 +1,3 @@
+namespace TALLALOR.bigbangbucksSS {
+    public class PlayGamble : PMPlayGamble<Screens> { }
+}

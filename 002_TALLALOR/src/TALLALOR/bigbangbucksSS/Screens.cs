@@ -1,0 +1,5 @@
+using UnityEngine;
+
+namespace TALLALOR.bigbangbucksSS {
+	public class Screens : PMBaseScreens { }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace TALLALOR.flyinghorseSS
+{
+	public class Gameplay : BaseGameplay<Screens, GameNetwork>
+	{ }
+}

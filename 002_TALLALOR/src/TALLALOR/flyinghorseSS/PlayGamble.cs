@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace TALLALOR.flyinghorseSS
+{
+	/// <summary>
+	/// Gamble play override.
+	/// </summary>
+	public class PlayGamble : PMPlayGamble<Screens>
+	{ }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace TALLALOR.flyinghorseSS
+{
+	/// <summary>
+	/// Game screens override.
+	/// </summary>
+	public class Screens : PMBaseScreens
+	{ }
+}

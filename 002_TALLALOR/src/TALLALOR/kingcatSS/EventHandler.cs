@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TALLALOR.kingcatSS
+{
+	public class EventHandler : SweetZoneEventHandler<Gameplay, Screens, GameNetwork>
+	{
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace TALLALOR.kingcatSS
+{
+	public class Gameplay : BaseGameplay<Screens, GameNetwork>
+	{ }
+}

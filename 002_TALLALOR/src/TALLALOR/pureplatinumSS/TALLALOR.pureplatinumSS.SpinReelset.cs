@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TALLALOR.pureplatinumSS
+{
+    /// <summary>
+    /// Reel spinning for this game, unchanged.
+    /// </summary>
+    public class SpinReelset : DefaultSpinReelset<Gameplay>
+    {       
+    }
+}

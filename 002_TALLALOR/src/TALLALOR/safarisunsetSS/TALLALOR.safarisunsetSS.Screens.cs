@@ -1,0 +1,9 @@
+namespace TALLALOR.safarisunsetSS
+{
+    /// <summary>
+    /// Screens for this game.
+    /// </summary>
+    public class Screens : PMBaseScreens
+    {
+    }
+}

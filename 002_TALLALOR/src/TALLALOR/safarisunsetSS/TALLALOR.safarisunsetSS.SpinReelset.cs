@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TALLALOR.safarisunsetSS
+{
+    /// <summary>
+    /// Reel spinning for this game.
+    /// </summary>
+    public class SpinReelset : DefaultSpinReelset<Gameplay>
+    {       
+    }
+}

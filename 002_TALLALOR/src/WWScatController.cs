@@ -1,0 +1,8 @@
+using UnityEngine;
+using TALLALOR;
+
+/// <summary>
+/// All symbol behaviour comes from SymbolController.
+/// </summary>
+public class WWScatController : SymbolController {
+}

@@ -1,0 +1,52 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Shows the glow while a win effect exists or free spins remain, if canGlow allows.
+/// </summary>
+public class WWShowGlow : PMComponent
+{
+    // Fields
+    public bool canGlow = true;
+
+    // Methods
+    private void Start()
+    {
+        ((Behaviour)base.GetComponent<UITexture>()).enabled = false;
+    }
+
+    public IEnumerator Glow()
+    {
+        // A glow already showing is left alone, so flashes never overlap.
+        if (((Behaviour)((Component)this).GetComponent<UITexture>()).enabled)
+        {
+            yield break;
+        }
+        ((Behaviour)((Component)this).GetComponent<UITexture>()).enabled = true;
+        yield return (object)new WaitForSeconds(1f);
+        ((Behaviour)((Component)this).GetComponent<UITexture>()).enabled = false;
+    }
+
+    /// <summary>
+    /// Negative freeGames with no win effect matches neither branch; the glow stays as it is.
+    /// </summary>
+    private void Update()
+    {
+        if (!((Behaviour)base.GetComponent<UITexture>()).enabled)
+        {
+            if ((PMComponent.InstanceExists<PMWinEffect>() || (PMSharedData.freeGames > 0)) && this.canGlow)
+            {
+                ((Behaviour)base.GetComponent<UITexture>()).enabled = true;
+            }
+        }
+        else if ((!PMComponent.InstanceExists<PMWinEffect>() && (PMSharedData.freeGames == 0)) || !this.canGlow)
+        {
+            ((Behaviour)base.GetComponent<UITexture>()).enabled = false;
+        }
+    }
+
+    public WWShowGlow()
+    {
+    }
+}

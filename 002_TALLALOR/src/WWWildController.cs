@@ -1,0 +1,9 @@
+using UnityEngine;
+using TALLALOR;
+
+/// <summary>
+/// All symbol behaviour comes from SymbolController.
+/// </summary>
+public class WWWildController : SymbolController {
+
+}
