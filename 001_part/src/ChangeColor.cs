@@ -2,6 +2,7 @@ using UnityEngine;
 [System.Serializable]
 public partial class ChangeColor : MonoBehaviour
 {
+    public Color color;
     public ChangeColor()
     {
         // Yellow stays unless the inspector saves another color over it.

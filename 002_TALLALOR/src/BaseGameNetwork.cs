@@ -170,7 +170,7 @@ public class BaseGameNetwork : PMNetwork {
 		where T : new() {
 		T resraw = default(T);
 		PMNetworkGame.SSSpinResponse res = null;
-		yield return StartCoroutine(TalkToServer(
+		yield return StartCoroutine(TalkToServer<T>(
 				PMNetworkGame.GetGameURL("spin"),
 				form, 
 				"Failed to send spin info. Null response from server", 
@@ -196,7 +196,7 @@ public class BaseGameNetwork : PMNetwork {
 		T resraw = default(T);
 		PMNetworkGame.SSSpinResponse res = null;
 		form.AddField("feature_id", featureID);
-		yield return StartCoroutine(TalkToServer(
+		yield return StartCoroutine(TalkToServer<T>(
 			PMNetworkGame.GetGameURL(PMNetworkGame.sugarFrenzyFeature ? "sugar_frenzy_spin" : "feature_spin"), 
 				form, 
 				"Failed to send spin info. Null response from server", 

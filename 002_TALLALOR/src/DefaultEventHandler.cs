@@ -457,7 +457,7 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
             bool spinning = false;
             for (int i = 0; i < reelset.ReelsCount; i++)
             {
-                if (reelset.GetSpinState(i) == SpinState.NotSpinning)
+                if (reelset.GetSpinState(i) == ReelsetTypes.eSpinState.SpinState_Spin)
                 {
                     // Always passes extraSpin as length, even during free games where
                     // extraSpinFeature decided the check.
@@ -479,12 +479,12 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
 
         int scattersLanded = 0;
 
-        // Counts down over spinning reels, so it ends as the number of reels not spinning.
+        // Counts down over landed reels, so it ends as the number of reels still spinning.
         int reelsSpinning = reelset.ReelsCount;
 
         for (int reel = 0; reel < reelset.ReelsCount; reel++)
         {
-            if (reelset.GetSpinState(reel) == SpinState.NotSpinning)
+            if (reelset.GetSpinState(reel) == ReelsetTypes.eSpinState.SpinState_Spin)
             {
                 continue;
             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Custom.Json;
 
 /// <summary>
 /// Bottom bar component; it has no behaviour of its own yet.

@@ -7,7 +7,7 @@ using PMGameInfo;
 /// </summary>
 public class PMDownloadProgress : MonoBehaviour
 {
-    public GameLauncher startGame;
+    public StartGame startGame;
     public bool reversedProgressBar;
     private string gameName;
     /// <summary>

@@ -28,7 +28,7 @@ public class PMFadeTransition : PMTransition {
 
         // The exact float compare works because UpdateTransition clamps position to exactly 1 or
         // 0.
-        if (position == (direction == TransitionDirection.Show ? 1 : 0))
+        if (position == (direction == PMTransitionDirection.PM_TransitionIn ? 1 : 0))
             // mark the transition as done
             renderDone = true;
     }
@@ -37,7 +37,7 @@ public class PMFadeTransition : PMTransition {
     /// A fadeSpeed of 0.05 per call reaches the end in 20 calls.
     /// </summary>
     public override void UpdateTransition() {
-        if (direction == TransitionDirection.Show) {
+        if (direction == PMTransitionDirection.PM_TransitionIn) {
             position += fadeSpeed;
             position = Mathf.Min(1, position);
         }
@@ -55,7 +55,7 @@ public class PMFadeTransition : PMTransition {
         }
         // Show fades in the after image from alpha 0. Hide fades out the before image from alpha
         // 1.
-        if (direction == TransitionDirection.Show) {
+        if (direction == PMTransitionDirection.PM_TransitionIn) {
             renderMaterial.mainTexture = PMTransition.after;
             beforeMaterial.mainTexture = PMTransition.before;
             position = 0;

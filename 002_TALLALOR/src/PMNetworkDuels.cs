@@ -1,5 +1,4 @@
 using UnityEngine;
-using PMCore;
 
 /// <summary>
 /// Adds nothing over PMNetworkFB; the duels build uses the Facebook network layer unchanged.

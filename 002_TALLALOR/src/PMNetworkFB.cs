@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Facebook.Unity;
-using PMCore;
 
 public class PMNetworkFB : PMNetworkIAP
 {
@@ -68,7 +67,7 @@ public class PMNetworkFB : PMNetworkIAP
       // account.
       bool wasConnected = PMSharedData.connectedToFB;
       PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = (PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>) null;
-      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action) null, 0.0f));
+      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action<string>) null, 0.0f));
       // A null response means the request produced nothing, so both device and player auth are
       // dropped to force a fresh login.
       if (response == null)
@@ -110,7 +109,7 @@ public class PMNetworkFB : PMNetworkIAP
     // Ticking is paused while the session changes and re-enabled at the end.
     this.canTick = false;
     PMNetworkCore.httpGenericData result = (PMNetworkCore.httpGenericData) null;
-    yield return this.StartCoroutine(this.TalkToServer<PMNetworkCore.httpGenericData>("a/logoff_facebook.php", (WWWForm) null, (System.Action<float>) null, (System.Action<PMNetworkCore.httpGenericData>) (value => result = value), (System.Action) null, (System.Action) null, (System.Action) null, 0.0f));
+    yield return this.StartCoroutine(this.TalkToServer<PMNetworkCore.httpGenericData>("a/logoff_facebook.php", null, null, value => result = value));
     // The avatar is reset and the player re-checked only when the server call left the account
     // disconnected.
     if (!PMSharedData.connectedToFB)

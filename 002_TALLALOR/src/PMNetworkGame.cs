@@ -758,7 +758,7 @@ public class PMNetworkGame : PMNetworkPlayer
             {
                 yield return StartCoroutine(
                     base.TalkToServer<PMNetworkCore.httpGenericData>(
-                        "a/tick.php"));
+                        "a/tick.php", null));
             }
             yield return new WaitForSeconds(3.0f);
         }

@@ -358,10 +358,10 @@ public class Reelset : ReelsetPaylines
 				}
 				sData.animation.SetCurrentFrame( s.material , (int)s.frameID );
 			} else {
-				s.frameID += Reelset.ALPHA_STEP * s.animDirection;
-				if ( s.frameID > Reelset.ALPHA_MAX || s.frameID < 0.0f ) {
+				s.frameID += ALPHA_STEP * s.animDirection;
+				if ( s.frameID > ALPHA_MAX || s.frameID < 0.0f ) {
 					s.animDirection *= -1.0f;
-					s.frameID = Mathf.Max( 0.0f , Mathf.Min( Reelset.ALPHA_MAX , s.frameID ) );
+					s.frameID = Mathf.Max( 0.0f , Mathf.Min( ALPHA_MAX , s.frameID ) );
 				}
 				matPower = 1.0f - s.frameID;
 			}

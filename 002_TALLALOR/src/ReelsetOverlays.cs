@@ -462,7 +462,7 @@ public class ReelsetOverlays : ReelsetRendering
     if(y<-top) return;
 
     int symbolID = reelData.VisibleToReel(y);
-    ReelsetTypes.Symbol symbol = reelData.symbols[symbolID];
+    ReelsetTypes.ReelSymbol symbol = reelData.symbols[symbolID];
     GameObject positionOffset = symbol.PositionOffset;
     // Overlays limited to animated or non-animated use are hidden in the other state, unless the
     // symbol has a position offset object.
@@ -558,7 +558,7 @@ public class ReelsetOverlays : ReelsetRendering
           // otherwise the frame is clamped and the end event can fire.
           if(overlay.loop&&overlayData.loop!=OverlayData.AnimationLoop.Anim_PlayOnce)
           {
-            if(overlayData.loop==OverlayData.AnimationLoop.Loop_Repeat)
+            if(overlayData.loop==OverlayData.AnimationLoop.Anim_Loop)
               overlay.currentFrame = PMCore.FMOD(overlay.currentFrame-overlay.startFrame,overlayData.animation.MaxFrames-overlay.startFrame)+overlay.startFrame;
             else //On reverse, reverse the animation
             {
@@ -605,11 +605,11 @@ public class ReelsetOverlays : ReelsetRendering
         {
           // With no frame animation and a non-static overlay, currentFrame is reused as a pulse
           // value bouncing between 0 and ALPHA_MAX; alpha is 1 minus it.
-          overlay.currentFrame += ReelsetRendering.ALPHA_STEP*overlay.animDirection;
-          if(overlay.currentFrame>ReelsetRendering.ALPHA_MAX||overlay.currentFrame<0f)
+          overlay.currentFrame += ALPHA_STEP*overlay.animDirection;
+          if(overlay.currentFrame>ALPHA_MAX||overlay.currentFrame<0f)
           {
             overlay.animDirection*=-1f;
-            overlay.currentFrame = Mathf.Max(0f,Mathf.Min(ReelsetRendering.ALPHA_MAX,overlay.currentFrame));
+            overlay.currentFrame = Mathf.Max(0f,Mathf.Min(ALPHA_MAX,overlay.currentFrame));
           }
           alpha = 1f-overlay.currentFrame;
         }

@@ -731,9 +731,7 @@ public class ReelsetPaylines : ReelsetFallingSymbols
           //enabled any linked animations
           foreach (ReelsetTypes.SymbolOverlay overlay in reel.overlays) {
             OverlayData overlayData = overlays.GetOverlayData(overlay.overlayID);
-            // overlayData.SymbolID is compared against the SymbolData's own symbolID, not the loop
-            // index i.
-            if (overlayData.SymbolID != symbol.symbolID) // check if the symbol is attached
+            if (overlayData.SymbolID != i) // check if the symbol is attached
               continue;
             int j = overlay.spin ? reel.ReelToVisible(overlay.symbolID) : overlay.symbolID;
             // Overlays anchored outside the visible rows are skipped, because VisibleToReel would

@@ -135,7 +135,7 @@ namespace ReelsetTypes {
 		/// </summary>
 		public int TargetStartup() {
 			int ret = startup;
-			if(spinState == eSpinState.Idle) {
+			if(spinState == eSpinState.SpinState_Idle) {
 				// With startup 2, spin 3.0 and offset 0.4, the result is 2 - 4 = -2, which wraps
 				// to 18 on a 20-symbol reel.
 				ret -= (int)spin + (offset != 0 ? 1 : 0);

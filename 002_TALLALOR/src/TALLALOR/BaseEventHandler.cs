@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PMNetworkGame;
 
 namespace TALLALOR {
 	public class BaseEventHandler<GameplayType, Screens, GameNetwork> : DefaultEventHandler<GameplayType>

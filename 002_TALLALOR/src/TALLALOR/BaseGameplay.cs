@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Custom.Json;
 
 namespace TALLALOR
 {
@@ -109,7 +108,7 @@ namespace TALLALOR
 
             // The "true" argument is passed through as given; the reelset polls CheckFeatureDialog
             // before it may go on.
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckFeatureDialog, true);
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckFeatureDialog, true);
         }
 
         /// <summary>
@@ -124,11 +123,11 @@ namespace TALLALOR
 
             // The first active reelset takes the reel strips the server sent for the next spin; it
             // must be set before ApplyReelIDs or the old strips stay visible.
-            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = TALLALOR.BaseGameNetwork.nextReelIDs;
+            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
             PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
 
             ExecutePendingModal(() => {
-                PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Spin();
+                PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
             });
         }
 
@@ -138,7 +137,7 @@ namespace TALLALOR
         /// </summary>
         private System.Collections.IEnumerator WaitForFeatureDialog()
         {
-            while (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(collectGarbage: true, onlyActive: true).done)
+            while (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(true, false).done)
             {
                 yield return 0;
             }
@@ -158,7 +157,7 @@ namespace TALLALOR
             // transition completion.
             BlockModal = true;
 
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckBlockModal, true);
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
             StartCoroutine(ExecutePending(new BasicCoroutine(WaitForFeatureDialog), delegate () {
                 StartFeature();
@@ -171,7 +170,7 @@ namespace TALLALOR
         /// </summary>
         protected virtual void StartFeature()
         {
-            PMTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
+            PMFadeTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
             {
                 // The intro dialog is released under the fade so it never shows behind the bonus
                 // layout.
@@ -181,7 +180,7 @@ namespace TALLALOR
 
                 SetObjectsState(true);
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = TALLALOR.BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
                 PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
             });
             // Runs after the fade; the modal block lifts here, so nothing modal interrupts the
@@ -190,8 +189,8 @@ namespace TALLALOR
             {
                 BlockModal = false;
 
-                PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Activate();
-                PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Spin();
+                PMComponent.GetInstance<BaseSpinReelset>(true, false).Activate();
+                PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
             };
             // Opaque so the object and reel swap inside the callback is hidden from the player.
             transition.opaque = true;
@@ -228,9 +227,9 @@ namespace TALLALOR
                     AddFeatureDialog();
 
                     BlockModal = true;
-                    PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckBlockModal, true);
+                    PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
                     // Records which spin triggered the feature before the request goes out.
-                    TALLALOR.BaseGameNetwork.featureSpinID = PMSharedData.spinID;
+                    BaseGameNetwork.featureSpinID = PMSharedData.spinID;
                     // The callback re-enters this method, so the forced branch above handles the
                     // actual start.
                     StartCoroutine((PMNetwork.Instance as GameNetwork).AddFeature(() =>
@@ -264,13 +263,13 @@ namespace TALLALOR
         /// </summary>
         public override void DeactivateFeature()
         {
-            PMTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
+            PMFadeTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
             {
                 SetObjectsState(false);
 
                 base.DeactivateFeature();
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = TALLALOR.BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
             });
             transition.opaque = true;
         }
@@ -296,7 +295,7 @@ namespace TALLALOR
 
             PMComponent.GetInstance<TALLALOR.SugarFrenzySS.SugarFrenzyIntro>(gameScreens.sugarFrenzyIntro);
 
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckSugarFrenzyDialog, true);
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckSugarFrenzyDialog, true);
         }
 
         /// <summary>
@@ -307,7 +306,7 @@ namespace TALLALOR
             (PMComponent.GetInstance("SugarFrenzyInstantiator") as TALLALOR.SugarFrenzySS.ISugarFrenzyInstantiator).InstantiateSugarFrenzy();
 
             ExecutePendingModal(() => {
-                PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Spin();
+                PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
             });
         }
 
@@ -333,7 +332,7 @@ namespace TALLALOR
 
             BlockModal = true;
 
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckBlockModal, true);
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
             StartCoroutine(ExecutePending(new BasicCoroutine(WaitForSugarFrenzyIntro), delegate () {
                 StartSugarFrenzy();
@@ -350,8 +349,8 @@ namespace TALLALOR
             (PMComponent.GetInstance("SugarFrenzyInstantiator") as TALLALOR.SugarFrenzySS.ISugarFrenzyInstantiator).InstantiateSugarFrenzy();
 
             BlockModal = false;
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Activate();
-            PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).Spin();
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).Activate();
+            PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
         }
 
         /// <summary>
@@ -382,8 +381,8 @@ namespace TALLALOR
                     AddSugarFrenzy();
 
                     BlockModal = true;
-                    PMComponent.GetInstance<BaseSpinReelset>(collectGarbage: true, onlyActive: true).RegisterStateUpdater(CheckBlockModal, true);
-                    TALLALOR.BaseGameNetwork.featureSpinID = PMSharedData.spinID;
+                    PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
+                    BaseGameNetwork.featureSpinID = PMSharedData.spinID;
                     StartCoroutine((PMNetwork.Instance as GameNetwork).AddSugarFrenzyFeature(() =>
                     {
                         forceFeature = true;
@@ -417,7 +416,7 @@ namespace TALLALOR
     public class SweetZoneEventHandler<GameplayType, Screens, GameNetwork> : BaseEventHandler<GameplayType, Screens, GameNetwork>
         where GameplayType : BaseGameplay<Screens, GameNetwork>
         where Screens : PMBaseScreens
-        where GameNetwork : TALLALOR.SubsGameNetwork
+        where GameNetwork : SubsGameNetwork
     {
         public Reelset sweetZoneReelset;
 
@@ -454,7 +453,7 @@ namespace TALLALOR
             {
                 readyToProcess = false;
                 GameNetwork network = PMNetwork.Instance as GameNetwork;
-                List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+                List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
                 if ((subs != null) && (subs.Count > 0))
                 {
                     // Clearing currentReelIDs when substitutions are due; the base handling of a
@@ -471,7 +470,7 @@ namespace TALLALOR
         public override void OnOutcomeSet(Reelset reelset)
         {
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+            List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
             if ((subs != null) && (subs.Count > 0))
             {
                 convertSubs = true;
@@ -642,8 +641,8 @@ namespace TALLALOR
         private void PlaceSubs(Reelset reelset)
         {
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
-            foreach (TALLALOR.SubsGameNetwork.SubTriple sub in subs)
+            List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+            foreach (SubsGameNetwork.SubTriple sub in subs)
             {
                 int subID = reelset.symbols.GetSymbolID(sub.symbol);
                 if (subID >= 0)
@@ -754,7 +753,7 @@ namespace TALLALOR
     /// </summary>
     public class WhopperGameplay<Screens, GameNetwork> : BaseGameplay<Screens, GameNetwork>
         where Screens : PMBaseScreens
-        where GameNetwork : TALLALOR.WhopperGameNetwork
+        where GameNetwork : WhopperGameNetwork
     {
         protected override void StartFeature()
         {
@@ -773,7 +772,7 @@ namespace TALLALOR
     public class WhopperReelsEventHandler<GameplayType, Screens, GameNetwork> : BaseEventHandler<GameplayType, Screens, GameNetwork>
         where GameplayType : BaseGameplay<Screens, GameNetwork>
         where Screens : PMBaseScreens
-        where GameNetwork : TALLALOR.WhopperGameNetwork
+        where GameNetwork : WhopperGameNetwork
     {
         public Reelset whopperReelset;
 
@@ -804,10 +803,10 @@ namespace TALLALOR
         private void PlaceCashRoses(Reelset reelset)
         {
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> cashRoses = network.roseSubs.ContainsKey(reelset.multiReelsetIndex) ? network.roseSubs[reelset.multiReelsetIndex] : null;
+            List<SubsGameNetwork.SubTriple> cashRoses = network.roseSubs.ContainsKey(reelset.multiReelsetIndex) ? network.roseSubs[reelset.multiReelsetIndex] : null;
             if ((cashRoses != null) && (cashRoses.Count > 0))
             {
-                foreach (TALLALOR.SubsGameNetwork.SubTriple rose in cashRoses)
+                foreach (SubsGameNetwork.SubTriple rose in cashRoses)
                 {
                     int roseID = reelset.symbols.GetSymbolID(rose.symbol);
                     if (roseID >= 0)
@@ -831,10 +830,10 @@ namespace TALLALOR
             }
 
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+            List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
             if ((subs != null) && (subs.Count > 0))
             {
-                foreach (TALLALOR.SubsGameNetwork.SubTriple sub in subs)
+                foreach (SubsGameNetwork.SubTriple sub in subs)
                 {
                     if (stickySymbols.Contains(sub.symbol))
                     {
@@ -888,7 +887,7 @@ namespace TALLALOR
                 else
                 {
                     GameNetwork network = PMNetwork.Instance as GameNetwork;
-                    List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+                    List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
                     if ((subs != null) && (subs.Count > 0))
                     {
                         reelset.currentReelIDs = null;
@@ -909,7 +908,7 @@ namespace TALLALOR
         /// Subclass hook: returning true means the substitution was handled here and gets no
         /// cash-rose conversion.
         /// </summary>
-        public virtual bool ProcessSub(Reelset reelset, TALLALOR.SubsGameNetwork.SubTriple sub)
+        public virtual bool ProcessSub(Reelset reelset, SubsGameNetwork.SubTriple sub)
         {
             return false;
         }
@@ -923,10 +922,10 @@ namespace TALLALOR
             int[] subsPerReel = new int[reelset.ReelsCount];
 
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+            List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
             if ((subs != null) && (subs.Count > 0))
             {
-                foreach (TALLALOR.SubsGameNetwork.SubTriple sub in subs)
+                foreach (SubsGameNetwork.SubTriple sub in subs)
                 {
                     subsPerReel[sub.reel]++;
                 }
@@ -952,14 +951,14 @@ namespace TALLALOR
             if (convertSubs)
             {
                 GameNetwork network = PMNetwork.Instance as GameNetwork;
-                List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+                List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
                 if ((subs != null) && (subs.Count > 0))
                 { 
                     reelset.PlacePermanentSymbols();
                     
                     reelset.PopulateWithOverlays();
                     
-                    foreach (TALLALOR.SubsGameNetwork.SubTriple sub in subs)
+                    foreach (SubsGameNetwork.SubTriple sub in subs)
                     {
                         if (!ProcessSub(reelset, sub))
                         {
@@ -980,7 +979,7 @@ namespace TALLALOR
             else
             {
                 GameNetwork network = PMNetwork.Instance as GameNetwork;
-                List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+                List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
                 if ((subs != null) && (subs.Count > 0))
                 {
                     convertSubs = true;
@@ -1069,8 +1068,8 @@ namespace TALLALOR
         private void PlaceSubs(Reelset reelset)
         {
             GameNetwork network = PMNetwork.Instance as GameNetwork;
-            List<TALLALOR.SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
-            foreach (TALLALOR.SubsGameNetwork.SubTriple sub in subs)
+            List<SubsGameNetwork.SubTriple> subs = network.gameSubs.ContainsKey(reelset.multiReelsetIndex) ? network.gameSubs[reelset.multiReelsetIndex] : null;
+            foreach (SubsGameNetwork.SubTriple sub in subs)
             {
                 int subID = reelset.symbols.GetSymbolID(sub.symbol);
                 if (subID >= 0)

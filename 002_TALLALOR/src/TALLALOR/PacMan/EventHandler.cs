@@ -370,7 +370,7 @@ namespace TALLALOR.PacMan
 			{
 				for (int r = 0; r < reelset.ReelsCount; r++)
 				{
-					if (reelset.GetSpinState(r) == Reelset.SpinState.SPINNING)
+					if (reelset.GetSpinState(r) == ReelsetTypes.eSpinState.SpinState_Spin)
 					{
 						foreach (Transform child in respinContainer.transform)
 						{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TALLALOR.AudioHelper;
 
 namespace TALLALOR.RumbleRumbleSS
 {

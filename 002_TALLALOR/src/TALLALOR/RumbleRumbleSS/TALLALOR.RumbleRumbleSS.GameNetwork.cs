@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using SimpleJSON;
 using JSON = JsonFx.Json;
-using Wheel;
-using Wheel.Wellezo;
 using GameDataDict = System.Collections.Generic.Dictionary<string, object>;
 using GameData = System.Object;
-using TALLALOR.Analytics;
 
 namespace TALLALOR.RumbleRumbleSS
 {
@@ -56,7 +52,7 @@ namespace TALLALOR.RumbleRumbleSS
         #region Network
         protected override IEnumerator PostSpinToServerSS(WWWForm form, Reelset r, Action<PMNetworkGame.SSSpinResponse> result)
         {
-            yield return StartCoroutine(PostNormalSpinData(form, r, result, ExtractNormal));
+            yield return StartCoroutine(PostNormalSpinData<RRKingSpinResponse>(form, r, result, ExtractNormal));
         }
 
         /// <summary>

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TALLALOR;
-using Wheel.Wellezo;
-using Wheel;
 using ConfigDict = System.Collections.Generic.List<System.Collections.Generic.List<int>>;
 using GplateType = System.Collections.Generic.List<System.Collections.Generic.List<string>>;
 using RuleDict = System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>;
 using FeatureData = System.Collections.Generic.Dictionary<string, System.Object>;
-using TALLALOR.Gamelogic.PowerHorseshoe.Effect;
 
 
 

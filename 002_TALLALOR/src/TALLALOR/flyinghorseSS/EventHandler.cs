@@ -50,9 +50,9 @@ namespace TALLALOR.flyinghorseSS
 					reelset.SetTargetReelItem(left, row, blocker);
 					reelset.SetTargetReelItem(trigger, row, blocker);
 					reelset.SetTargetReelItem(right, row, blocker);
-					reelset.StorePermanentSymbol(left, row);
-					reelset.StorePermanentSymbol(trigger, row);
-					reelset.StorePermanentSymbol(right, row);
+					reelset.StorePermanentSymbol(left, row, false, true, true);
+					reelset.StorePermanentSymbol(trigger, row, false, true, true);
+					reelset.StorePermanentSymbol(right, row, false, true, true);
 				}
 			}
 		}

@@ -62,7 +62,7 @@ namespace TALLALOR.mayangoldSS
 		protected override IEnumerator PostSpinToServerSS(WWWForm form, Reelset r, System.Action<PMNetworkGame.SSSpinResponse> result)
 		{
 			//# call proper POST method to server
-			yield return StartCoroutine(PostNormalSpinData(form, r, result, ExtractNormal));
+			yield return StartCoroutine(PostNormalSpinData<MGKingSpinResponse>(form, r, result, ExtractNormal));
 		}
 		
 		/// <summary>

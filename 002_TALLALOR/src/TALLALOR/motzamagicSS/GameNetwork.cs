@@ -43,7 +43,7 @@ namespace TALLALOR.motzamagicSS
 		protected override IEnumerator PostSpinToServerSS(WWWForm form, Reelset r, System.Action<PMNetworkGame.SSSpinResponse> result)
 		{
 			//# call proper POST method to server
-			yield return StartCoroutine(PostNormalSpinData(form, r, result, ExtractNormal));
+			yield return StartCoroutine(PostNormalSpinData<MMKingSpinResponse>(form, r, result, ExtractNormal));
 		}
 		
 		/// <summary>

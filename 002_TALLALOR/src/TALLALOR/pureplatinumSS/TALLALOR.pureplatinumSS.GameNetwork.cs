@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using SimpleJSON;
 using JSON = JsonFx.Json;
-using Wheel;
-using Wheel.Wellezo;
 using GameDataDict = System.Collections.Generic.Dictionary<string, object>;
 using GameData = System.Object;
-using TALLALOR.Analytics;
 
 namespace TALLALOR.pureplatinumSS
 {
@@ -60,7 +56,7 @@ namespace TALLALOR.pureplatinumSS
         #region Network
         protected override IEnumerator PostSpinToServerSS(WWWForm form, Reelset r, Action<PMNetworkGame.SSSpinResponse> result)
         {
-            yield return StartCoroutine(PostNormalSpinData(form, r, result, ExtractNormal));
+            yield return StartCoroutine(PostNormalSpinData<PPKingSpinResponse>(form, r, result, ExtractNormal));
         }
 
         /// <summary>

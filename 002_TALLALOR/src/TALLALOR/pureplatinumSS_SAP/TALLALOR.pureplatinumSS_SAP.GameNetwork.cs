@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 using JSON = JsonFx.Json;
-using Wheel;
-using Wheel.Wellezo;
 using GameDataDict = System.Collections.Generic.Dictionary<string, object>;
 using GameData = System.Object;
 

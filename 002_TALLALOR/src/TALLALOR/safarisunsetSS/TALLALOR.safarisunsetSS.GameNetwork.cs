@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 using JSON = JsonFx.Json;
-using Wheel;
-using Wheel.Wellezo;
 using GameDataDict = System.Collections.Generic.Dictionary<string, object>;
 using GameData = System.Object;
-using TALLALOR.Analytics;
 
 namespace TALLALOR.safarisunsetSS
 {

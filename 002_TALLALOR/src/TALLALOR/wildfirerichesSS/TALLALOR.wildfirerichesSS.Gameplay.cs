@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Wheel.Wellezo;
-using Wheel;
 using GplateType = System.Collections.Generic.List<System.Collections.Generic.List<string>>;
 using RuleDict = System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>;
 using FeatureData = System.Collections.Generic.Dictionary<string, System.Object>;
-using TALLALOR.Gamelogic.PowerHorseshoe.Effect;
 
 namespace TALLALOR.wildfirerichesSS
 {

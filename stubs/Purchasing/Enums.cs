@@ -1,0 +1,35 @@
+// Stand-in for Unity IAP's enums: product types, purchase processing results and the failure reasons.
+namespace UnityEngine.Purchasing
+{
+	public enum ProductType
+	{
+		Consumable,
+		NonConsumable,
+		Subscription
+	}
+
+	public enum PurchaseProcessingResult
+	{
+		Complete,
+		Pending
+	}
+
+	public enum PurchaseFailureReason
+	{
+		PurchasingUnavailable,
+		ExistingPurchasePending,
+		ProductUnavailable,
+		SignatureInvalid,
+		UserCancelled,
+		PaymentDeclined,
+		DuplicateTransaction,
+		Unknown
+	}
+
+	public enum InitializationFailureReason
+	{
+		PurchasingUnavailable,
+		NoProductsAvailable,
+		AppNotKnown
+	}
+}

@@ -1,0 +1,105 @@
+// Stand-in for Unity's WWW and WWWForm: real HTTP through HttpClient, form fields url-encoded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
+		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) { AddField(fieldName, Convert.ToBase64String(contents)); }
+
+		/// <summary>The fields as (name, value) pairs, in the order they were added.</summary>
+		public IList<KeyValuePair<string, string>> Fields { get { return fields.AsReadOnly(); } }
+
+		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
+
+		public byte[] data
+		{
+			get { return System.Text.Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value)))); }
+		}
+	}
+
+	public class WWW : IDisposable
+	{
+		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+		static int inFlight;
+		volatile bool finished;
+		byte[] body = new byte[0];
+		string failure;
+		Dictionary<string, string> headers = new Dictionary<string, string>();
+
+		internal static int InFlight { get { return inFlight; } }
+
+		public string url { get; private set; }
+
+		public WWW(string url) : this(url, (byte[])null, null) { }
+		public WWW(string url, WWWForm form) : this(url, form == null ? null : form.data, form == null ? null : form.headers) { }
+
+		public WWW(string url, byte[] postData, Dictionary<string, string> requestHeaders = null)
+		{
+			this.url = url;
+			Interlocked.Increment(ref inFlight);
+			System.Threading.Tasks.Task.Run(async () =>
+			{
+				try
+				{
+					HttpResponseMessage response;
+					if (postData == null)
+						response = await client.GetAsync(url);
+					else
+					{
+						var content = new ByteArrayContent(postData);
+						content.Headers.TryAddWithoutValidation("Content-Type", requestHeaders != null && requestHeaders.ContainsKey("Content-Type") ? requestHeaders["Content-Type"] : "application/x-www-form-urlencoded");
+						response = await client.PostAsync(url, content);
+					}
+					body = await response.Content.ReadAsByteArrayAsync();
+					foreach (var h in response.Headers.Concat(response.Content.Headers))
+						headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+					headers["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
+					if (!response.IsSuccessStatusCode)
+						failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+				catch (Exception e)
+				{
+					failure = e.Message;
+				}
+				finally
+				{
+					finished = true;
+					Interlocked.Decrement(ref inFlight);
+				}
+			});
+		}
+
+		public bool isDone { get { return finished; } }
+		public float progress { get { return finished ? 1f : 0f; } }
+		public string error { get { return finished ? failure : null; } }
+		public byte[] bytes { get { return finished ? body : new byte[0]; } }
+		public string text { get { return finished ? System.Text.Encoding.UTF8.GetString(body) : ""; } }
+		public Dictionary<string, string> responseHeaders { get { return headers; } }
+
+		/// <summary>A blank texture of the placeholder size (no image decoding).</summary>
+		public Texture2D texture
+		{
+			get
+			{
+				var t = new Texture2D(8, 8);
+				t.LoadImage(bytes);
+				return t;
+			}
+		}
+
+		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
+		public void Dispose() { }
+
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
+		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }
+	}
+}

@@ -1,0 +1,39 @@
+// Stand-in for iTween's iTweenEvent: Play and Stop record whether the tween runs (nothing moves); enabling it plays it when playAutomatically is set.
+using UnityEngine;
+
+public class iTweenEvent : MonoBehaviour
+{
+	public string tweenName = "";
+	public bool playAutomatically = true;
+	[SerializeField] bool playing;
+	[SerializeField] int playCount;
+
+	/// <summary>Whether the tween was played and not stopped since.</summary>
+	public bool isPlaying
+	{
+		get { return playing; }
+	}
+
+	/// <summary>How many times it was played.</summary>
+	public int timesPlayed
+	{
+		get { return playCount; }
+	}
+
+	void OnEnable()
+	{
+		if (playAutomatically)
+			Play();
+	}
+
+	public void Play()
+	{
+		playing = true;
+		playCount++;
+	}
+
+	public void Stop()
+	{
+		playing = false;
+	}
+}
