@@ -19,7 +19,6 @@ namespace UnityEngine
 		internal bool isAsset;
 		internal bool underConstruction;
 		internal bool dontDestroyOnLoad;
-		bool pendingDestroy;
 
 		public string tag = "Untagged";
 		public int layer;
@@ -237,11 +236,6 @@ namespace UnityEngine
 		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
-
-		internal void MarkForDestroy()
-		{
-			pendingDestroy = true;
-		}
 
 		internal override void DestroyNow()
 		{
