@@ -179,6 +179,8 @@ public class PMNetworkCore : PMComponent
 
     private static int serverID = -1;
     public static void ForceTestServer(string server) {
+        serverList = new URLPair[] { new URLPair(server) };
+        serverID = 0;
     }
     public static string ServerURL {
         get {

@@ -13,6 +13,8 @@ namespace BestHTTP
 	public class HTTPRequest
 	{
 		static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
+		/// <summary>One cookie jar for every request, as BestHTTP keeps.</summary>
+		static readonly CookieContainer cookies = new CookieContainer();
 		static readonly HttpRequestOptionsKey<TimeSpan> connectTimeoutKey = new HttpRequestOptionsKey<TimeSpan>("ConnectTimeout");
 		static int inFlight;
 
@@ -128,7 +130,8 @@ namespace BestHTTP
 					var handler = new SocketsHttpHandler
 					{
 						UseProxy = false,
-						UseCookies = false,
+						UseCookies = true,
+						CookieContainer = cookies,
 						AllowAutoRedirect = false,
 						ConnectCallback = (context, token) => Connect(ip, context, token)
 					};

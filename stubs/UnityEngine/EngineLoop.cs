@@ -204,6 +204,14 @@ namespace UnityEngine
 				timedDestroys.Remove(pair);
 				QueueDestroy(pair.Value);
 			}
+			RunDestroys();
+			SceneManagement.SceneManager.RunPendingLoad();
+			// Objects that a new scene destroyed in their Awake are gone before its first Update.
+			RunDestroys();
+		}
+
+		static void RunDestroys()
+		{
 			while (toDestroy.Count > 0)
 			{
 				var batch = toDestroy.ToList();
@@ -211,7 +219,6 @@ namespace UnityEngine
 				foreach (var o in batch)
 					Guard(() => o.DestroyNow());
 			}
-			SceneManagement.SceneManager.RunPendingLoad();
 		}
 
 		public static void RunFrames(int n)

@@ -120,12 +120,18 @@ namespace UnityEngine
 			return c;
 		}
 
+		readonly HashSet<Type> adding = new HashSet<Type>();
+
+		/// <summary>Adds the component and the ones it requires first; a requirement that loops back
+		/// to a component being added is left to that one.</summary>
 		internal Component AddComponentRaw(Type componentType)
 		{
+			adding.Add(componentType);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null)
+					if (t != null && !adding.Any(a => t.IsAssignableFrom(a)) && GetComponent(t) == null)
 						AddComponent(t);
+			adding.Remove(componentType);
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.Attach(this);
 			components.Add(c);

@@ -103,6 +103,7 @@ namespace UnityEngine.SceneManagement
 			pending.Clear();
 			pendingModes.Clear();
 			active = new Scene();
+			sceneLoaded = null;
 		}
 	}
 }

@@ -126,7 +126,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches", new GameData {
-				GameIndex = 13,
+				GameIndex = 16,
 				GameName = "WildFireRiches",
 				GameTitle = "Wild Fire Riches",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
@@ -134,7 +134,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches_sap", new GameData {
-				GameIndex = 14,
+				GameIndex = 17,
 				GameName = "WildFireRichesSAP",
 				GameTitle = "Wild Fire Riches SAP",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
@@ -147,6 +147,22 @@ namespace PMGameInfo {
 				GameTitle = "PacMan",
 				GameSessionSS = TALLALOR.PacMan.GameNetwork.StartGameSessionSS,
 				GameURLSS = TALLALOR.PacMan.GameNetwork.GameURLSS,
+				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
+			}},
+			{ "safari_sunset", new GameData {
+				GameIndex = 18,
+				GameName = "SafariSunset",
+				GameTitle = "Safari Sunset",
+				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
+				GameURLSS = TALLALOR.safarisunsetSS.GameNetwork.GameURLSS,
+				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
+			}},
+			{ "witchy_wins", new GameData {
+				GameIndex = 19,
+				GameName = "WitchyWins",
+				GameTitle = "Witchy Wins",
+				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
+				GameURLSS = WWNetwork.GameURLSS,
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}}
 		};

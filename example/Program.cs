@@ -1,0 +1,154 @@
+using System;
+using System.Linq;
+using System.Text;
+using PMGameInfo;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	/// <summary>
+	/// The start: `dotnet run --project example -- [GameName] [--server URL] [--seed N]`. Starts the
+	/// game server stand-in (unless a server is given), points the client at it, loads the lobby,
+	/// opens the named game from its tile, then reads commands: click &lt;object path&gt;, frames &lt;n&gt;,
+	/// show, quit.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			string game = null, url = null;
+			int seed = 1;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--server" && i + 1 < args.Length)
+					url = args[++i];
+				else if (args[i] == "--seed" && i + 1 < args.Length)
+					seed = int.Parse(args[++i]);
+				else
+					game = args[i];
+			}
+
+			if (game != null && !GameInfo.Data.Values.Any(g => g.GameName == game))
+			{
+				Console.Error.WriteLine("Unknown game " + game + "; the games: " + string.Join(", ", GameInfo.Data.Values.Select(g => g.GameName)));
+				return 2;
+			}
+
+			Debug.verbose = Environment.GetEnvironmentVariable("UNITY_VERBOSE") != null;
+			GameServer.Server server = null;
+			if (url == null)
+			{
+				server = new GameServer.Server(seed);
+				url = server.Url;
+			}
+
+			Start(url);
+			Console.WriteLine(Show());
+
+			if (game != null)
+			{
+				OpenGame(game);
+				Console.WriteLine(Show());
+			}
+
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				var words = line.Trim().Split(new[] { ' ' }, 2);
+				switch (words[0])
+				{
+					case "click":
+						Click(words.Length > 1 ? words[1] : "");
+						break;
+					case "frames":
+						EngineLoop.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1);
+						break;
+					case "show":
+						Console.WriteLine(Show());
+						break;
+					case "quit":
+						Environment.Exit(0);
+						break;
+					case "":
+						break;
+					default:
+						Console.WriteLine("Commands: click <object path>, frames <n>, show, quit");
+						break;
+				}
+			}
+
+			Environment.Exit(0);
+			return 0;
+		}
+
+		/// <summary>Points the client at the server, loads the lobby and runs frames until the player is logged in.</summary>
+		public static bool Start(string serverUrl)
+		{
+			PMNetworkCore.ForceTestServer(serverUrl);
+			Scenes.Register();
+			SceneManager.LoadScene(PMSharedData.LobbyScene);
+			return EngineLoop.RunUntil(() => PMNetworkCore.playerAuthed && !PMComponent.InstanceExists<PMLoadingIndicator>() && PMSharedData.currentLevel.Value != "", 20000);
+		}
+
+		/// <summary>Clicks the game's lobby tile and runs frames until its scene has started.</summary>
+		public static bool OpenGame(string gameName)
+		{
+			Click("UI Root/Games/" + gameName);
+			return EngineLoop.RunUntil(() => PMCore.ActiveSceneName == gameName && GameObject.Find("UI Root/Gameplay") != null && Time.timeSinceLevelLoad > 0.5f, 20000);
+		}
+
+		/// <summary>Sends OnClick to the object at the path, as a tap does, and runs a frame.</summary>
+		public static bool Click(string path)
+		{
+			var target = GameObject.Find(path);
+			if (target == null)
+			{
+				Console.WriteLine("No active object " + path);
+				return false;
+			}
+			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			EngineLoop.Frame();
+			return true;
+		}
+
+		/// <summary>The scene, the player's balance, level and win, the reels and the labels, and open dialogs.</summary>
+		public static string Show()
+		{
+			var text = new StringBuilder();
+			text.AppendLine("Scene: " + PMCore.ActiveSceneName);
+			text.AppendLine("Balance: " + PMSharedData.playerBalance.Value.ToString("0.00") + "  Level: " + PMSharedData.currentLevel.Value + "  Win: " + PMSharedData.playerWin.Value.ToString("0.00") + "  Free games: " + PMSharedData.freeGames);
+
+			if (PMSharedData.GetAllReelsets != null)
+			{
+				foreach (var reelset in PMSharedData.GetAllReelsets().Where(r => r))
+				{
+					text.AppendLine("Reelset " + reelset.name + " (stops " + reelset.currentSpinStops + ", reels " + reelset.currentReelIDs + "):");
+					for (int row = 0; row < reelset.GetMaxVisibleSymbols(); row++)
+						text.AppendLine("  " + string.Join(" ", Enumerable.Range(0, reelset.ReelsCount).Select(reel => Symbol(reelset, reel, row).PadRight(4))));
+				}
+			}
+
+			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
+				text.AppendLine("  " + Path(label.transform) + ": " + label.text.Replace("\n", " "));
+
+			var dialogs = PMComponent.GetInstancesWithAttribute<PMModalComponentAttribute>().Select(d => d.GetType().Name).Distinct().ToList();
+			if (dialogs.Count > 0)
+				text.AppendLine("Dialogs: " + string.Join(", ", dialogs));
+			return text.ToString();
+		}
+
+		static string Symbol(Reelset reelset, int reel, int row)
+		{
+			if (row >= reelset.GetVisibleSymbols(reel))
+				return "";
+			var data = reelset.symbols.GetSymbolData(reelset.GetSymbolID(reel, row));
+			return data == null ? "?" : data.name;
+		}
+
+		static string Path(Transform t)
+		{
+			return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+		}
+	}
+}

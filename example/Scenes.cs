@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using PMGameInfo;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	/// <summary>
+	/// The scenes Unity would load, as builders: each creates the objects and components that the
+	/// code looks up or a job needs, from the project's own classes. "Lobby" holds the game tiles;
+	/// "&lt;Game&gt;Loader" the game's Preloader; "&lt;Game&gt;" the game, found by its classes' namespace and
+	/// its symbols from the game server's data file. Art and sound are blank placeholders.
+	/// </summary>
+	public static class Scenes
+	{
+		/// <summary>The game data files (the server's), for the games' symbols.</summary>
+		public static string DataFolder = Path.Combine(AppContext.BaseDirectory, "games");
+
+		public static void Register()
+		{
+			SceneManager.Register(PMSharedData.LobbyScene, Lobby);
+			SceneManager.Register(PMSharedData.LobbyScene + "Loader", () => Loader(null));
+
+			foreach (var entry in GameInfo.Data)
+			{
+				string shortName = entry.Key;
+				SceneManager.Register(entry.Value.GameName + "Loader", () => Loader(shortName));
+				SceneManager.Register(entry.Value.GameName, () => Game(shortName));
+			}
+		}
+
+		public static GameObject Node(string name, Transform parent, params Type[] components)
+		{
+			var go = new GameObject(name);
+			if (parent != null)
+				go.transform.SetParent(parent, false);
+			foreach (var type in components)
+				go.AddComponent(type);
+			return go;
+		}
+
+		static UILabel Label(string name, Transform parent)
+		{
+			return Node(name, parent, typeof(UILabel)).GetComponent<UILabel>();
+		}
+
+		/// <summary>The music, the UI root that dialogs go under (inactive until built) and the network.</summary>
+		static Transform Common(Type network)
+		{
+			Node("Music", null, typeof(PMMusicSource));
+			var ui = new GameObject("UI Root");
+			ui.SetActive(false);
+			ui.tag = "RuntimeUI";
+			ui.AddComponent<UIRoot>();
+			Node("Network", ui.transform, network);
+			return ui.transform;
+		}
+
+		static void Lobby()
+		{
+			var ui = Common(typeof(PMNetwork));
+			PlayerProgress(ui);
+
+			var tiles = Node("Games", ui);
+			foreach (var entry in GameInfo.Data)
+			{
+				var tile = Node(entry.Value.GameName, tiles.transform, typeof(StartGame)).GetComponent<StartGame>();
+				tile.GameID = entry.Value.GameIndex;
+				tile.GameShortName = entry.Key;
+
+				var status = Node("Status", tile.transform);
+				Node("Level", status.transform, typeof(UISprite));
+				Label("LevelLabel", status.transform);
+				Label("LevelNameLabel", status.transform);
+				var bar = Node("ProgressBar", status.transform, typeof(UISlider));
+				Node("Button", bar.transform, typeof(DownloadBundleButton), typeof(UIImageButton));
+				Label("Text", bar.transform);
+				status.AddComponent<PMDownloadProgress>().startGame = tile;
+			}
+
+			ui.gameObject.SetActive(true);
+		}
+
+		static void PlayerProgress(Transform ui)
+		{
+			var progress = Node("PlayerProgress", ui);
+			progress.SetActive(false);
+			Node("Progress Bar", progress.transform, typeof(UISlider));
+			Label("Progress Text", progress.transform);
+			progress.AddComponent<PMPlayerProgress>();
+			progress.SetActive(true);
+		}
+
+		static void Loader(string shortName)
+		{
+			var ui = Common(typeof(PMNetwork));
+			var preloader = shortName == null ? null : GameType(shortName, "Preloader");
+			Node("Preloader", ui, preloader ?? typeof(PMLevelLoader));
+			ui.gameObject.SetActive(true);
+		}
+
+		/// <summary>
+		/// A game's own class: its network's namespace first (an SAP variant has only its network),
+		/// then the base game's; the WW game's classes are global and start with "WW".
+		/// </summary>
+		public static Type GameType(string shortName, string kind)
+		{
+			var network = NetworkType(shortName);
+			if (kind == "GameNetwork")
+				return network;
+
+			string ns = network.Namespace;
+			var names = ns == null ? new[] { "WW" + kind } : new[] { ns + "." + kind, ns.Replace("_SAP", "") + "." + kind };
+			return names.Select(n => typeof(PMComponent).Assembly.GetType(n)).FirstOrDefault(t => t != null);
+		}
+
+		static Type NetworkType(string shortName)
+		{
+			return GameInfo.Data[shortName].GameURLSS.Method.DeclaringType;
+		}
+
+		/// <summary>A game's data file, by its registry short name.</summary>
+		public static GameServer.GameData GameData(string shortName)
+		{
+			foreach (var file in Directory.GetFiles(DataFolder, "*.json"))
+			{
+				var data = JsonConvert.DeserializeObject<GameServer.GameData>(File.ReadAllText(file));
+				if (data.names.ContainsKey(shortName))
+					return data;
+			}
+			throw new FileNotFoundException("No game data for " + shortName);
+		}
+
+		static void Game(string shortName)
+		{
+			var data = GameData(shortName);
+			var ui = Common(GameType(shortName, "GameNetwork"));
+
+			Node("Screens", ui, GameType(shortName, "Screens"));
+
+			var reels = Node("Reels", ui);
+			var reelset = BuildReelset("Reelset", reels.transform, data, GameType(shortName, "EventHandler"));
+
+			var gameplay = Node("Gameplay", ui);
+			gameplay.SetActive(false);
+			var play = gameplay.AddComponent(GameType(shortName, "Gameplay"));
+			var list = (List<Reelset>)play.GetType().GetField("reelsets").GetValue(play);
+			list.Add(reelset);
+			gameplay.SetActive(true);
+
+			var spin = Node("SpinButton", ui, typeof(UIImageButton));
+			Label("TextBig", spin.transform).text = "SPIN";
+			Label("TextSmall", spin.transform).text = "HOLD FOR\nAUTOPLAY";
+			Node("Background", spin.transform, typeof(UISprite));
+			spin.AddComponent(GameType(shortName, "SpinReelset"));
+
+			BetLines(ui);
+
+			var win = Node("PlayerWin", ui);
+			win.SetActive(false);
+			Node("Value", win.transform, typeof(UILabel), typeof(PMCounter));
+			win.AddComponent<PMPlayerWin>();
+			win.SetActive(true);
+
+			var freeGames = Node("FreeGames", ui);
+			Label("Label", freeGames.transform);
+			freeGames.AddComponent<FreeGamesLabel>();
+
+			Node("Gamble", ui, typeof(UIImageButton), GameType(shortName, "PlayGamble"));
+			PlayerProgress(ui);
+
+			ui.gameObject.SetActive(true);
+		}
+
+		static void BetLines(Transform ui)
+		{
+			var lines = Node("PlayerBetLines", ui);
+			lines.SetActive(false);
+			var total = Node("TotalBet", lines.transform);
+			Label("Value", total.transform);
+			Node("IncBet", lines.transform, typeof(UIImageButton), typeof(IncreaseBet));
+			Node("DecBet", lines.transform, typeof(UIImageButton), typeof(DecreaseBet));
+			Label("Bet Value", lines.transform);
+			Label("Lines Value", lines.transform);
+			Node("IncLines", lines.transform, typeof(UIImageButton), typeof(IncreaseLines));
+			Node("DecLines", lines.transform, typeof(UIImageButton), typeof(DecreaseLines));
+			Node("MaxBet", lines.transform, typeof(UIImageButton), typeof(MaxBet));
+			lines.AddComponent<PlayerBetLines>();
+			lines.SetActive(true);
+		}
+
+		/// <summary>
+		/// A reelset of the data file's symbols (blank materials), reels and rows, its paylines and
+		/// paytable taken from the server, with the game's event handler and the payline animator.
+		/// </summary>
+		public static Reelset BuildReelset(string name, Transform parent, GameServer.GameData data, Type eventHandler)
+		{
+			var go = Node(name, parent);
+			go.SetActive(false);
+
+			var reelset = go.AddComponent<Reelset>();
+			var symbols = go.GetComponent<SymbolManager>();
+			symbols.UpdateReelset();
+			symbols.SymbolCount = data.symbols.Length;
+			for (int i = 0; i < data.symbols.Length; i++)
+			{
+				var symbol = symbols.GetSymbolData(i);
+				symbol.owner = symbols;
+				symbol._name = data.symbols[i];
+				symbol.wildcard = data.symbols[i] == data.wild;
+				symbol.scatter = data.symbols[i] == data.scatter;
+				symbol.material = new Material(Shader.Find("Unlit/Transparent")) { name = data.symbols[i] };
+			}
+			symbols.UpdateQuickAccess();
+
+			reelset.UpdateLinks();
+			int reelCount = data.gameReels.Split(',').Length;
+			reelset.ReelsCount = reelCount;
+			for (int i = 0; i < reelCount; i++)
+				reelset.SetVisibleSymbols(i, data.rows);
+
+			var paylines = go.GetComponent<PaylineManager>();
+			paylines.AddPaylineConfig("Online");
+			paylines.GetPaylineConfig(0).fromServer = true;
+			paylines.GetPaylineConfig(0).fromServerColors = new List<Color> { Color.yellow };
+
+			var payouts = go.GetComponent<PayoutManager>();
+			payouts.MaxInstances = reelCount;
+			payouts.UpdatePays();
+
+			if (eventHandler != null)
+				go.AddComponent(eventHandler);
+			go.AddComponent<PaylineAnimator>();
+
+			go.SetActive(true);
+			return reelset;
+		}
+	}
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// A test against the game server stand-in: a fresh server, the client's state of an earlier test
+/// forgotten, and the example's scenes, start and clicks.
+/// </summary>
+public abstract class ClientTest : EngineTest
+{
+	protected readonly GameServer.Server server = new GameServer.Server(seed: 7);
+
+	protected ClientTest()
+	{
+		ForgetClient();
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		server.Dispose();
+	}
+
+	/// <summary>Logs in from the lobby; true once the player is in.</summary>
+	protected bool Start()
+	{
+		return Example.Program.Start(server.Url);
+	}
+
+	protected static void Set(Type type, string name, object value)
+	{
+		const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
+		var field = type.GetField(name, flags);
+		if (field != null)
+			field.SetValue(null, value);
+		else
+			type.GetProperty(name, flags).SetValue(null, value);
+	}
+
+	/// <summary>The client's static state that outlives a scene, back to a fresh start.</summary>
+	static void ForgetClient()
+	{
+		foreach (var name in new[] { "deviceAuthed", "playerAuthed", "sessionExists", "pendingRequest", "pendingRequest2", "deviceLoginPending" })
+			Set(typeof(PMNetworkCore), name, false);
+		Set(typeof(PMNetworkCore), "sessionSalt", null);
+		Set(typeof(PMNetworkCore), "instanceID", string.Empty);
+		Set(typeof(PMNetworkGame), "sessionID", null);
+		Set(typeof(PMNetworkGame), "unfinishedFeature", null);
+		Set(typeof(PMNetworkGame), "unfinishedSugarFrenzy", null);
+		Set(typeof(PMCore), "loadingScene", false);
+		Set(typeof(PMFBConnect), "alreadyShowed", false);
+		Set(typeof(PMLowFundsDialog), "showedLowFunds", false);
+		Set(typeof(PMNetworkIAP), "readyToPurchase", false);
+		Set(typeof(PMNetworkIAP), "billerInitialising", false);
+		PMSharedData.playerBalance.Value = 0;
+		PMSharedData.playerWin.Value = 0;
+		PMSharedData.currentLevel.Value = string.Empty;
+		PMSharedData.freeGames = 0;
+		PMSharedData.autoPlay = false;
+		PMSharedData.gameTypeSS = false;
+		PMSharedData.GetAllReelsets = null;
+		PMSharedData.GetAllActiveReelsets = null;
+		PMSharedData.TargetScene = PMSharedData.LobbyScene;
+		PMNetwork.server_paylines = null;
+		PlayerBetLines.server_bets = null;
+		PayoutManager.server_payouts = null;
+		PMPlayerMessage.messageQueue.Clear();
+		PMGameEvents.eventQueue.Clear();
+	}
+}

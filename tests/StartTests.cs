@@ -1,0 +1,57 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StartTests : ClientTest
+{
+	[Fact]
+	public void LoginTakesBalanceAndLevelFromTheServer()
+	{
+		server.StartBalance = 12345;
+
+		Assert.True(Start());
+
+		var player = Assert.Single(server.Players);
+		Assert.Equal(12345.0, PMSharedData.playerBalance.Value, 2);
+		Assert.Equal(GameServer.Levels.Name(player.level), PMSharedData.currentLevel.Value);
+		Assert.Equal(player.id, PMSharedData.currentPlayerID.Value);
+		Assert.Equal(PMSharedData.LobbyScene, PMCore.ActiveSceneName);
+	}
+
+	[Fact]
+	public void TileOpensTheGameWithTheSessionReelsAndPaytable()
+	{
+		var scenes = new System.Collections.Generic.List<string>();
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
+
+		Assert.True(Start());
+		Assert.True(Example.Program.OpenGame("KingCat"));
+
+		var game = server.Game("king_cat");
+		var session = server.Players[0].Sessions["king_cat"];
+		var reelset = PMSharedData.GetAllReelsets().Single();
+
+		Assert.Equal(new[] { "Lobby", "KingCatLoader", "KingCat" }, scenes);
+		Assert.Contains("games/king_cat/game_session.php", server.Requests);
+		Assert.Equal(game.gameReels, reelset.currentReelIDs);
+		Assert.Equal(session.stops, reelset.currentSpinStops);
+
+		var payouts = reelset.GetComponent<PayoutManager>();
+		Assert.Equal("Online", payouts.GetConfigName(payouts.activePayout));
+		int ace = reelset.symbols.GetSymbolID("A");
+		var pays = game.paytable["A"].Split(',').Select(float.Parse).ToArray();
+		for (int count = 1; count <= 5; count++)
+			Assert.Equal(pays[count - 1], payouts.GetPayout(payouts.activePayout, ace, count));
+	}
+
+	[Fact]
+	public void RefusedLoginOpensTheAccountError()
+	{
+		server.RefuseLogins = true;
+
+		Assert.False(Start());
+
+		Assert.True(PMComponent.InstanceExists<PMAccountError>());
+		Assert.False(PMNetworkCore.playerAuthed);
+	}
+}
