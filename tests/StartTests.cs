@@ -55,3 +55,28 @@ public class StartTests : ClientTest
 		Assert.False(PMNetworkCore.playerAuthed);
 	}
 }
+
+public class LobbyTileTests : ClientTest
+{
+	[Fact]
+	public void LockedTileShowsItsLevelAndDoesNotOpen()
+	{
+		server.Game("dragon_lines").minLevel = 12;
+		Assert.True(Start());
+		EngineLoop.RunFrames(12);
+
+		var status = GameObject.Find("UI Root/Games/SafariSunset/Status");
+		Assert.Equal("2", status.transform.Find("LevelLabel").GetComponent<UILabel>().text);
+		Assert.Equal("SILVER", status.transform.Find("LevelNameLabel").GetComponent<UILabel>().text);
+		Assert.False(status.transform.Find("ProgressBar").gameObject.activeSelf);
+
+		Example.Program.Click("UI Root/Games/SafariSunset");
+		EngineLoop.RunFrames(20);
+		Assert.Equal(PMSharedData.LobbyScene, PMCore.ActiveSceneName);
+
+		Example.Program.Click("UI Root/Games/KingCat");
+		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == "KingCat", 5000));
+		PMCore.LoadLobby();
+		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == PMSharedData.LobbyScene, 5000));
+	}
+}
