@@ -67,19 +67,35 @@ namespace Example
 					case "show":
 						Console.WriteLine(Show());
 						break;
+					case "outcome":
+						Outcome(server, words.Length > 1 ? words[1] : "");
+						break;
 					case "quit":
 						Environment.Exit(0);
 						break;
 					case "":
 						break;
 					default:
-						Console.WriteLine("Commands: click <object path>, frames <n>, show, quit");
+						Console.WriteLine("Commands: click <object path>, frames <n>, show, outcome <stops>, quit");
 						break;
 				}
 			}
 
 			Environment.Exit(0);
 			return 0;
+		}
+
+		/// <summary>The tester's call: the stops of the current game's next spin ("3,14,7,0,22").</summary>
+		static void Outcome(GameServer.Server server, string stops)
+		{
+			var shortName = GameInfo.GetGameShortName(PMCore.ActiveSceneName);
+			if (server == null || shortName == null)
+			{
+				Console.WriteLine("outcome: needs a game open on the in-process server");
+				return;
+			}
+			var slug = GameInfo.GetGameURL(shortName, "spin").Split('/')[1];
+			server.SetNextStops(slug, stops.Split(',').Select(int.Parse).ToArray());
 		}
 
 		/// <summary>Points the client at the server, loads the lobby and runs frames until the player is logged in.</summary>

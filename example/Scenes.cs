@@ -159,6 +159,10 @@ namespace Example
 			Node("Background", spin.transform, typeof(UISprite));
 			spin.AddComponent(GameType(shortName, "SpinReelset"));
 
+			var autoplay = Node("Autoplay", ui, typeof(UIImageButton));
+			Node("Background", autoplay.transform, typeof(UISprite));
+			autoplay.AddComponent<ToggleAutoplay>();
+
 			BetLines(ui);
 
 			var win = Node("PlayerWin", ui);
@@ -218,6 +222,8 @@ namespace Example
 			}
 			symbols.UpdateQuickAccess();
 
+			reelset.paylineBox = new Material(Shader.Find("Unlit/Transparent")) { name = "PaylineBox" };
+			reelset.paylineLine = new Material(Shader.Find("Unlit/Transparent")) { name = "PaylineLine" };
 			reelset.UpdateLinks();
 			int reelCount = data.gameReels.Split(',').Length;
 			reelset.ReelsCount = reelCount;
@@ -226,8 +232,15 @@ namespace Example
 
 			var paylines = go.GetComponent<PaylineManager>();
 			paylines.AddPaylineConfig("Online");
-			paylines.GetPaylineConfig(0).fromServer = true;
-			paylines.GetPaylineConfig(0).fromServerColors = new List<Color> { Color.yellow };
+			var config = paylines.GetPaylineConfig(0);
+			config.fromServer = true;
+			config.fromServerColors = new List<Color> { Color.yellow };
+			foreach (var line in data.paylines)
+			{
+				var payline = new PaylineData();
+				payline.elements.AddRange(line.Split(',').Select(row => int.Parse(row) + 1));
+				config.AddPayline(payline);
+			}
 
 			var payouts = go.GetComponent<PayoutManager>();
 			payouts.MaxInstances = reelCount;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Xunit;
 using UnityEngine;
 
 /// <summary>
@@ -38,6 +40,49 @@ public abstract class ClientTest : EngineTest
 			type.GetProperty(name, flags).SetValue(null, value);
 	}
 
+	/// <summary>Logs in and opens the game from its lobby tile.</summary>
+	protected void Open(string game)
+	{
+		Assert.True(Start());
+		Assert.True(Example.Program.OpenGame(game));
+	}
+
+	protected static IDefaultGameplay Gameplay
+	{
+		get { return (IDefaultGameplay)PMComponent.GetInstance("DefaultGameplay"); }
+	}
+
+	protected static Reelset MainReelset
+	{
+		get { return PMSharedData.GetAllReelsets().First(); }
+	}
+
+	/// <summary>True once the last spin has landed, been registered and processed.</summary>
+	protected static bool SpinDone()
+	{
+		return Gameplay.HasProcessedSpin() && !MainReelset.Spinning() && !PMSharedData.reelsPending.Value;
+	}
+
+	/// <summary>Taps the spin button and runs frames until the spin is over.</summary>
+	protected void Spin()
+	{
+		Example.Program.Click("UI Root/SpinButton");
+		Assert.True(EngineLoop.RunUntil(() => !Gameplay.HasProcessedSpin(), 200));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+	}
+
+	/// <summary>The symbols the reelset shows, reel by reel.</summary>
+	protected static string[][] Shown(Reelset reelset)
+	{
+		return Enumerable.Range(0, reelset.ReelsCount).Select(reel => Enumerable.Range(0, reelset.GetVisibleSymbols(reel))
+			.Select(row => reelset.symbols.GetSymbolData(reelset.GetSymbolID(reel, row)).name).ToArray()).ToArray();
+	}
+
+	protected int SpinRequests
+	{
+		get { lock (server.Requests) return server.Requests.Count(r => r.EndsWith("spin.php")); }
+	}
+
 	/// <summary>The client's static state that outlives a scene, back to a fresh start.</summary>
 	static void ForgetClient()
 	{
@@ -57,6 +102,9 @@ public abstract class ClientTest : EngineTest
 		PMSharedData.playerWin.Value = 0;
 		PMSharedData.currentLevel.Value = string.Empty;
 		PMSharedData.freeGames = 0;
+		PMSharedData.lastTotalBet.Value = 0;
+		PMSharedData.lastActivePaylines = 0;
+		PMSharedData.winMultiplier = 1;
 		PMSharedData.autoPlay = false;
 		PMSharedData.gameTypeSS = false;
 		PMSharedData.GetAllReelsets = null;

@@ -216,10 +216,15 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 			if (button && PMSharedData.autoPlay)
 				button.DisableAutoPlay();
 
+			SetLabelContent(true);
+
 			if (PMNetworkGame.sugarFrenzyFeature)
 				InitializeSugarFrenzy(true);
 			else
 				InitializeFeature(true);
+
+			// The first feature spin follows the intro and its transition.
+			StartCoroutine(NextSpin());
 			return;
 		}
 
@@ -287,13 +292,13 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 	}
 
 	/// <summary>
-	/// Feature play shows the free games label; normal play hides it.
+	/// Feature play, and any free games still to play, show the free games label; normal play hides it.
 	/// </summary>
 	public void SetLabelContent(bool feature)
 	{
 		var label = GetInstance<FreeGamesLabel>(false, true);
 		if (label)
-			label.gameObject.SetActive(feature);
+			label.gameObject.SetActive(feature || PMSharedData.freeGames > 0);
 	}
 
 	public void PlayFeatureMusic()

@@ -67,12 +67,12 @@ public class DefaultSpinReelset<GameplayType> : BaseSpinReelset where GameplayTy
         if (PMSharedData.gameTypeSS)
         {
             // SS reels get a very long spin, since the server outcome later normalises them.
-            r.Spin(i, 100000);
+            r.Spin(i, 100000, true);
         }
         else
         {
             // Each later reel spins 10 steps longer, so reels land left to right.
-            r.Spin(i, (i + 1) * 10);
+            r.Spin(i, (i + 1) * 10, true);
         }
     }
 

@@ -448,9 +448,9 @@ public class ReelsetPaylines : ReelsetFallingSymbols
           }
         }
       } else {
-        // Keys look like "pl_N". Substring(4) drops the prefix and the 1-based N becomes a 0-based
+        // Keys look like "pl_N". Substring(3) drops the prefix and the 1-based N becomes a 0-based
         // ID. The payline count grows to include that ID.
-        localID = Int32.Parse(payline.Key.Substring(4)) - 1; // pl_1 -> 0
+        localID = Int32.Parse(payline.Key.Substring(3)) - 1; // pl_1 -> 0
         if (config.PaylineCount <= localID)
           config.PaylineCount = localID + 1;
         localPaylineData = config.GetPaylineData(localID);

@@ -15,6 +15,8 @@ namespace GameServer
 	{
 		/// <summary>Registry short name to path slug ("king_cat" to "king_cat"; the SAP variant has its own).</summary>
 		public Dictionary<string, string> names = new Dictionary<string, string>();
+		/// <summary>Registry short name to the game id of the classic paths.</summary>
+		public Dictionary<string, int> ids = new Dictionary<string, int>();
 		public int rows = 3;
 		public int minLevel = 1;
 		public string[] symbols = new string[0];
@@ -48,6 +50,8 @@ namespace GameServer
 		public int spins;
 		public int nextSpin = 1;
 		public string lastSpinID;
+		/// <summary>Classic sessions: the stops the next spin lands on, drawn ahead.</summary>
+		public int[] nextStops;
 		public string featureID;
 		public int featureSpinsLeft;
 	}
@@ -94,6 +98,82 @@ namespace GameServer
 					result[id] = new JObject { ["Reel_ID"] = id, ["Reel"] = strip };
 			}
 			return result;
+		}
+
+		/// <summary>A game by its classic id, or null.</summary>
+		GameData GameByID(string id)
+		{
+			return games.Values.FirstOrDefault(g => g.ids.ContainsKey(g.shortName) && g.ids[g.shortName].ToString(CultureInfo.InvariantCulture) == id);
+		}
+
+		/// <summary>
+		/// The classic session: the next spin's stops are drawn ahead and sent, the client pays the
+		/// lines itself, and the server pays what those stops win on the lines played.
+		/// </summary>
+		JObject HandleClassic(Request request, Player player)
+		{
+			var inv = CultureInfo.InvariantCulture;
+			switch (request.Path)
+			{
+				case "a/add_game_session.php":
+				{
+					var game = GameByID(request.Field("game_id"));
+					if (game == null)
+						return null;
+					var session = new GameSession { id = Hex(8), reelIDs = game.gameReels };
+					session.nextStops = NextStops(game, game.gameReels);
+					player.Sessions[game.slug] = session;
+					return new JObject
+					{
+						["res"] = new JObject
+						{
+							["game_session_id"] = session.id,
+							["max_win"] = "0",
+							["game_spins"] = "0",
+							["reels"] = game.gameReels,
+							["betlines"] = game.bets,
+							["next_spin"] = new JObject { ["stops"] = string.Join(",", session.nextStops), ["reels"] = game.gameReels }
+						}
+					};
+				}
+				case "a/get_game_paytable.php":
+				{
+					var game = GameByID(request.Field("game_id"));
+					return game == null ? null : new JObject { ["paytable"] = JObject.FromObject(game.paytable) };
+				}
+				case "g/add_game_spin.php":
+				{
+					var game = games.Values.FirstOrDefault(g => player.Sessions.ContainsKey(g.slug) && player.Sessions[g.slug].id == request.Field("game_session_id"));
+					if (game == null)
+						return null;
+					var session = player.Sessions[game.slug];
+					if (request.Field("reel_stops") != string.Join(",", session.nextStops))
+						return null;
+					float bet = float.Parse(request.Field("bet"), inv);
+					int lines = Math.Max(1, Math.Min(game.paylines.Length, int.Parse(request.Field("lines"), inv)));
+					var outcome = Evaluate(game, session.reelIDs, session.nextStops, bet / lines, bet, false, lines);
+					if (request.Field("type") == "normal")
+					{
+						player.balance -= bet;
+						Levels.AddPoints(player, (long)Math.Ceiling(bet));
+					}
+					player.balance += outcome.win;
+					player.totalSpins++;
+					session.spins++;
+					session.stops = string.Join(",", session.nextStops);
+					session.lastSpinID = session.id + "-" + session.nextSpin++;
+					session.nextStops = NextStops(game, session.reelIDs);
+					return new JObject
+					{
+						["spin"] = new JObject
+						{
+							["spin_id"] = session.lastSpinID,
+							["next_spin"] = new JObject { ["stops"] = string.Join(",", session.nextStops), ["reels"] = session.reelIDs }
+						}
+					};
+				}
+			}
+			return null;
 		}
 
 		/// <summary>"games/&lt;slug&gt;/&lt;file&gt;": the game's own paths.</summary>
@@ -171,7 +251,223 @@ namespace GameServer
 
 		JObject HandleSpin(string file, Request request, GameData game, Player player)
 		{
+			var session = SessionOf(game, player);
+			if (session == null || request.Field("game_session_id") != session.id)
+				return null;
+
+			switch (file)
+			{
+				case "spin.php":
+					return new JObject { ["res"] = Spin(game, player, session, request, false) };
+				case "feature_spin.php":
+					if (session.featureID == null || request.Field("feature_id") != session.featureID)
+						return null;
+					return new JObject { ["res"] = Spin(game, player, session, request, true) };
+			}
 			return null;
+		}
+
+		/// <summary>
+		/// A spin: stops drawn (or the ones set for it), the window evaluated against the paylines and
+		/// the paytable, the bet taken (not in feature spins) and the win added, free spins awarded by
+		/// scatters.
+		/// </summary>
+		JObject Spin(GameData game, Player player, GameSession session, Request request, bool feature)
+		{
+			float lineBet = float.Parse(request.Field("line_bet") ?? "1", CultureInfo.InvariantCulture);
+			float totalBet = lineBet * game.paylines.Length;
+			string reelIDs = feature ? game.featureReels : game.gameReels;
+			var stops = NextStops(game, reelIDs);
+			var outcome = Evaluate(game, reelIDs, stops, lineBet, totalBet, feature);
+
+			if (!feature)
+			{
+				player.balance -= totalBet;
+				Levels.AddPoints(player, (long)Math.Ceiling(totalBet));
+			}
+			player.balance += outcome.win;
+			player.totalSpins++;
+			session.spins++;
+			session.stops = string.Join(",", stops);
+			session.reelIDs = reelIDs;
+			session.lastSpinID = session.id + "-" + session.nextSpin++;
+
+			var res = new JObject
+			{
+				["spin_id"] = session.lastSpinID,
+				["stop_stops"] = session.stops,
+				["stop_reels"] = reelIDs,
+				["valid_line_bets"] = game.bets,
+				["paytable_win"] = outcome.win,
+				["matches"] = outcome.matches
+			};
+
+			if (feature)
+				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + outcome.freeSpins;
+			else if (outcome.freeSpins > 0)
+			{
+				session.featureID = Hex(6);
+				session.featureSpinsLeft = outcome.freeSpins;
+			}
+
+			if (session.featureID != null)
+			{
+				res["feature"] = new JObject
+				{
+					["feature_id"] = session.featureID,
+					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
+				};
+				if (session.featureSpinsLeft == 0)
+					session.featureID = null;
+			}
+			return res;
+		}
+
+		readonly Dictionary<string, int[]> nextStops = new Dictionary<string, int[]>();
+
+		/// <summary>The stops of a game's next spin, instead of a draw (a test's or a tester's call).</summary>
+		public void SetNextStops(string slug, params int[] stops)
+		{
+			lock (sync)
+				nextStops[slug] = stops;
+		}
+
+		/// <summary>Stops that show the given symbols on one row, a reel each, of the game's normal (or feature) reels.</summary>
+		public int[] StopsShowing(string slug, int row, bool feature, params string[] symbols)
+		{
+			var game = Game(slug);
+			var ids = (feature ? game.featureReels : game.gameReels).Split(',');
+			var result = new int[ids.Length];
+			for (int reel = 0; reel < ids.Length; reel++)
+			{
+				var strip = game.Strip(ids[reel]);
+				int stop = Enumerable.Range(0, strip.Length).FirstOrDefault(i => strip[(i + row) % strip.Length] == symbols[reel]
+					&& Enumerable.Range(0, game.rows).All(r => r == row || (strip[(i + r) % strip.Length] != game.scatter && strip[(i + r) % strip.Length] != game.wild)));
+				result[reel] = stop;
+			}
+			return result;
+		}
+
+		int[] NextStops(GameData game, string reelIDs)
+		{
+			int[] stops;
+			if (nextStops.TryGetValue(game.slug, out stops))
+			{
+				nextStops.Remove(game.slug);
+				return stops;
+			}
+			return reelIDs.Split(',').Select(id => Random.Next(strips[id].Split(',').Length)).ToArray();
+		}
+
+		/// <summary>The symbols in view: row r of reel i is the strip's symbol at (stop + r).</summary>
+		public static string[][] Window(GameData game, string reelIDs, int[] stops)
+		{
+			var ids = reelIDs.Split(',');
+			var window = new string[ids.Length][];
+			for (int reel = 0; reel < ids.Length; reel++)
+			{
+				var strip = game.Strip(ids[reel]);
+				window[reel] = Enumerable.Range(0, game.rows).Select(r => strip[(stops[reel] + r) % strip.Length]).ToArray();
+			}
+			return window;
+		}
+
+		class Outcome
+		{
+			public float win;
+			public int freeSpins;
+			public JObject matches;
+		}
+
+		/// <summary>
+		/// Line wins left to right (a wild stands for the first other symbol of the line), each paid
+		/// paytable[symbol][count-1] times the line bet; scatters anywhere, paid in total bets, award
+		/// free spins.
+		/// </summary>
+		Outcome Evaluate(GameData game, string reelIDs, int[] stops, float lineBet, float totalBet, bool feature, int lineCount = int.MaxValue)
+		{
+			var window = Window(game, reelIDs, stops);
+			var paytable = feature && game.featurePaytable.Count > 0 ? game.featurePaytable : game.paytable;
+			var outcome = new Outcome { matches = new JObject() };
+			var lines = new JObject();
+			var inv = CultureInfo.InvariantCulture;
+
+			for (int l = 0; l < Math.Min(lineCount, game.paylines.Length); l++)
+			{
+				var rows = game.paylines[l].Split(',').Select(int.Parse).ToArray();
+				var symbols = rows.Select((row, reel) => window[reel][row]).ToArray();
+				string target = symbols.FirstOrDefault(x => x != game.wild) ?? game.wild;
+				if (target == game.scatter)
+					continue;
+				int count = 0;
+				while (count < symbols.Length && (symbols[count] == target || symbols[count] == game.wild))
+					count++;
+
+				string pays;
+				if (!paytable.TryGetValue(target, out pays))
+					continue;
+				var table = pays.Split(',');
+				float pay = count <= table.Length ? float.Parse(table[count - 1], inv) * lineBet : 0f;
+				if (pay <= 0f)
+					continue;
+
+				outcome.win += pay;
+				lines["pl_" + (l + 1)] = new JObject
+				{
+					["symbols"] = string.Join(",", symbols),
+					["symbols_location"] = string.Join(",", rows.Select((row, reel) => reel + ":" + row)),
+					["matches"] = new JObject
+					{
+						[count + "-" + target] = new JObject
+						{
+							["match_mask"] = string.Join(",", Enumerable.Range(0, symbols.Length).Select(i => i < count ? "1" : "0")),
+							["coins"] = pay.ToString(inv)
+						}
+					}
+				};
+			}
+
+			var scatters = new JObject();
+			var places = new List<string>();
+			for (int reel = 0; reel < window.Length; reel++)
+				for (int row = 0; row < window[reel].Length; row++)
+					if (window[reel][row] == game.scatter)
+						places.Add(reel + ":" + row);
+
+			if (places.Count > 0 && game.scatter != null)
+			{
+				float pay = Table(game.scatterPays, places.Count) * totalBet;
+				int spins = (int)Table(game.freeSpins, places.Count);
+				if (pay > 0f || spins > 0)
+				{
+					outcome.win += pay;
+					outcome.freeSpins = spins;
+					scatters[game.scatter] = new JObject
+					{
+						["symbols"] = string.Join(",", places.Select(p => game.scatter)),
+						["symbols_location"] = string.Join(",", places),
+						["matches"] = new JObject
+						{
+							[places.Count + "-" + game.scatter] = new JObject
+							{
+								["match_mask"] = string.Join(",", places.Select(p => "1")),
+								["coins"] = pay.ToString(inv),
+								["extra_spins"] = (feature ? spins : 0).ToString(inv)
+							}
+						}
+					};
+				}
+			}
+
+			outcome.matches["paylines"] = lines;
+			outcome.matches["scatters"] = scatters;
+			return outcome;
+		}
+
+		static float Table(string values, int count)
+		{
+			var table = (values ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			return count >= 1 && count <= table.Length ? float.Parse(table[count - 1], CultureInfo.InvariantCulture) : 0f;
 		}
 	}
 }

@@ -124,16 +124,17 @@ namespace GameServer
 			}
 
 			var bytes = Encoding.UTF8.GetBytes(body);
-			context.Response.StatusCode = status;
-			context.Response.ContentType = body.StartsWith("{") ? "application/json" : "text/plain";
-			context.Response.ContentLength64 = bytes.Length;
 			try
 			{
+				context.Response.StatusCode = status;
+				context.Response.ContentType = body.StartsWith("{") ? "application/json" : "text/plain";
+				context.Response.ContentLength64 = bytes.Length;
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();
 			}
 			catch (Exception)
 			{
+				// The server was stopped while it answered.
 			}
 		}
 
@@ -220,7 +221,7 @@ namespace GameServer
 			if (request.Path.StartsWith("games/"))
 				return HandleGame(request, player);
 
-			return null;
+			return HandleClassic(request, player);
 		}
 
 		JObject ProductList()

@@ -117,12 +117,17 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 
+		/// <summary>Active objects of the type, in an array of that type (as Unity gives it).</summary>
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			if (typeof(GameObject).IsAssignableFrom(type))
-				return GameObject.LiveObjects().Where(g => g.activeInHierarchy).ToArray();
-			return GameObject.LiveObjects().Where(g => g.activeInHierarchy)
-				.SelectMany(g => g.components).Where(c => type.IsInstanceOfType(c) && !IsDead(c)).ToArray();
+			var found = typeof(GameObject).IsAssignableFrom(type)
+				? GameObject.LiveObjects().Where(g => g.activeInHierarchy).Cast<Object>().ToList()
+				: GameObject.LiveObjects().Where(g => g.activeInHierarchy)
+					.SelectMany(g => g.components).Where(c => type.IsInstanceOfType(c) && !IsDead(c)).Cast<Object>().ToList();
+			var result = (Object[])Array.CreateInstance(type, found.Count);
+			for (int i = 0; i < found.Count; i++)
+				result[i] = found[i];
+			return result;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }

@@ -129,13 +129,13 @@ namespace ReelsetTypes {
 		}
 
 		/// <summary>
-		/// While idle, this backs the startup off by the whole spin steps, plus one more when a
-		/// fractional offset remains. In other spin states the current startup is returned
-		/// unchanged.
+		/// While spinning, this backs the startup off by the whole spin steps still to go, plus one
+		/// more when a fractional offset remains: where the reel will land. In other spin states
+		/// the current startup is returned unchanged.
 		/// </summary>
 		public int TargetStartup() {
 			int ret = startup;
-			if(spinState == eSpinState.SpinState_Idle) {
+			if(spinState == eSpinState.SpinState_Spin) {
 				// With startup 2, spin 3.0 and offset 0.4, the result is 2 - 4 = -2, which wraps
 				// to 18 on a 20-symbol reel.
 				ret -= (int)spin + (offset != 0 ? 1 : 0);

@@ -1,0 +1,154 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BetTests : ClientTest
+{
+	static PlayerBetLines Lines { get { return PMComponent.GetInstance<PlayerBetLines>(false); } }
+
+	static string Text(string path)
+	{
+		return GameObject.Find("UI Root/PlayerBetLines/" + path).GetComponent<UILabel>().text;
+	}
+
+	[Fact]
+	public void BetAndLineClicksMoveWithinTheStepsAndTheMaxBet()
+	{
+		Open("SafariSunset");
+		Assert.Equal("BET 20", Text("TotalBet/Value"));
+
+		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
+		Assert.Equal("2", Text("Bet Value"));
+		Assert.Equal("BET 40", Text("TotalBet/Value"));
+
+		Example.Program.Click("UI Root/PlayerBetLines/DecLines");
+		Assert.Equal("19", Text("Lines Value"));
+		Assert.Equal(38f, Lines.TotalBet);
+		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
+		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
+		Assert.Equal("20", Text("Lines Value"));
+
+		// Level 1 allows a total bet of 100: the max bet stops at the step 5 x 20 lines.
+		Example.Program.Click("UI Root/PlayerBetLines/MaxBet");
+		Assert.Equal(100f, Lines.TotalBet);
+		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
+		Assert.Equal("BET 100", Text("TotalBet/Value"));
+
+		Example.Program.Click("UI Root/PlayerBetLines/DecBet");
+		Assert.Equal(40f, Lines.TotalBet);
+	}
+
+	[Fact]
+	public void BetChangeStopsAutoplayAndSpinsLockTheBet()
+	{
+		Open("SafariSunset");
+		Example.Program.Click("UI Root/Autoplay");
+		Assert.True(PMSharedData.autoPlay);
+		Assert.True(EngineLoop.RunUntil(() => MainReelset.Spinning(), 100));
+
+		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
+		Assert.Equal(20f, Lines.TotalBet);
+
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
+		Assert.Equal(40f, Lines.TotalBet);
+		Assert.False(PMSharedData.autoPlay);
+	}
+}
+
+public class SpinTests : ClientTest
+{
+	[Theory]
+	[InlineData("SafariSunset", "dragon_lines")]
+	[InlineData("KingCat", "king_cat")]
+	public void SpinLandsOnTheServersStops(string gameName, string slug)
+	{
+		Open(gameName);
+		Spin();
+
+		var session = server.Players[0].Sessions[slug];
+		var game = server.Game(slug);
+		var expected = GameServer.Server.Window(game, session.reelIDs, session.stops.Split(',').Select(int.Parse).ToArray());
+		Assert.Equal(expected, Shown(MainReelset));
+		Assert.Equal(session.stops, MainReelset.currentSpinStops);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+
+	[Fact]
+	public void WinningLineShowsAndPaysIntoTheWin()
+	{
+		Open("SafariSunset");
+		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "A", "A", "A", "NI", "TE"));
+		double before = server.Players[0].balance;
+
+		Spin();
+
+		// Three aces on the middle line: 30 a line bet of 1.
+		Assert.Equal(30f, PMSharedData.playerWin.Value);
+		Assert.Equal(before - 20 + 30, server.Players[0].balance, 2);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+		var line = MainReelset.paylines.CurrentConfig.GetPaylineData(0);
+		Assert.True(line.Active);
+		Assert.Equal(30f, line.PayAmount);
+	}
+
+	[Fact]
+	public void AutoplayKeepsSpinningUntilClicked()
+	{
+		Open("SafariSunset");
+		var button = GameObject.Find("UI Root/SpinButton");
+
+		button.SendMessage("OnPress", true);
+		EngineLoop.RunFrames(60);
+		button.SendMessage("OnPress", false);
+		Example.Program.Click("UI Root/SpinButton");
+
+		Assert.True(PMSharedData.autoPlay);
+		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 3, 20000));
+
+		// A tap while the button is locked (a spin under way) is not taken: the player taps again.
+		var image = button.GetComponent<UIImageButton>();
+		Assert.True(EngineLoop.RunUntil(() => { if (!image.IsInactive) Example.Program.Click("UI Root/SpinButton"); return !PMSharedData.autoPlay; }, 5000));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+		int spins = SpinRequests;
+		EngineLoop.RunFrames(300);
+		Assert.Equal(spins, SpinRequests);
+	}
+
+	[Fact]
+	public void BalanceShortOfTheBetOpensTheShopInsteadOfSpinning()
+	{
+		server.StartBalance = 10;
+		Open("SafariSunset");
+
+		Example.Program.Click("UI Root/SpinButton");
+
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMShopScreen>(), 500));
+		Assert.Equal(0, SpinRequests);
+		Assert.False(MainReelset.Spinning());
+	}
+
+	[Fact]
+	public void FreeGamesFromTheReplyCountDownAndLockTheBet()
+	{
+		Open("SafariSunset");
+		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));
+
+		Spin();
+		Assert.Equal(10, PMSharedData.freeGames);
+		var label = GameObject.Find("UI Root/FreeGames/Label").GetComponent<UILabel>();
+		EngineLoop.Frame();
+		Assert.Equal("10 Free Games Remaining", label.text);
+
+		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
+		Assert.Equal(20f, PMComponent.GetInstance<PlayerBetLines>(false).TotalBet);
+
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 8, 20000));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+		Assert.Equal("8 Free Games Remaining", label.text);
+
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning(), 60000));
+		Assert.True(SpinRequests >= 11);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+}
