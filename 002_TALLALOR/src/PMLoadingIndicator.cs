@@ -22,6 +22,9 @@ public class PMLoadingIndicator : PMComponent
 	{
 		base.OnDestroy();
 
-		PMComponent.GetInstance<PMBusyCursor>(true,true).Done();
+		// The cursor that Start made busy, if it is still there; none is made during teardown.
+		var cursor = PMComponent.GetInstance<PMBusyCursor>(false);
+		if (cursor != null)
+			cursor.Done();
 	}
 }

@@ -64,12 +64,11 @@ public class ReelsetPaylines : ReelsetFallingSymbols
     int selected = -1;
     int wildcardCount = 0;
     for (int i = 0; i < payline.elements.Count; ++i) {
-      // When walking right to left, k is the reel index, but payline.elements is still read by i.
-      // The payline data must therefore have one element per reel for the mirrored lookup to line
-      // up.
+      // When walking right to left, k is the reel index, and the payline's row on reel k is
+      // elements[k].
       int k = (order == PaylineOrder.Payline_LeftToRight) ? i : (ReelsCount - i - 1);
       ReelsetTypes.ReelData reel = reels[k];
-      int j = reel.TargetToReel(payline.elements[i] - 1);
+      int j = reel.TargetToReel(payline.elements[k] - 1);
       ReelsetTypes.ReelSymbol symbol = reel.symbols[j];
       SymbolData symbolData = symbols.GetSymbolData(symbol.symbolID);
       // The run stops at the first non-wild symbol that differs from the selected one. A scatter

@@ -52,6 +52,8 @@ namespace GameServer
 		public string lastSpinID;
 		/// <summary>Classic sessions: the stops the next spin lands on, drawn ahead.</summary>
 		public int[] nextStops;
+		public float lastBet;
+		public int lastLines = 1;
 		public string featureID;
 		public int featureSpinsLeft;
 	}
@@ -149,8 +151,14 @@ namespace GameServer
 					var session = player.Sessions[game.slug];
 					if (request.Field("reel_stops") != string.Join(",", session.nextStops))
 						return null;
-					float bet = float.Parse(request.Field("bet"), inv);
-					int lines = Math.Max(1, Math.Min(game.paylines.Length, int.Parse(request.Field("lines"), inv)));
+					// Feature spins carry no bet of their own: they play the last normal spin's.
+					if (request.Field("bet") != null)
+					{
+						session.lastBet = float.Parse(request.Field("bet"), inv);
+						session.lastLines = Math.Max(1, Math.Min(game.paylines.Length, int.Parse(request.Field("lines"), inv)));
+					}
+					float bet = session.lastBet;
+					int lines = session.lastLines;
 					var outcome = Evaluate(game, session.reelIDs, session.nextStops, bet / lines, bet, false, lines);
 					if (request.Field("type") == "normal")
 					{

@@ -1,0 +1,54 @@
+using PMGameInfo;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The classic session (a game without an SS session starter): the server draws the next stops
+/// ahead, the client pays the lines itself and registers each spin with g/add_game_spin.php.
+/// </summary>
+public class ClassicTests : ClientTest
+{
+	readonly CustomGameSessionSS starter = GameInfo.Data["safari_sunset"].GameSessionSS;
+
+	public ClassicTests()
+	{
+		GameInfo.Data["safari_sunset"].GameSessionSS = null;
+	}
+
+	public override void Dispose()
+	{
+		GameInfo.Data["safari_sunset"].GameSessionSS = starter;
+		base.Dispose();
+	}
+
+	[Fact]
+	public void ClientPaysTheLinesAndTheServerAgrees()
+	{
+		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "A", "A", "A", "NI", "TE"));
+		Open("SafariSunset");
+		Assert.False(PMSharedData.gameTypeSS);
+
+		Spin();
+
+		Assert.Equal(30f, PMSharedData.playerWin.Value);
+		Assert.Contains("g/add_game_spin.php", server.Requests);
+		Assert.Equal(server.StartBalance - 20 + 30, server.Players[0].balance, 2);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+
+	[Fact]
+	public void ScattersAwardFreeGamesCountedDownAtEachFreeSpin()
+	{
+		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));
+		Open("SafariSunset");
+
+		Spin();
+
+		var handler = MainReelset.GetComponent<TALLALOR.safarisunsetSS.EventHandler>();
+		Assert.Equal(handler.freeGamesBonus[0], PMSharedData.freeGames);
+		double charged = server.Players[0].balance;
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == handler.freeGamesBonus[0] - 2, 20000));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+		Assert.True(server.Players[0].balance >= charged);
+	}
+}
