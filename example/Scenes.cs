@@ -16,8 +16,14 @@ namespace Example
 	/// "&lt;Game&gt;Loader" the game's Preloader; "&lt;Game&gt;" the game, found by its classes' namespace and
 	/// its symbols from the game server's data file. Art and sound are blank placeholders.
 	/// </summary>
-	public static class Scenes
+	public static partial class Scenes
 	{
+		// What each area adds to the scenes, in files of their own.
+		static partial void LobbyServices(Transform ui);
+		static partial void LobbyStore(Transform ui);
+		static partial void GameServices(Transform ui, string shortName);
+		static partial void GamePresentation(Transform ui, string shortName);
+
 		/// <summary>The game data files (the server's), for the games' symbols.</summary>
 		public static string DataFolder = Path.Combine(AppContext.BaseDirectory, "games");
 
@@ -83,6 +89,8 @@ namespace Example
 				status.AddComponent<PMDownloadProgress>().startGame = tile;
 			}
 
+			LobbyServices(ui);
+			LobbyStore(ui);
 			ui.gameObject.SetActive(true);
 		}
 
@@ -178,6 +186,8 @@ namespace Example
 			Node("Gamble", ui, typeof(UIImageButton), GameType(shortName, "PlayGamble"));
 			PlayerProgress(ui);
 
+			GameServices(ui, shortName);
+			GamePresentation(ui, shortName);
 			ui.gameObject.SetActive(true);
 		}
 

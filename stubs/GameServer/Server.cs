@@ -40,14 +40,6 @@ namespace GameServer
 		/// <summary>When set, player logins are refused as a disabled account.</summary>
 		public bool RefuseLogins;
 
-		/// <summary>The coin packs on sale: product id, coins, price.</summary>
-		public readonly List<Tuple<string, int, string>> Products = new List<Tuple<string, int, string>>
-		{
-			Tuple.Create("coins_small", 5000, "0.99"),
-			Tuple.Create("coins_medium", 30000, "4.99"),
-			Tuple.Create("coins_large", 80000, "9.99")
-		};
-
 		/// <summary>The requests answered, as their paths, in order.</summary>
 		public readonly List<string> Requests = new List<string>();
 
@@ -200,44 +192,12 @@ namespace GameServer
 					return new JObject();
 				case "a/get_reels.php":
 					return new JObject { ["reels"] = ReelStrips(request.Field("reels")) };
-				case "a/get_game_bundles.php":
-					return new JObject { ["bundles"] = new JObject() };
-				case "a/my_friends.php":
-					return new JObject
-					{
-						["friends"] = new JObject(),
-						["game_friends"] = new JObject(),
-						["game_friends_waiting_on_me"] = new JObject(),
-						["game_friends_waiting_on_them"] = new JObject(),
-						["facebook_friends_in_game"] = new JObject(),
-						["facebook_friends_not_in_game"] = new JObject()
-					};
-				case "a/fb_invitable_friends.php":
-					return new JObject { ["invitable_friends"] = new JObject() };
-				case "a/get_purchase_google_list.php":
-					return new JObject { ["product_list"] = ProductList(), ["currency"] = "USD" };
 			}
 
 			if (request.Path.StartsWith("games/"))
 				return HandleGame(request, player);
 
-			return HandleClassic(request, player);
-		}
-
-		JObject ProductList()
-		{
-			var list = new JObject();
-			foreach (var product in Products)
-				list[product.Item1] = new JObject
-				{
-					["Name"] = product.Item1,
-					["Coins"] = product.Item2.ToString(CultureInfo.InvariantCulture),
-					["Red_Gems"] = "0",
-					["Description"] = product.Item2 + " coins",
-					["Price"] = product.Item3,
-					["available"] = true
-				};
-			return list;
+			return HandleClassic(request, player) ?? HandleServices(request, player) ?? HandleStore(request, player);
 		}
 
 		string LoginDevice(Request request, Session session)
@@ -321,6 +281,7 @@ namespace GameServer
 					["priority"] = 0
 				};
 			meta["games_list"] = list;
+			AddServiceMeta(meta, player);
 			return meta;
 		}
 
