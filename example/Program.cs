@@ -123,9 +123,15 @@ namespace Example
 				Console.WriteLine("No active object " + path);
 				return false;
 			}
+			Tap(target);
+			return true;
+		}
+
+		/// <summary>A tap on the object: OnClick, then a frame.</summary>
+		public static void Tap(GameObject target)
+		{
 			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			EngineLoop.Frame();
-			return true;
 		}
 
 		/// <summary>The scene, the player's balance, level and win, the reels and the labels, and open dialogs.</summary>
@@ -135,9 +141,9 @@ namespace Example
 			text.AppendLine("Scene: " + PMCore.ActiveSceneName);
 			text.AppendLine("Balance: " + PMSharedData.playerBalance.Value.ToString("0.00") + "  Level: " + PMSharedData.currentLevel.Value + "  Win: " + PMSharedData.playerWin.Value.ToString("0.00") + "  Free games: " + PMSharedData.freeGames);
 
-			if (PMSharedData.GetAllReelsets != null)
+			if (PMSharedData.GetAllActiveReelsets != null)
 			{
-				foreach (var reelset in PMSharedData.GetAllReelsets().Where(r => r))
+				foreach (var reelset in PMSharedData.GetAllActiveReelsets().Where(r => r))
 				{
 					text.AppendLine("Reelset " + reelset.name + " (stops " + reelset.currentSpinStops + ", reels " + reelset.currentReelIDs + "):");
 					for (int row = 0; row < reelset.GetMaxVisibleSymbols(); row++)

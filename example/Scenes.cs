@@ -149,16 +149,24 @@ namespace Example
 			var data = GameData(shortName);
 			var ui = Common(GameType(shortName, "GameNetwork"));
 
-			Node("Screens", ui, GameType(shortName, "Screens"));
+			var screens = Node("Screens", ui);
+			screens.SetActive(false);
+			var screensType = GameType(shortName, "Screens");
+			screens.AddComponent(screensType);
+			((PMBaseScreens)screens.GetComponent(screensType)).featureDialog = Resources.Load<FeatureDialog>("prefabs/Games/FeatureDialog");
+			screens.SetActive(true);
 
 			var reels = Node("Reels", ui);
-			var reelset = BuildReelset("Reelset", reels.transform, data, GameType(shortName, "EventHandler"));
+			var handler = GameType(shortName, "EventHandler");
+			var reelset = BuildReelset("Reelset", reels.transform, data, handler);
 
 			var gameplay = Node("Gameplay", ui);
 			gameplay.SetActive(false);
 			var play = gameplay.AddComponent(GameType(shortName, "Gameplay"));
 			var list = (List<Reelset>)play.GetType().GetField("reelsets").GetValue(play);
 			list.Add(reelset);
+			if (data.trigger != null)
+				SweetZoneGame(play, reels.transform, data, handler);
 			gameplay.SetActive(true);
 
 			var spin = Node("SpinButton", ui, typeof(UIImageButton));
@@ -209,6 +217,76 @@ namespace Example
 		}
 
 		/// <summary>
+		/// A sweet-zone game: the normal reelset's trigger and overlay reelset, and the feature's
+		/// reelsets (one per entry of the feature reply, the first with its own overlays) shown only
+		/// in the feature.
+		/// </summary>
+		static void SweetZoneGame(Component gameplay, Transform reels, GameServer.GameData data, Type handler)
+		{
+			var overlays = new List<string> { "EMPTY", "3x1", "3x3", "3x5" };
+			if (data.wallSymbol != null)
+				overlays.Add("RESPIN");
+
+			var main = ((List<Reelset>)gameplay.GetType().GetField("reelsets").GetValue(gameplay))[0];
+			var zone = BuildOverlayReelset("SweetZone", reels, overlays, 5, data.rows);
+			SetFields(main.GetComponent(handler), "sweetZoneTrigger", data.trigger, "sweetZoneReelset", zone);
+
+			var feature = Node("Feature", reels);
+			feature.SetActive(false);
+			var featureReelsets = new List<Reelset>();
+			for (int index = 0; index < data.featureReelSets.Length; index++)
+			{
+				var featureData = JsonConvert.DeserializeObject<GameServer.GameData>(JsonConvert.SerializeObject(data));
+				featureData.gameReels = data.featureReelSets[index];
+				var r = BuildReelset("FeatureReelset" + index, feature.transform, featureData, handler);
+				r.multiReelsetIndex = index;
+				SetFields(r.GetComponent(handler), "sweetZoneTrigger", data.trigger,
+					"sweetZoneReelset", index == 0 ? BuildOverlayReelset("FeatureSweetZone", feature.transform, overlays, 5, data.rows) : null);
+				featureReelsets.Add(r);
+			}
+
+			SetFields(gameplay, "normalPlayObjects", new List<GameObject> { main.gameObject, zone.gameObject }, "featureObjects", new List<GameObject> { feature });
+			((List<Reelset>)gameplay.GetType().GetField("reelsets").GetValue(gameplay)).AddRange(featureReelsets);
+		}
+
+		static void SetFields(object target, params object[] namesAndValues)
+		{
+			for (int i = 0; i < namesAndValues.Length; i += 2)
+				target.GetType().GetField((string)namesAndValues[i]).SetValue(target, namesAndValues[i + 1]);
+		}
+
+		/// <summary>A reelset that only shows overlay symbols over another one: it never spins and starts empty.</summary>
+		static Reelset BuildOverlayReelset(string name, Transform parent, List<string> symbolNames, int reelCount, int rows)
+		{
+			var go = Node(name, parent);
+			go.SetActive(false);
+			var reelset = go.AddComponent<Reelset>();
+			reelset.randomizeOnAwake = false;
+			var symbols = go.GetComponent<SymbolManager>();
+			symbols.UpdateReelset();
+			symbols.SymbolCount = symbolNames.Count;
+			for (int i = 0; i < symbolNames.Count; i++)
+			{
+				symbols.GetSymbolData(i).owner = symbols;
+				symbols.GetSymbolData(i)._name = symbolNames[i];
+				symbols.GetSymbolData(i).material = new Material(Shader.Find("Unlit/Transparent")) { name = symbolNames[i] };
+			}
+			symbols.UpdateQuickAccess();
+			reelset.UpdateLinks();
+			reelset.ReelsCount = reelCount;
+			go.GetComponent<PaylineManager>().AddPaylineConfig("None");
+			go.GetComponent<PaylineManager>().GetPaylineConfig(0).fromServerColors = new List<Color>();
+			for (int reel = 0; reel < reelCount; reel++)
+			{
+				reelset.SetVisibleSymbols(reel, rows);
+				for (int pos = 0; pos < reelset.GetReelHeight(reel); pos++)
+					reelset.SetDirectReelItem(reel, pos, 0, true);
+			}
+			go.SetActive(true);
+			return reelset;
+		}
+
+		/// <summary>
 		/// A reelset of the data file's symbols (blank materials), reels and rows, its paylines and
 		/// paytable taken from the server, with the game's event handler and the payline animator.
 		/// </summary>
@@ -220,15 +298,16 @@ namespace Example
 			var reelset = go.AddComponent<Reelset>();
 			var symbols = go.GetComponent<SymbolManager>();
 			symbols.UpdateReelset();
-			symbols.SymbolCount = data.symbols.Length;
-			for (int i = 0; i < data.symbols.Length; i++)
+			var names = data.symbols.Concat(data.extraSymbols).ToArray();
+			symbols.SymbolCount = names.Length;
+			for (int i = 0; i < names.Length; i++)
 			{
 				var symbol = symbols.GetSymbolData(i);
 				symbol.owner = symbols;
-				symbol._name = data.symbols[i];
-				symbol.wildcard = data.symbols[i] == data.wild;
-				symbol.scatter = data.symbols[i] == data.scatter;
-				symbol.material = new Material(Shader.Find("Unlit/Transparent")) { name = data.symbols[i] };
+				symbol._name = names[i];
+				symbol.wildcard = data.IsWild(names[i]);
+				symbol.scatter = names[i] == data.scatter;
+				symbol.material = new Material(Shader.Find("Unlit/Transparent")) { name = names[i] };
 			}
 			symbols.UpdateQuickAccess();
 

@@ -47,6 +47,7 @@ public class ClassicTests : ClientTest
 		var handler = MainReelset.GetComponent<TALLALOR.safarisunsetSS.EventHandler>();
 		Assert.Equal(handler.freeGamesBonus[0], PMSharedData.freeGames);
 		double charged = server.Players[0].balance;
+		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == handler.freeGamesBonus[0] - 2, 20000));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.True(server.Players[0].balance >= charged);

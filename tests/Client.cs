@@ -78,6 +78,14 @@ public abstract class ClientTest : EngineTest
 			.Select(row => reelset.symbols.GetSymbolData(reelset.GetSymbolID(reel, row)).name).ToArray()).ToArray();
 	}
 
+	/// <summary>Waits for the feature's intro dialog to be shown (no transition over it) and taps
+	/// it, as the player does to start the feature.</summary>
+	protected static void TapFeatureDialog()
+	{
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.InstanceExists<PMTransition>(), 3000));
+		Example.Program.Tap(PMComponent.GetInstance<PMFeatureDialog>(false).gameObject);
+	}
+
 	protected int SpinRequests
 	{
 		get { lock (server.Requests) return server.Requests.Count(r => r.EndsWith("spin.php")); }

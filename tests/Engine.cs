@@ -18,6 +18,7 @@ public abstract class EngineTest : IDisposable
 		EngineLoop.Reset();
 		PMComponent.ClearAll();
 		PMComponent.UpdateModal();
+		Debug.verbose = false;
 		Application.persistentDataPath = dataPath;
 		new GameObject("RuntimeUI") { tag = "RuntimeUI" };
 	}

@@ -67,9 +67,7 @@ public class SpinTests : ClientTest
 		Spin();
 
 		var session = server.Players[0].Sessions[slug];
-		var game = server.Game(slug);
-		var expected = GameServer.Server.Window(game, session.reelIDs, session.stops.Split(',').Select(int.Parse).ToArray());
-		Assert.Equal(expected, Shown(MainReelset));
+		Assert.Equal(session.window, Shown(MainReelset));
 		Assert.Equal(session.stops, MainReelset.currentSpinStops);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
 	}
@@ -143,6 +141,7 @@ public class SpinTests : ClientTest
 		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
 		Assert.Equal(20f, PMComponent.GetInstance<PlayerBetLines>(false).TotalBet);
 
+		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 8, 20000));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.Equal("8 Free Games Remaining", label.text);

@@ -29,7 +29,7 @@ public class StartTests : ClientTest
 
 		var game = server.Game("king_cat");
 		var session = server.Players[0].Sessions["king_cat"];
-		var reelset = PMSharedData.GetAllReelsets().Single();
+		var reelset = MainReelset;
 
 		Assert.Equal(new[] { "Lobby", "KingCatLoader", "KingCat" }, scenes);
 		Assert.Contains("games/king_cat/game_session.php", server.Requests);

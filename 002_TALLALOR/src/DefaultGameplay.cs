@@ -33,6 +33,7 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 
 	bool processed = true;
 	bool featureRunning;
+	int reelsetsEnded, reelsetsCompleted;
 
 	protected override void Awake()
 	{
@@ -181,6 +182,8 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 
 	public virtual void SpinStarted()
 	{
+		if (processed)
+			reelsetsEnded = reelsetsCompleted = 0;
 		processed = false;
 
 		var win = GetInstance<PMPlayerWin>(false, true);
@@ -190,15 +193,20 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 
 	public virtual void SpinEnded()
 	{
+		reelsetsEnded++;
 	}
 
 	/// <summary>
-	/// Runs once every reelset has stopped and registered its spin: counts the win, re-arms the
-	/// button, starts or ends the feature, and spins again in autoplay or free games.
+	/// Runs once every reelset has stopped, registered its spin and finished showing it (a call
+	/// after a reelset's end is its completion): counts the win, re-arms the button, starts or ends
+	/// the feature, and spins again in autoplay or free games.
 	/// </summary>
 	public void TryProcessSpin()
 	{
-		if (processed || !AllReelsetsStopped())
+		if (reelsetsEnded > reelsetsCompleted)
+			reelsetsCompleted++;
+
+		if (processed || !AllReelsetsStopped() || reelsetsCompleted < GetAllActive().Count)
 			return;
 
 		processed = true;

@@ -31,6 +31,20 @@ namespace GameServer
 		public string scatterPays = "";
 		public string freeSpins = "";
 		public string bets = "1,2,5,10";
+		/// <summary>Symbols the client's reelsets hold that no strip shows (overlays, blockers).</summary>
+		public string[] extraSymbols = new string[0];
+		/// <summary>A game with several feature reelsets: each one's reels.</summary>
+		public string[] featureReelSets;
+		/// <summary>Sweet zone: the trigger symbol, the reply field of the substitutions and the symbol they place.</summary>
+		public string trigger, subsField, subSymbol;
+		/// <summary>A re-spin round's wall of wilds: its symbol and the re-spins it gives.</summary>
+		public string wallSymbol;
+		public int respins = 3;
+
+		public bool IsWild(string symbol)
+		{
+			return symbol == wild || (wallSymbol != null && symbol == wallSymbol);
+		}
 
 		[JsonIgnore]
 		public string shortName, slug;
@@ -52,6 +66,12 @@ namespace GameServer
 		public string lastSpinID;
 		/// <summary>Classic sessions: the stops the next spin lands on, drawn ahead.</summary>
 		public int[] nextStops;
+		public string[] featureStops;
+		/// <summary>The symbols the last spin showed (its first reelset), after the game's own rules.</summary>
+		public string[][] window;
+		public string subFeatureID;
+		public int subSpinsLeft;
+		public int subTrigger;
 		public float lastBet;
 		public int lastLines = 1;
 		public string featureID;
@@ -159,7 +179,7 @@ namespace GameServer
 					}
 					float bet = session.lastBet;
 					int lines = session.lastLines;
-					var outcome = Evaluate(game, session.reelIDs, session.nextStops, bet / lines, bet, false, lines);
+					var outcome = Evaluate(game, Window(game, session.reelIDs, session.nextStops), bet / lines, bet, false, lines);
 					if (request.Field("type") == "normal")
 					{
 						player.balance -= bet;
@@ -266,102 +286,162 @@ namespace GameServer
 			switch (file)
 			{
 				case "spin.php":
-					return new JObject { ["res"] = Spin(game, player, session, request, false) };
+					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.Normal) };
 				case "feature_spin.php":
 					if (session.featureID == null || request.Field("feature_id") != session.featureID)
 						return null;
-					return new JObject { ["res"] = Spin(game, player, session, request, true) };
+					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.Feature) };
+				case "sub_feature_spin.php":
+					if (session.subFeatureID == null || request.Field("feature_id") != session.subFeatureID)
+						return null;
+					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.SubFeature) };
 			}
 			return null;
 		}
 
+		enum SpinKind { Normal, Feature, SubFeature }
+
 		/// <summary>
 		/// A spin: stops drawn (or the ones set for it), the window evaluated against the paylines and
 		/// the paytable, the bet taken (not in feature spins) and the win added, free spins awarded by
-		/// scatters.
+		/// scatters. A game with several feature reelsets answers its feature spins with one entry
+		/// per reelset, keyed by index.
 		/// </summary>
-		JObject Spin(GameData game, Player player, GameSession session, Request request, bool feature)
+		JObject Spin(GameData game, Player player, GameSession session, Request request, SpinKind kind)
 		{
+			bool feature = kind != SpinKind.Normal;
 			float lineBet = float.Parse(request.Field("line_bet") ?? "1", CultureInfo.InvariantCulture);
 			float totalBet = lineBet * game.paylines.Length;
-			string reelIDs = feature ? game.featureReels : game.gameReels;
-			var stops = NextStops(game, reelIDs);
-			var outcome = Evaluate(game, reelIDs, stops, lineBet, totalBet, feature);
+			var reelSets = feature && game.featureReelSets != null ? game.featureReelSets : new[] { feature ? game.featureReels : game.gameReels };
 
 			if (!feature)
 			{
 				player.balance -= totalBet;
 				Levels.AddPoints(player, (long)Math.Ceiling(totalBet));
 			}
-			player.balance += outcome.win;
 			player.totalSpins++;
 			session.spins++;
-			session.stops = string.Join(",", stops);
-			session.reelIDs = reelIDs;
 			session.lastSpinID = session.id + "-" + session.nextSpin++;
 
-			var res = new JObject
+			var entries = new List<JObject>();
+			int freeSpins = 0;
+			bool subTriggered = false;
+			for (int index = 0; index < reelSets.Length; index++)
 			{
-				["spin_id"] = session.lastSpinID,
-				["stop_stops"] = session.stops,
-				["stop_reels"] = reelIDs,
-				["valid_line_bets"] = game.bets,
-				["paytable_win"] = outcome.win,
-				["matches"] = outcome.matches
-			};
+				var stops = NextStops(game, reelSets[index], index);
+				var window = Window(game, reelSets[index], stops);
+				var data = new JObject();
+				ApplyFamilyRules(game, session, window, data, kind);
+				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
+				player.balance += outcome.win;
+				freeSpins += outcome.freeSpins;
+				subTriggered |= data["sub_trigger"] != null;
+				data.Remove("sub_trigger");
 
-			if (feature)
-				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + outcome.freeSpins;
-			else if (outcome.freeSpins > 0)
+				data["spin_id"] = session.lastSpinID;
+				data["stop_stops"] = string.Join(",", stops);
+				data["stop_reels"] = reelSets[index];
+				data["valid_line_bets"] = game.bets;
+				data["paytable_win"] = outcome.win;
+				data["matches"] = outcome.matches;
+				entries.Add(data);
+
+				if (index == 0)
+				{
+					session.window = window;
+					session.stops = data["stop_stops"].ToString();
+					session.reelIDs = reelSets[index];
+				}
+			}
+			session.featureStops = entries.Select(e => e["stop_stops"].ToString()).ToArray();
+
+			if (kind == SpinKind.SubFeature)
+				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);
+			else if (feature)
+				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + freeSpins;
+			else if (freeSpins > 0)
 			{
 				session.featureID = Hex(6);
-				session.featureSpinsLeft = outcome.freeSpins;
+				session.featureSpinsLeft = freeSpins;
+			}
+			if (subTriggered && session.subFeatureID == null)
+			{
+				session.subFeatureID = Hex(6);
+				session.subSpinsLeft = game.respins;
 			}
 
-			if (session.featureID != null)
+			foreach (var data in entries)
 			{
-				res["feature"] = new JObject
-				{
-					["feature_id"] = session.featureID,
-					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
-				};
-				if (session.featureSpinsLeft == 0)
-					session.featureID = null;
+				if (session.featureID != null)
+					data["feature"] = new JObject
+					{
+						["feature_id"] = session.featureID,
+						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
+					};
+				if (session.subFeatureID != null)
+					data["sub_feature"] = new JObject
+					{
+						["feature_id"] = session.subFeatureID,
+						["completed"] = session.subSpinsLeft == 0,
+						["triggers"] = new JObject { ["0"] = session.subTrigger == 1 },
+						["spins_left"] = session.subSpinsLeft.ToString(CultureInfo.InvariantCulture)
+					};
 			}
-			return res;
+
+			if (session.subFeatureID != null && session.subSpinsLeft == 0)
+				session.subFeatureID = null;
+			if (session.featureID != null && session.featureSpinsLeft == 0 && session.subFeatureID == null)
+				session.featureID = null;
+
+			if (entries.Count == 1)
+				return entries[0];
+			var set = new JObject();
+			for (int index = 0; index < entries.Count; index++)
+				set[index.ToString(CultureInfo.InvariantCulture)] = entries[index];
+			return set;
 		}
 
 		readonly Dictionary<string, int[]> nextStops = new Dictionary<string, int[]>();
 
-		/// <summary>The stops of a game's next spin, instead of a draw (a test's or a tester's call).</summary>
-		public void SetNextStops(string slug, params int[] stops)
+		/// <summary>The stops of a game's next spin, instead of a draw (a test's or a tester's call);
+		/// reelset is the index of a feature reelset when the game has several.</summary>
+		public void SetNextStops(string slug, int[] stops, int reelset = 0)
 		{
 			lock (sync)
-				nextStops[slug] = stops;
+				nextStops[slug + "#" + reelset] = stops;
 		}
 
-		/// <summary>Stops that show the given symbols on one row, a reel each, of the game's normal (or feature) reels.</summary>
-		public int[] StopsShowing(string slug, int row, bool feature, params string[] symbols)
+		/// <summary>Stops that show the given symbols on one row, a reel each, of the given reels
+		/// (a game's gameReels or a featureReelSets entry); the other rows hold no scatter, wild or trigger.</summary>
+		public int[] StopsShowing(string slug, string reelIDs, int row, params string[] symbols)
 		{
 			var game = Game(slug);
-			var ids = (feature ? game.featureReels : game.gameReels).Split(',');
+			var ids = reelIDs.Split(',');
+			var special = new[] { game.scatter, game.wild, game.trigger };
 			var result = new int[ids.Length];
 			for (int reel = 0; reel < ids.Length; reel++)
 			{
 				var strip = game.Strip(ids[reel]);
-				int stop = Enumerable.Range(0, strip.Length).FirstOrDefault(i => strip[(i + row) % strip.Length] == symbols[reel]
-					&& Enumerable.Range(0, game.rows).All(r => r == row || (strip[(i + r) % strip.Length] != game.scatter && strip[(i + r) % strip.Length] != game.wild)));
-				result[reel] = stop;
+				result[reel] = Enumerable.Range(0, strip.Length).First(i => strip[(i + row) % strip.Length] == symbols[reel]
+					&& Enumerable.Range(0, game.rows).All(r => r == row || !special.Contains(strip[(i + r) % strip.Length])));
 			}
 			return result;
 		}
 
-		int[] NextStops(GameData game, string reelIDs)
+		/// <summary>The same, on the game's normal reels.</summary>
+		public int[] StopsShowing(string slug, int row, bool feature, params string[] symbols)
+		{
+			var game = Game(slug);
+			return StopsShowing(slug, feature ? game.featureReels : game.gameReels, row, symbols);
+		}
+
+		int[] NextStops(GameData game, string reelIDs, int reelset = 0)
 		{
 			int[] stops;
-			if (nextStops.TryGetValue(game.slug, out stops))
+			string key = game.slug + "#" + reelset;
+			if (nextStops.TryGetValue(key, out stops))
 			{
-				nextStops.Remove(game.slug);
+				nextStops.Remove(key);
 				return stops;
 			}
 			return reelIDs.Split(',').Select(id => Random.Next(strips[id].Split(',').Length)).ToArray();
@@ -392,9 +472,8 @@ namespace GameServer
 		/// paytable[symbol][count-1] times the line bet; scatters anywhere, paid in total bets, award
 		/// free spins.
 		/// </summary>
-		Outcome Evaluate(GameData game, string reelIDs, int[] stops, float lineBet, float totalBet, bool feature, int lineCount = int.MaxValue)
+		Outcome Evaluate(GameData game, string[][] window, float lineBet, float totalBet, bool feature, int lineCount = int.MaxValue)
 		{
-			var window = Window(game, reelIDs, stops);
 			var paytable = feature && game.featurePaytable.Count > 0 ? game.featurePaytable : game.paytable;
 			var outcome = new Outcome { matches = new JObject() };
 			var lines = new JObject();
@@ -404,11 +483,11 @@ namespace GameServer
 			{
 				var rows = game.paylines[l].Split(',').Select(int.Parse).ToArray();
 				var symbols = rows.Select((row, reel) => window[reel][row]).ToArray();
-				string target = symbols.FirstOrDefault(x => x != game.wild) ?? game.wild;
+				string target = symbols.FirstOrDefault(x => !game.IsWild(x)) ?? game.wild;
 				if (target == game.scatter)
 					continue;
 				int count = 0;
-				while (count < symbols.Length && (symbols[count] == target || symbols[count] == game.wild))
+				while (count < symbols.Length && (symbols[count] == target || game.IsWild(symbols[count])))
 					count++;
 
 				string pays;
@@ -470,6 +549,13 @@ namespace GameServer
 			outcome.matches["paylines"] = lines;
 			outcome.matches["scatters"] = scatters;
 			return outcome;
+		}
+
+		/// <summary>Each game family's own rules: they change the window before it pays and add their fields.</summary>
+		void ApplyFamilyRules(GameData game, GameSession session, string[][] window, JObject data, SpinKind kind)
+		{
+			if (game.trigger != null)
+				SweetZone(game, session, window, data, kind);
 		}
 
 		static float Table(string values, int count)

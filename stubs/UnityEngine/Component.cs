@@ -128,14 +128,14 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> methodCache = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
 		public bool useGUILayout { get; set; }
 
 		internal static MethodInfo FindMethod(Type type, string method, int argCount)
 		{
-			var key = type.AssemblyQualifiedName + ":" + method + ":" + argCount;
+			var key = Tuple.Create(type, method, argCount);
 			lock (methodCache)
 			{
 				MethodInfo found;

@@ -297,9 +297,12 @@ namespace UnityEngine
 			{
 				if (!go.activeInHierarchy)
 					continue;
-				foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
-					if (mb.started && mb.HasMessage(method))
+				foreach (var c in go.components.ToArray())
+				{
+					var mb = c as MonoBehaviour;
+					if (mb != null && mb.started && mb.HasMessage(method))
 						mb.CallUpdate(method);
+				}
 			}
 		}
 

@@ -82,7 +82,7 @@ namespace TALLALOR
         /// </summary>
         private bool CheckFeatureDialog()
         {
-            return !PMComponent.InstanceExists<PMFeatureDialog>();
+            return PMComponent.InstanceExists<PMFeatureDialog>();
         }
 
         /// <summary>
@@ -742,6 +742,15 @@ namespace TALLALOR
             }
             else
             {
+                // A reelset with nothing to convert is ready once its spin is over, and the
+                // sweet-zone one plays no trigger sound, so reelsets that are converting do not wait
+                // for it.
+                readyToProcess = true;
+                if (sweetZoneReelset)
+                {
+                    triggerSoundLength = 0;
+                    triggerSoundPlayed = true;
+                }
                 base.SpinCompleted(reelset);
             }
         }
