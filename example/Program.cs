@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using PMGameInfo;
 using UnityEngine;
@@ -8,8 +10,9 @@ using UnityEngine.SceneManagement;
 namespace Example
 {
 	/// <summary>
-	/// The start: `dotnet run --project example -- [GameName] [--server URL] [--seed N]`. Starts the
-	/// game server stand-in (unless a server is given), points the client at it, loads the lobby,
+	/// The start: `dotnet run --project example -- [GameName] [--server URL] [--seed N] [--webgl]`.
+	/// Starts the game server stand-in (unless a server is given), runs as a WebGL player on the page
+	/// stand-in if asked (prefs in the page's localStorage), points the client at it, loads the lobby,
 	/// opens the named game from its tile, then reads commands: click &lt;object path&gt;, frames &lt;n&gt;,
 	/// show, quit.
 	/// </summary>
@@ -25,6 +28,8 @@ namespace Example
 					url = args[++i];
 				else if (args[i] == "--seed" && i + 1 < args.Length)
 					seed = int.Parse(args[++i]);
+				else if (args[i] == "--webgl")
+					WebPage.Open();
 				else
 					game = args[i];
 			}
@@ -128,7 +133,7 @@ namespace Example
 			return true;
 		}
 
-		/// <summary>The scene, the player's balance, level and win, the reels and the labels, and open dialogs.</summary>
+		/// <summary>The scene, the player's balance, level and win, the reels (and the symbols animating), the music playing, the labels, open dialogs and a transition under way.</summary>
 		public static string Show()
 		{
 			var text = new StringBuilder();
@@ -142,8 +147,14 @@ namespace Example
 					text.AppendLine("Reelset " + reelset.name + " (stops " + reelset.currentSpinStops + ", reels " + reelset.currentReelIDs + "):");
 					for (int row = 0; row < reelset.GetMaxVisibleSymbols(); row++)
 						text.AppendLine("  " + string.Join(" ", Enumerable.Range(0, reelset.ReelsCount).Select(reel => Symbol(reelset, reel, row).PadRight(4))));
+					var animating = Animating(reelset);
+					if (animating.Length > 0)
+						text.AppendLine("  Animating: " + animating);
 				}
 			}
+
+			if (PMMusicSource.instance)
+				text.AppendLine("Music: " + string.Join(", ", PMMusicSource.instance.GetComponents<AudioSource>().Take(2).Where(s => s.isPlaying).Select(s => s.clip.name + " " + s.volume.ToString("0.00"))));
 
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
 				text.AppendLine("  " + Path(label.transform) + ": " + label.text.Replace("\n", " "));
@@ -151,7 +162,17 @@ namespace Example
 			var dialogs = PMComponent.GetInstancesWithAttribute<PMModalComponentAttribute>().Select(d => d.GetType().Name).Distinct().ToList();
 			if (dialogs.Count > 0)
 				text.AppendLine("Dialogs: " + string.Join(", ", dialogs));
+			if (PMComponent.InstanceExists<PMTransition>())
+				text.AppendLine("Transition: " + PMComponent.GetInstance<PMTransition>(false).GetType().Name);
 			return text.ToString();
+		}
+
+		/// <summary>The symbols in view that play their win animation, with the sprite-sheet frame each shows.</summary>
+		static string Animating(Reelset reelset)
+		{
+			var reels = (List<ReelsetTypes.ReelData>)typeof(ReelsetCore).GetField("reels", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reelset);
+			return string.Join(", ", reels.SelectMany(reel => Enumerable.Range(0, reel.visibleSymbols).Select(row => reel.symbols[reel.VisibleToReel(row)]))
+				.Where(s => s.animated).Select(s => reelset.symbols.GetSymbolData(s.symbolID).name + " frame " + (int)s.frameID));
 		}
 
 		static string Symbol(Reelset reelset, int reel, int row)

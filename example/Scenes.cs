@@ -21,6 +21,7 @@ namespace Example
 		// What each area adds to the scenes, in files of their own.
 		static partial void LobbyServices(Transform ui);
 		static partial void LobbyStore(Transform ui);
+		static partial void LobbyPresentation(Transform ui);
 		static partial void GameServices(Transform ui, string shortName);
 		static partial void GamePresentation(Transform ui, string shortName);
 
@@ -91,6 +92,7 @@ namespace Example
 
 			LobbyServices(ui);
 			LobbyStore(ui);
+			LobbyPresentation(ui);
 			ui.gameObject.SetActive(true);
 		}
 
