@@ -9,7 +9,7 @@ public class PMDigitsDisplay : MonoBehaviour
 	public bool leadingZeros = true; // if yes, than will fill with 0's the whole display
 	
 	// cache to reduce the number of CPU calls
-	private List<int> currentValues = new List<int> ();
+	private List<string> currentValues = new List<string> ();
 	private List<UILabel> currentChildren = new List<UILabel> ();
 	
 	void FixedUpdate()
@@ -24,7 +24,7 @@ public class PMDigitsDisplay : MonoBehaviour
 	
 	/// <summary>
 	/// Cache only grows. Slot i holds the child named i+1 (the ones digit is child "1") or null,
-	/// and value -1 forces the first draw.
+	/// and the text it shows, null until the first draw.
 	/// </summary>
 	void UpdateCache(int digitCount)
 	{
@@ -32,7 +32,7 @@ public class PMDigitsDisplay : MonoBehaviour
 		{
 			for (int i = (int)currentValues.Count; i < digitCount; i++)
 			{
-				currentValues.Add(-1);
+				currentValues.Add(null);
 				Transform ch = transform.FindChild((i + 1).ToString());
 				if (ch != null)
 				{
@@ -67,17 +67,18 @@ public class PMDigitsDisplay : MonoBehaviour
 			
 			int value = iDisplayValue % 10;
 			iDisplayValue /= 10;
+			// Without leading zeros a digit is blanked only when it and every higher digit are 0,
+			// so a value of 0 shows nothing at all.
+			var text = !leadingZeros ? iDisplayValue == 0 && value == 0 ? string.Empty : value.ToString() : value.ToString();
 			
-			if (value == currentValues[i])
+			if (text == currentValues[i])
 			{
-				// skip refresh if it's the same value
+				// skip refresh if it's the same text
 				continue;
 			}
 			
-			currentValues[i] = value;
-			// Without leading zeros a digit is blanked only when it and every higher digit are 0,
-			// so a value of 0 shows nothing at all.
-			twig.text = !leadingZeros ? iDisplayValue == 0 && value == 0 ? string.Empty : value.ToString() : value.ToString();
+			currentValues[i] = text;
+			twig.text = text;
 		}
 		
 		lastValue = displayValue;

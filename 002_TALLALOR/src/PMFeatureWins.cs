@@ -61,6 +61,10 @@ public class PMFeatureWins : PMComponent
 		{
 			PMMusicSource.instance.PlaySound(GetComponent<AudioSource>().clip, false, true, gameObject, 1.0f);
 		}
+
+		// With nothing to count there is no last step to dismiss on.
+		if (target == 0)
+			StartCoroutine(DelayedDismiss());
 	}
 
 	IEnumerator DelayedDismiss()

@@ -38,6 +38,10 @@ public class PMSlicesTransition : PMTransition
             Matrix4x4 transform = this.gameObject.transform.localToWorldMatrix * translateMatrix;
             Graphics.DrawMesh(mesh, transform, afterMaterials[i], 31);
         }
+        
+        // Done once the last slice is all the way down.
+        if (ypos[numberOfSlices-1] == 0)
+            renderDone = true;
     }
     
     public override void UpdateTransition()
