@@ -153,8 +153,9 @@ namespace Example
 				}
 			}
 
-			if (PMMusicSource.instance)
-				text.AppendLine("Music: " + string.Join(", ", PMMusicSource.instance.GetComponents<AudioSource>().Take(2).Where(s => s.isPlaying).Select(s => s.clip.name + " " + s.volume.ToString("0.00"))));
+			var music = PMMusicSource.instance ? PMMusicSource.instance.GetComponents<AudioSource>().Take(2).Where(s => s.isPlaying).Select(s => s.clip.name + " " + s.volume.ToString("0.00")).ToList() : new List<string>();
+			if (music.Count > 0)
+				text.AppendLine("Music: " + string.Join(", ", music));
 
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
 				text.AppendLine("  " + Path(label.transform) + ": " + label.text.Replace("\n", " "));
