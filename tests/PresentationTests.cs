@@ -86,7 +86,7 @@ public class PresentationTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(() => offsets.Add(wild.material.mainTextureOffset) && offsets.Count == 16, 200));
 
 		// The aces are 3D symbols: their controllers flip their sparkle on and play their glow.
-		var aces = Object.FindObjectsOfType<SymbolController>().Where(c => c.transform.parent.name.StartsWith("(1,1)") || c.transform.parent.name.StartsWith("(2,1)")).ToList();
+		var aces = Object.FindObjectsOfType<SymbolController>().Where(c => c.transform.parent.name.StartsWith("(1,1)") || c.transform.parent.name.StartsWith("(2,1)")).OrderBy(c => c.transform.parent.name).ToList();
 		Assert.Equal(2, aces.Count);
 		foreach (var ace in aces)
 		{
@@ -156,6 +156,8 @@ public class WebPrefsTests : ClientTest
 
 	public override void Dispose()
 	{
+		// Written out, so that the dropped store leaves its finalizer nothing to save.
+		PMPlayerPrefs.Save();
 		Application.platform = RuntimePlatform.LinuxPlayer;
 		Application.externalEvalHandler = null;
 		Set(typeof(PMPlayerPrefs), "backend", null);
@@ -170,7 +172,8 @@ public class WebPrefsTests : ClientTest
 		Assert.Equal(server.Players[0].id, (string)saved["id"]);
 		Assert.NotNull(saved["tokenkey"]);
 
-		// The next run: a new player on the same page.
+		// The next run: a new player on the same page, with none of the last run's state.
+		PMPlayerPrefs.Save();
 		EngineLoop.Reset();
 		PMComponent.ClearAll();
 		typeof(ClientTest).GetMethod("ForgetClient", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);

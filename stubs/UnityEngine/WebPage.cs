@@ -30,6 +30,8 @@ namespace UnityEngine
 			Application.externalEvalHandler = Eval;
 		}
 
+		/// <summary>Runs a script of the code's; an item read goes to the object's method at once, as the
+		/// page's SendMessage calls into the player inside the script.</summary>
 		public static void Eval(string script)
 		{
 			var storage = LocalStorage;
