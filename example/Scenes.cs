@@ -80,12 +80,14 @@ namespace Example
 				tile.GameShortName = entry.Key;
 
 				var status = Node("Status", tile.transform);
+				Node("Dark", status.transform, typeof(UISprite));
 				Node("Level", status.transform, typeof(UISprite));
 				Label("LevelLabel", status.transform);
 				Label("LevelNameLabel", status.transform);
 				var bar = Node("ProgressBar", status.transform, typeof(UISlider));
-				Node("Button", bar.transform, typeof(DownloadBundleButton), typeof(UIImageButton));
-				Label("Text", bar.transform);
+				var get = Node("Button", bar.transform, typeof(DownloadBundleButton), typeof(UIImageButton));
+				Label("Label", get.transform).text = "Get";
+				Label("Text", bar.transform).text = "Downloading";
 				status.AddComponent<PMDownloadProgress>().startGame = tile;
 			}
 

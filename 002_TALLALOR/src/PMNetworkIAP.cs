@@ -66,6 +66,8 @@ public class PMNetworkIAP : PMNetworkGame
             _extensions = extensions;
 
             UpdateProductInfo();
+
+            PMNetworkCore.instance.StartCoroutine((PMNetworkCore.instance as PMNetworkIAP).CheckPendingPurchases());
         }
 
         public void OnInitializeFailed(InitializationFailureReason reason)

@@ -157,6 +157,8 @@ namespace GameServer
 				return LoginDevice(request, session);
 			if (path == "o/slots_log.php")
 				return Reply(session, new JObject());
+			if (path.StartsWith("bundles/"))
+				return BundleFile(path, ref status);
 
 			if (!session.deviceAuthed || (request.Signed && !request.SignedWith(session.salt)))
 			{
@@ -173,7 +175,18 @@ namespace GameServer
 				return "Invalid Device Session";
 			}
 
-			JObject data = Handle(request, session);
+			JObject data;
+			try
+			{
+				data = Handle(request, session);
+			}
+			catch (Refused refused)
+			{
+				var meta = Meta(session);
+				meta["status"] = "fail";
+				meta["status_reason"] = refused.Message;
+				return Json(new JObject { ["meta"] = meta, ["data"] = new JObject() });
+			}
 			if (data == null)
 			{
 				status = 404;
@@ -186,6 +199,7 @@ namespace GameServer
 		JObject Handle(Request request, Session session)
 		{
 			var player = session.player;
+			player.lastActive = DateTime.UtcNow;
 			switch (request.Path)
 			{
 				case "a/tick.php":
@@ -197,7 +211,7 @@ namespace GameServer
 			if (request.Path.StartsWith("games/"))
 				return HandleGame(request, player);
 
-			return HandleClassic(request, player) ?? HandleServices(request, player) ?? HandleStore(request, player);
+			return HandleClassic(request, player) ?? HandleServices(request, player) ?? HandleStore(request, session);
 		}
 
 		string LoginDevice(Request request, Session session)
@@ -265,8 +279,8 @@ namespace GameServer
 			meta["info"] = new JObject
 			{
 				["Name"] = player.name,
-				["Facebook_Connected"] = "0",
-				["Facebook_Logged_In"] = "0",
+				["Facebook_Connected"] = player.facebookID != null ? "1" : "0",
+				["Facebook_Logged_In"] = player.facebookLoggedIn ? "1" : "0",
 				["Facebook_Email_Opt_In"] = "0"
 			};
 			var list = new JObject();
@@ -307,7 +321,7 @@ namespace GameServer
 	}
 
 	/// <summary>A player of the stand-in: balance, level and points, and a session per game.</summary>
-	public class Player
+	public partial class Player
 	{
 		public string id, key, name;
 		public double balance;
