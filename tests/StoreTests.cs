@@ -245,3 +245,134 @@ public class FacebookTests : StoreTest
 		Assert.Equal(new[] { "fb-cid" }, request.Value);
 	}
 }
+
+public class FriendsTests : StoreTest
+{
+	static PMFriendsList List { get { return PMComponent.GetInstance<PMFriendsList>(false); } }
+
+	static GameServer.Player Me(GameServer.Server server)
+	{
+		return server.Players.Single(p => p.id == PMSharedData.currentPlayerID.Value);
+	}
+
+	void RefreshFriends()
+	{
+		PMNetworkPlayer.FriendsNotInGame = null;
+		Network.StartCoroutine(Network.GetFriendList(() => Network.StartCoroutine(Network.GetInvitableFriendList(ShowOnlineFriends.PopulateFriendsList)), false));
+		Assert.True(EngineLoop.RunUntil(() => PMNetworkPlayer.FriendsNotInGame != null, 5000));
+	}
+
+	[Fact]
+	public void FindFriendsListsTheOtherPlayersWithTheirPictures()
+	{
+		var bea = server.AddPlayer("Bea");
+		var cid = server.AddPlayer("Cid");
+		StartInLobby();
+
+		Run(Network.FindFriends(List, 0, 10));
+
+		Assert.NotNull(List.GetFriend(bea.id));
+		Assert.NotNull(List.GetFriend(cid.id));
+		Assert.Null(List.GetFriend(PMSharedData.currentPlayerID.Value));
+		Assert.True(EngineLoop.RunUntil(() => List.GetFriend(cid.id).FriendImage != null, 5000));
+		Assert.Equal("Cid", GameObject.Find("UI Root/FriendsList/Grid/" + cid.id + "/Name").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void AddedFriendWhoAskedBackIsListedUntilRemoved()
+	{
+		var bea = server.AddPlayer("Bea");
+		StartInLobby();
+		bea.friendsAsked.Add(PMSharedData.currentPlayerID.Value);
+
+		Run(Network.AddFriend(bea.id, null));
+		RefreshFriends();
+		Assert.NotNull(List.GetFriend(bea.id));
+
+		Run(Network.RemoveFriend(bea.id, null));
+		RefreshFriends();
+		Assert.Null(List.GetFriend(bea.id));
+		Assert.Empty(bea.friendsAsked);
+	}
+
+	[Fact]
+	public void FriendsAreOnlineForFiveMinutesAndOneWayAsksWait()
+	{
+		var bea = server.AddPlayer("Bea");
+		var cid = server.AddPlayer("Cid");
+		var dan = server.AddPlayer("Dan");
+		var eve = server.AddPlayer("Eve");
+		StartInLobby();
+		var me = Me(server);
+		me.friendsAsked.UnionWith(new[] { bea.id, cid.id, eve.id });
+		bea.friendsAsked.Add(me.id);
+		cid.friendsAsked.Add(me.id);
+		dan.friendsAsked.Add(me.id);
+		bea.lastActive = System.DateTime.UtcNow.AddMinutes(-4);
+		cid.lastActive = System.DateTime.UtcNow.AddMinutes(-6);
+
+		RefreshFriends();
+
+		Assert.True(((PMFriendsListItem)List.GetFriend(bea.id)).online);
+		Assert.False(((PMFriendsListItem)List.GetFriend(cid.id)).online);
+		Assert.Null(List.GetFriend(dan.id));
+		Assert.Equal("1", GameObject.Find("UI Root/OnlineFriends").GetComponent<UILabel>().text);
+		Assert.Equal("Waiting on You", PMNetworkPlayer.FriendsRequests[dan.id].Status);
+		Assert.Equal("Waiting on Them", PMNetworkPlayer.FriendsRequests[eve.id].Status);
+	}
+}
+
+public class BundleTests : StoreTest
+{
+	[Fact]
+	public void SpecialOfferOpensInTheLobbyOnceTheFacebookOfferIsClosed()
+	{
+		StartInLobby();
+		Assert.True(EngineLoop.RunUntil(() => PMBundleLoader.IsAvailable("client.purchase_specials"), 5000));
+		EngineLoop.RunFrames(100);
+		Assert.False(PMComponent.InstanceExists<PMSpecialOffer>());
+
+		Example.Program.Click("UI Root/FBConnect(Clone)/Close");
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMSpecialOffer>(), 5000));
+
+		Assert.Equal("UI Root", PMComponent.GetInstance<PMSpecialOffer>(false).transform.parent.name);
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.ModalExists && PlatinumRoomReminder.canShow, 5000));
+		Assert.False(PMBundleLoader.IsAvailable("client.purchase_specials"));
+	}
+
+	[Fact]
+	public void SidebarBundleGoesIntoTheSidebarOnce()
+	{
+		StartInLobby();
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMSidebarBundle>(), 5000));
+
+		Run(Network.ForceKeyLogin());
+		Assert.True(EngineLoop.RunUntil(() => server.Requests.Count(r => r == "bundles/client.sidebar_special_coins") == 2 && !PMBundleLoader.IsDownloading("client.sidebar_special_coins"), 5000));
+		EngineLoop.RunFrames(100);
+
+		var sidebar = GameObject.Find("UI Root/Sidebar").transform;
+		Assert.Equal(1, sidebar.childCount);
+		Assert.Equal("coins", sidebar.GetChild(0).GetComponent<PMSidebarBundle>().bundleID);
+	}
+
+	[Fact]
+	public void GetDownloadsTheGamesBundleAndTheTileOpens()
+	{
+		server.Bundles["king_cat"] = "bundles/KingCat";
+		StartInLobby();
+		var status = GameObject.Find("UI Root/Games/KingCat/Status").transform;
+		Assert.True(EngineLoop.RunUntil(() => status.Find("ProgressBar/Button").gameObject.activeInHierarchy, 5000));
+		Example.Program.Click("UI Root/Games/KingCat");
+		EngineLoop.RunFrames(20);
+		Assert.Equal(PMSharedData.LobbyScene, PMCore.ActiveSceneName);
+
+		Assert.Equal(0f, PMBundleLoader.LoadingProgress("KingCat"));
+		Example.Program.Click("UI Root/Games/KingCat/Status/ProgressBar/Button");
+		Assert.True(EngineLoop.RunUntil(() => !status.Find("ProgressBar").gameObject.activeSelf, 5000));
+
+		Assert.Contains("bundles/king_cat", server.Requests);
+		Assert.Equal(1f, PMBundleLoader.LoadingProgress("KingCat"));
+		Assert.True(PMBundleLoader.IsCached("KingCat"));
+		Assert.True(Example.Program.OpenGame("KingCat"));
+	}
+}

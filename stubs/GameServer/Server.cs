@@ -313,6 +313,14 @@ namespace GameServer
 		}
 	}
 
+	/// <summary>A request the server refuses: the reply's meta carries status "fail" and the reason.</summary>
+	class Refused : Exception
+	{
+		public Refused(string reason) : base(reason)
+		{
+		}
+	}
+
 	class Session
 	{
 		public string id, salt, udid;

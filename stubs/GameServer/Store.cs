@@ -281,14 +281,6 @@ namespace GameServer
 		public readonly Dictionary<string, Purchase> Purchases = new Dictionary<string, Purchase>();
 	}
 
-	/// <summary>A request the server refuses: the reply's meta carries status "fail" and the reason.</summary>
-	class Refused : Exception
-	{
-		public Refused(string reason) : base(reason)
-		{
-		}
-	}
-
 	/// <summary>A coin pack bought: open until its receipt is accepted or it is cancelled.</summary>
 	public class Purchase
 	{
