@@ -58,15 +58,21 @@ public class PresentationTests : ClientTest
 		Assert.Equal(8, effects.oneShotCount);
 		Assert.Equal("Scatter3", effects.lastOneShot.name);
 
+		// The feature's intro stops the music; the feature music starts once it is tapped.
+		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => channels[1].isPlaying, 2000));
 		Assert.Equal("FeatureMusic", channels[1].clip.name);
+
+		// Back in normal play the game music crossfades in over the feature music.
+		Assert.True(EngineLoop.RunUntil(() => channels[0].isPlaying, 60000));
+		Assert.Equal("GameMusic", channels[0].clip.name);
 		EngineLoop.RunFrames(25);
-		Assert.True(channels[0].isPlaying);
+		Assert.True(channels[1].isPlaying);
 		Assert.InRange(channels[0].volume, 0.2f, 0.3f);
 		Assert.InRange(channels[1].volume, 0.2f, 0.3f);
 
-		Assert.True(EngineLoop.RunUntil(() => !channels[0].isPlaying, 50));
-		Assert.Equal(0.5f, channels[1].volume, 3);
+		Assert.True(EngineLoop.RunUntil(() => !channels[1].isPlaying, 50));
+		Assert.Equal(0.5f, channels[0].volume, 3);
 	}
 
 	[Fact]
