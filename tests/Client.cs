@@ -103,6 +103,8 @@ public abstract class ClientTest : EngineTest
 		Set(typeof(PMNetworkGame), "unfinishedSugarFrenzy", null);
 		Set(typeof(PMCore), "loadingScene", false);
 		Set(typeof(PMFBConnect), "alreadyShowed", false);
+		Set(typeof(PMNetworkPlayer), "retrievedSpecialOffers", false);
+		Set(typeof(PlatinumRoomReminder), "canShow", true);
 		Set(typeof(PMLowFundsDialog), "showedLowFunds", false);
 		Set(typeof(PMNetworkIAP), "readyToPurchase", false);
 		Set(typeof(PMNetworkIAP), "billerInitialising", false);

@@ -73,9 +73,14 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 					PMSharedData.freeGames = int.Parse(spinsLeft.ToString());
 
 				network.ResumeUnfinishedFeatureSS();
-				ApplyReels(false);
+				foreach (var reelset in reelsets)
+				{
+					reelset.ApplyReelIDs();
+					reelset.ApplyCurrentStops();
+				}
 				featureRunning = true;
 				InitializeFeature(true);
+				StartCoroutine(NextSpin());
 			}
 			else if (PMNetworkGame.unfinishedSugarFrenzy != null && network.online)
 			{
@@ -86,6 +91,7 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 				network.ResumeUnfinishedSugarFrenzy();
 				featureRunning = true;
 				InitializeSugarFrenzy(true);
+				StartCoroutine(NextSpin());
 			}
 		}
 		else
@@ -96,6 +102,7 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 			{
 				featureRunning = true;
 				InitializeFeature(true);
+				StartCoroutine(NextSpin());
 			}
 		}
 	}
@@ -112,7 +119,8 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 			{
 				reelset.reelIDs = PMSharedData.currentReels;
 				reelset.currentSpinStops = PMNetworkGame.lastSpinStop;
-				ApplyReels(true);
+				reelset.ApplyReelIDs();
+				reelset.ApplyCurrentStops();
 			}
 			else
 			{
@@ -121,16 +129,6 @@ public class DefaultGameplay<Screens> : PMComponent, IDefaultGameplay where Scre
 				reelset.reelIDs = PMSharedData.pendingReels;
 				reelset.nextSpinStops = PMNetworkGame.lastSpinStop;
 			}
-		}
-	}
-
-	void ApplyReels(bool stops)
-	{
-		foreach (var reelset in GetAllActive())
-		{
-			reelset.ApplyReelIDs();
-			if (stops)
-				reelset.ApplyCurrentStops();
 		}
 	}
 

@@ -269,11 +269,20 @@ namespace GameServer
 			};
 
 			if (session.featureID != null)
-				res["unfinished_feature"] = new JObject
+			{
+				var unfinished = new JObject
 				{
 					["feature_id"] = session.featureID,
 					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
 				};
+				// Where the feature's reels stopped: one entry per reelset for a game with several.
+				if (session.featureStops != null && game.featureReelSets != null)
+				{
+					unfinished["start_reels"] = new JObject(game.featureReelSets.Select((ids, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), ids)));
+					unfinished["start_stops"] = new JObject(session.featureStops.Select((stops, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), stops)));
+				}
+				res["unfinished_feature"] = unfinished;
+			}
 			return res;
 		}
 

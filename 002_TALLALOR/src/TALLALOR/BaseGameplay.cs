@@ -132,12 +132,13 @@ namespace TALLALOR
         }
 
         /// <summary>
-        /// Yields one frame at a time until the dialog is gone or reports done; ends at once if no
-        /// dialog exists.
+        /// Yields one frame at a time while the transition that brings the dialog in runs (the
+        /// dialog only exists once it has captured the screen), then until the dialog is gone or
+        /// reports done; ends at once if no dialog comes.
         /// </summary>
         private System.Collections.IEnumerator WaitForFeatureDialog()
         {
-            while (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(true, false).done)
+            while (PMComponent.InstanceExists<PMTransition>() || (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(true, false).done))
             {
                 yield return 0;
             }

@@ -59,9 +59,6 @@ namespace TALLALOR.flyinghorseSS
 		
 		bool HasTriggers(Reelset reelset)
 		{
-			if (respinActive)
-				return false;
-
 			// Uses triggerReelset when assigned, otherwise the given reelset, and checks target
 			// symbols.
 			var res = triggerReelset ? triggerReelset : reelset;
