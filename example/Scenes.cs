@@ -24,6 +24,11 @@ namespace Example
 		static partial void LobbyPresentation(Transform ui);
 		static partial void GameServices(Transform ui, string shortName);
 		static partial void GamePresentation(Transform ui, string shortName);
+		// Each game family's own scene objects, and the gamble screen.
+		static partial void WhopperGame(Transform ui, Component gameplay, GameServer.GameData data, string shortName);
+		static partial void PacManGame(Transform ui, Component gameplay, GameServer.GameData data, string shortName);
+		static partial void WitchyWinsGame(Transform ui, Component gameplay, GameServer.GameData data, string shortName);
+		static partial void GambleGame(Transform ui, string shortName);
 
 		/// <summary>The game data files (the server's), for the games' symbols.</summary>
 		public static string DataFolder = Path.Combine(AppContext.BaseDirectory, "games");
@@ -171,6 +176,9 @@ namespace Example
 			list.Add(reelset);
 			if (data.trigger != null)
 				SweetZoneGame(play, reels.transform, data, handler);
+			WhopperGame(ui, play, data, shortName);
+			PacManGame(ui, play, data, shortName);
+			WitchyWinsGame(ui, play, data, shortName);
 			gameplay.SetActive(true);
 
 			var spin = Node("SpinButton", ui, typeof(UIImageButton));
@@ -200,6 +208,7 @@ namespace Example
 
 			GameServices(ui, shortName);
 			GamePresentation(ui, shortName);
+			GambleGame(ui, shortName);
 			ui.gameObject.SetActive(true);
 		}
 

@@ -305,7 +305,8 @@ namespace GameServer
 						return null;
 					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.SubFeature) };
 			}
-			return null;
+			return HandleWitchyWins(file, request, game, player, session) ?? HandlePacMan(file, request, game, player, session)
+				?? HandleGamble(file, request, game, player, session);
 		}
 
 		enum SpinKind { Normal, Feature, SubFeature }
@@ -565,6 +566,9 @@ namespace GameServer
 		{
 			if (game.trigger != null)
 				SweetZone(game, session, window, data, kind);
+			WhopperRules(game, session, window, data, kind);
+			PacManRules(game, session, window, data, kind);
+			WitchyWinsRules(game, session, window, data, kind);
 		}
 
 		static float Table(string values, int count)
