@@ -163,6 +163,7 @@ namespace Example
 			var screensType = GameType(shortName, "Screens");
 			screens.AddComponent(screensType);
 			((PMBaseScreens)screens.GetComponent(screensType)).featureDialog = Resources.Load<FeatureDialog>("prefabs/Games/FeatureDialog");
+			SugarFrenzyGame(ui, (PMBaseScreens)screens.GetComponent(screensType), data, shortName);
 			screens.SetActive(true);
 
 			var reels = Node("Reels", ui);

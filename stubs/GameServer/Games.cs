@@ -40,6 +40,9 @@ namespace GameServer
 		/// <summary>A re-spin round's wall of wilds: its symbol and the re-spins it gives.</summary>
 		public string wallSymbol;
 		public int respins = 3;
+		/// <summary>Sugar Frenzy: the symbol that wins it, three in view, and the spins it gives.</summary>
+		public string sugarFrenzySymbol;
+		public int sugarFrenzySpins = 5;
 
 		public bool IsWild(string symbol)
 		{
@@ -76,6 +79,8 @@ namespace GameServer
 		public int lastLines = 1;
 		public string featureID;
 		public int featureSpinsLeft;
+		/// <summary>Set while the feature is a Sugar Frenzy: its substitutions.</summary>
+		public JObject sugarFrenzySubs;
 	}
 
 	public partial class Server
@@ -281,7 +286,9 @@ namespace GameServer
 					unfinished["start_reels"] = new JObject(game.featureReelSets.Select((ids, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), ids)));
 					unfinished["start_stops"] = new JObject(session.featureStops.Select((stops, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), stops)));
 				}
-				res["unfinished_feature"] = unfinished;
+				if (session.sugarFrenzySubs != null)
+					unfinished["subs"] = session.sugarFrenzySubs;
+				res[session.sugarFrenzySubs != null ? "unfinished_sugar_frenzy" : "unfinished_feature"] = unfinished;
 			}
 			return res;
 		}
@@ -369,10 +376,10 @@ namespace GameServer
 				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);
 			else if (feature)
 				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + freeSpins;
-			else if (freeSpins > 0)
+			else if (SugarFrenzy(game, session) || freeSpins > 0)
 			{
 				session.featureID = Hex(6);
-				session.featureSpinsLeft = freeSpins;
+				session.featureSpinsLeft = session.sugarFrenzySubs != null ? game.sugarFrenzySpins : freeSpins;
 			}
 			if (subTriggered && session.subFeatureID == null)
 			{
@@ -383,7 +390,7 @@ namespace GameServer
 			foreach (var data in entries)
 			{
 				if (session.featureID != null)
-					data["feature"] = new JObject
+					data[session.sugarFrenzySubs != null ? "sugar_frenzy_feature" : "feature"] = new JObject
 					{
 						["feature_id"] = session.featureID,
 						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
@@ -422,12 +429,13 @@ namespace GameServer
 		}
 
 		/// <summary>Stops that show the given symbols on one row, a reel each, of the given reels
-		/// (a game's gameReels or a featureReelSets entry); the other rows hold no scatter, wild or trigger.</summary>
+		/// (a game's gameReels or a featureReelSets entry); the other rows hold no scatter, wild, trigger
+		/// or Sugar Frenzy symbol.</summary>
 		public int[] StopsShowing(string slug, string reelIDs, int row, params string[] symbols)
 		{
 			var game = Game(slug);
 			var ids = reelIDs.Split(',');
-			var special = new[] { game.scatter, game.wild, game.trigger };
+			var special = new[] { game.scatter, game.wild, game.trigger, game.sugarFrenzySymbol };
 			var result = new int[ids.Length];
 			for (int reel = 0; reel < ids.Length; reel++)
 			{

@@ -1,7 +1,7 @@
 // The Unity stand-in's frame loop, its own API for the host and the tests: Frame(), RunFrames(n),
 // RunUntil(condition, maxFrames), Post(action) from other threads, Reset(). Each frame advances the
 // simulated Time by a fixed step and runs, in Unity's order: queued callbacks, Start, FixedUpdate,
-// Update, coroutines, LateUpdate, end-of-frame coroutines, deferred destroys, a pending scene load.
+// Update, coroutines, animation events, LateUpdate, end-of-frame coroutines, deferred destroys, a pending scene load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -196,6 +196,7 @@ namespace UnityEngine
 			RunCoroutines(Phase.Fixed);
 			ForEachBehaviour("Update");
 			RunCoroutines(Phase.Update);
+			Animation.SendEvents();
 			RunStarts();
 			ForEachBehaviour("LateUpdate");
 			RunCoroutines(Phase.EndOfFrame);
@@ -253,6 +254,7 @@ namespace UnityEngine
 			toStart.Clear();
 			toDestroy.Clear();
 			timedDestroys.Clear();
+			Animation.ResetEvents();
 			lock (posted)
 				posted.Clear();
 			lock (exceptions)

@@ -2,6 +2,7 @@
 // components keep the values that the code sets, and "playing" lasts a clip's length in simulated time.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -70,6 +71,15 @@ namespace UnityEngine
 		/// <summary>Records the sampled time (no pose is applied).</summary>
 		public float lastSampledTime { get; private set; }
 		public void SampleAnimation(GameObject go, float t) { lastSampledTime = t; }
+
+		/// <summary>Messages sent to the animated object when a playing state passes their time.</summary>
+		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+	}
+
+	public class AnimationEvent
+	{
+		public string functionName { get; set; }
+		public float time { get; set; }
 	}
 
 	public class AnimationState
@@ -77,6 +87,7 @@ namespace UnityEngine
 		internal float startTime;
 		internal float startAt;
 		internal bool timeSet;
+		internal float eventsSentUpTo = -1f;
 		public string name { get; internal set; }
 		public AnimationClip clip { get; internal set; }
 		public float speed { get; set; } = 1f;
@@ -153,9 +164,45 @@ namespace UnityEngine
 			s.timeSet = false;
 			s.enabled = true;
 			s.startTime = Time.time;
+			s.eventsSentUpTo = s.startAt - 0.0001f;
 			lastPlayed = animation;
+			if (s.clip.events.Length > 0)
+				withEvents.Add(this);
 			return true;
 		}
+
+		static readonly HashSet<Animation> withEvents = new HashSet<Animation>();
+
+		/// <summary>An enabled Animation plays its default clip if it plays automatically.</summary>
+		internal override void Message(string method)
+		{
+			if (method == "OnEnable" && playAutomatically && defaultClip != null)
+				Play();
+		}
+
+		/// <summary>Each frame: the clip events that playing states have passed since the last frame.</summary>
+		internal static void SendEvents()
+		{
+			foreach (var a in withEvents.ToList())
+			{
+				if (a.destroyed)
+				{
+					withEvents.Remove(a);
+					continue;
+				}
+				if (!a.isActiveAndEnabled)
+					continue;
+				foreach (var s in a.states.Values.Where(s => s.enabled).ToList())
+				{
+					float from = s.eventsSentUpTo, to = Math.Min(s.time, s.length);
+					s.eventsSentUpTo = to;
+					foreach (var e in s.clip.events.Where(e => e.time > from && e.time <= to))
+						a.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+				}
+			}
+		}
+
+		internal static void ResetEvents() { withEvents.Clear(); }
 
 		public bool Play(string animation, PlayMode mode) { return Play(animation); }
 		public void CrossFade(string animation, float fadeLength = 0.3f) { Play(animation); }

@@ -176,7 +176,8 @@ namespace UnityEngine
 			{
 				if (c is Transform || Object.IsDead(c))
 					continue;
-				var cc = copy.AddComponentRaw(c.GetType());
+				// A component that an earlier one's requirement already added is the copy's own.
+				var cc = copy.components.FirstOrDefault(x => x.GetType() == c.GetType() && !map.ContainsValue(x)) ?? copy.AddComponentRaw(c.GetType());
 				map[c] = cc;
 				var b = c as Behaviour;
 				if (b != null)
