@@ -11,9 +11,9 @@ namespace Example
 	/// The start: `dotnet run --project example -- [GameName] [--server URL] [--seed N]`. Starts the
 	/// game server stand-in (unless a server is given), points the client at it, loads the lobby,
 	/// opens the named game from its tile, then reads commands: click &lt;object path&gt;, frames &lt;n&gt;,
-	/// show, quit.
+	/// show, outcome, serve (what the server announces next), quit.
 	/// </summary>
-	public static class Program
+	public static partial class Program
 	{
 		public static int Main(string[] args)
 		{
@@ -70,13 +70,16 @@ namespace Example
 					case "outcome":
 						Outcome(server, words.Length > 1 ? words[1] : "");
 						break;
+					case "serve":
+						Serve(server, words.Length > 1 ? words[1] : "");
+						break;
 					case "quit":
 						Environment.Exit(0);
 						break;
 					case "":
 						break;
 					default:
-						Console.WriteLine("Commands: click <object path>, frames <n>, show, outcome <stops>, quit");
+						Console.WriteLine("Commands: click <object path>, frames <n>, show, outcome <stops>, serve <what> [args], quit");
 						break;
 				}
 			}
@@ -147,6 +150,8 @@ namespace Example
 
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
 				text.AppendLine("  " + Path(label.transform) + ": " + label.text.Replace("\n", " "));
+			foreach (var progress in UnityEngine.Object.FindObjectsOfType<PMPlayerProgress>())
+				text.AppendLine("  " + Path(progress.transform) + "/Progress Bar: " + progress.transform.Find("Progress Bar").GetComponent<UISlider>().sliderValue.ToString("0.000"));
 
 			var dialogs = PMComponent.GetInstancesWithAttribute<PMModalComponentAttribute>().Select(d => d.GetType().Name).Distinct().ToList();
 			if (dialogs.Count > 0)

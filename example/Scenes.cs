@@ -98,7 +98,7 @@ namespace Example
 		{
 			var progress = Node("PlayerProgress", ui);
 			progress.SetActive(false);
-			Node("Progress Bar", progress.transform, typeof(UISlider));
+			Node("Progress Bar", progress.transform, typeof(UISlider)).GetComponent<UISlider>().sliderValue = 0;
 			Label("Progress Text", progress.transform);
 			progress.AddComponent<PMPlayerProgress>();
 			progress.SetActive(true);

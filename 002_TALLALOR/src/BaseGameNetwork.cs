@@ -308,7 +308,7 @@ public class BaseGameNetwork : PMNetwork {
 			// Only "award" events are handled and marked as viewed; returning false leaves other
 			// events to other handlers.
 			AwardEvent res = JsonFx.Json.JsonReader.Deserialize<AwardEvent>(evt.data);
-			PMAward.QueueAward(res.game_name);
+			PMAward.QueueAward(res.name);
 			PMGameEvents.MarkAsViewed(evt);
 			return true;
 		}

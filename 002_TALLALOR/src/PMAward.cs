@@ -164,8 +164,15 @@ public class PMAward : PMComponent
 			descriptionLabel.text = award != null ? award.description : PMStrings.itemValueFromKey(key, "description");
 	}
 
+	/// <summary>
+	/// Dismisses the pop-up; an award of the server's list is claimed, and its coins arrive with the
+	/// reply.
+	/// </summary>
 	void OnClick()
 	{
+		var award = Find(awardKey);
+		if (award != null && PMNetwork.Instance && PMNetwork.Instance.online)
+			PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.ClaimAward(award.id, award.name, null, null));
 		Release();
 	}
 }

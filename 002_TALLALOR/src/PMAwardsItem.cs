@@ -18,6 +18,10 @@ public class PMAwardsItem : PMComponent
 		if (second)
 			second.GetComponent<UILabel>().text = label2;
 
+		var mark = transform.FindChild("Won");
+		if (mark)
+			mark.gameObject.SetActive(won);
+
 		this.won = won;
 	}
 }

@@ -19,12 +19,12 @@ public class PMGameEvents : PMComponent
         MarkAsViewed(evt);
         return true;
     }
-    // traverse event queue in search of recent events
+    // traverse event queue in search of recent events; the rest wait while a modal dialog is up
     public static void ProcessEvents()
     {
         DateTime now = PMCore.UTCNow();
         foreach (var evt in eventQueue)
-            if (!eventsViewed.ContainsKey(evt.created_time) && now >= PMNetworkCore.ServerTimeToDateTime(evt.created_time))
+            if (!PMComponent.ModalExists && !eventsViewed.ContainsKey(evt.created_time) && now >= PMNetworkCore.ServerTimeToDateTime(evt.created_time))
             {
                 bool usedByHandler = false;
                 foreach (var handler in eventHandlers)

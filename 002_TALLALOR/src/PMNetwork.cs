@@ -14,6 +14,15 @@ public class PMNetwork : PMNetworkDuels
 		get { return PMNetworkCore.instance as PMNetwork; }
 	}
 
+	protected override void Awake()
+	{
+		base.Awake();
+		// The bonus and newsletter offers open themselves from what the replies say.
+		PMSharedData.dailyBonusData.RegisterListener(this, PMDailyBonus.Offer);
+		PMSharedData.miniBonusData.RegisterListener(this, PMMiniGameBonus.Offer);
+		PMSharedData.currentPlayerID.RegisterListener(this, PMNewsletter.Offer);
+	}
+
 	/// <summary>
 	/// A payline as the server sends it: zero-based rows per reel, "r0,r1,...".
 	/// </summary>

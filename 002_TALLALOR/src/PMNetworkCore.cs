@@ -386,11 +386,9 @@ public class PMNetworkCore : PMComponent
     }
 
 	private void ParseMessages(string url, httpMessages player_messages, httpMessages system_messages) {
-        // Queues and viewed markers are rebuilt from each response, so anything marked viewed but
-        // not yet sent by TalkToServer is lost.
+        // The queue is rebuilt from each response; the viewed markers are kept, so a message read
+        // but not yet reported (or a late reply that still lists it) is not shown again.
         PMPlayerMessage.messageQueue.Clear();
-        PMPlayerMessage.messagesViewed.Clear();
-        PMPlayerMessage.systemMessagesViewed = -1;
 
         if (player_messages != null) {
             foreach (KeyValuePair<string, MessageData> datapair in player_messages) {

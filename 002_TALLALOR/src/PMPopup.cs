@@ -4,20 +4,17 @@
 /// </summary>
 public class PMPopup : PMComponent
 {
-	public UILabel titleLabel;
 	public UILabel messageLabel;
 
 	/// <summary>
-	/// Opens the pop-up T with a title and text; null when it has no prefab.
+	/// Opens the pop-up T (its title is the prefab's) with the text; null when it has no prefab.
 	/// </summary>
-	protected static T Open<T>(string title, string message) where T : PMPopup
+	protected static T Open<T>(string message) where T : PMPopup
 	{
 		var popup = GetInstance<T>(true, true);
 		if (popup == null)
 			return null;
 
-		if (popup.titleLabel)
-			popup.titleLabel.text = title;
 		if (popup.messageLabel)
 			popup.messageLabel.text = message;
 
@@ -32,7 +29,7 @@ public class PMPopup : PMComponent
 		if (msg.Subject != subject || InstanceExists<T>())
 			return false;
 
-		Open<T>(msg.Subject, msg.Message);
+		Open<T>(msg.Message);
 		PMPlayerMessage.MarkAsViewed(msg);
 		return true;
 	}
@@ -45,7 +42,7 @@ public class PMPopup : PMComponent
 		if (evt.@event != kind || InstanceExists<T>())
 			return false;
 
-		Open<T>(evt.@event, evt.data);
+		Open<T>(evt.data);
 		PMGameEvents.MarkAsViewed(evt);
 		return true;
 	}

@@ -1,8 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Carries only the registration and modal attributes; it has no behaviour of its own.
+/// The awards list on a screen of its own (a game's awards counter opens it); its prefab holds the
+/// PMAwardsDialog that fills the rows.
 /// </summary>
+[PMPrefab("prefabs/Awards/StandaloneAwards")]
 [PMRegisterBase(true)]
 [PMModalComponent(true)]
 public class PMStandaloneAwards : PMComponent

@@ -25,4 +25,9 @@ public class PlayerAwards : PMComponent {
 	void FixedUpdate() {
 		UpdateValue();
 	}
+
+	// A tap opens the awards list.
+	void OnClick() {
+		GetInstance<PMStandaloneAwards>(true, true);
+	}
 }

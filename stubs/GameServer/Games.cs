@@ -271,6 +271,8 @@ namespace GameServer
 					if (session.featureID == null || request.Field("feature_id") != session.featureID)
 						return null;
 					return new JObject { ["res"] = Spin(game, player, session, request, true) };
+				case "get_awards.php":
+					return new JObject { ["res"] = AwardsOf(game, player) };
 			}
 			return null;
 		}

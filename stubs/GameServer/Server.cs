@@ -172,6 +172,7 @@ namespace GameServer
 				status = 401;
 				return "Invalid Device Session";
 			}
+			Acknowledge(request, session.player);
 
 			JObject data = Handle(request, session);
 			if (data == null)
