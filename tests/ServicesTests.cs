@@ -135,6 +135,7 @@ public class ServicesTests : ClientTest
 		Assert.Equal("You won the jackpot: 75,000 coins!", Text("UI Root/JackpotWon(Clone)/Message"));
 		Assert.Equal(50000.0, Convert.ToDouble(JackpotCredits.jackpots["king_cat"]["balance"]));
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == Player.balance, 100));
+		Assert.True(EngineLoop.RunUntil(() => Text("UI Root/Maxicash/MaxiLabel4") == "100000", 2000));
 
 		Spin();
 		Assert.False(PMComponent.InstanceExists<PMJackpotWon>());
