@@ -239,6 +239,9 @@ namespace GameServer
 						state.days++;
 						state.dailySince = DateTime.UtcNow;
 					}
+					// The daily bonus reply has no data; the incremental bonus reply has its outcome.
+					if (request.Path == "a/claim_daily_bonus.php")
+						return new JObject();
 					return new JObject { ["bonus"] = new JObject { ["multiplier"] = multiplier, ["outcome"] = outcome, ["total"] = outcome * multiplier } };
 				}
 				case "a/claim_mini_bonus.php":
