@@ -55,8 +55,7 @@ public class ServicesTests : ClientTest
 	{
 		int before = SpinRequests;
 		Example.Program.Click("UI Root/SpinButton");
-		EngineLoop.RunFrames(30);
-		return SpinRequests > before;
+		return EngineLoop.RunUntil(() => SpinRequests > before, 60);
 	}
 
 	[Fact]
@@ -75,7 +74,7 @@ public class ServicesTests : ClientTest
 
 		double before = Player.balance;
 		Example.Program.Click("UI Root/Award(Clone)");
-		Assert.True(EngineLoop.RunUntil(() => Player.balance == before + 3000, 2000));
+		Assert.True(EngineLoop.RunUntil(() => Player.balance == before + 3000 && PMSharedData.playerBalance.Value == Player.balance, 2000));
 		Assert.True(TrySpin());
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.False(PMComponent.InstanceExists<PMAward>());

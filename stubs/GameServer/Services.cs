@@ -325,6 +325,8 @@ namespace GameServer
 
 			if (state.lastPath != null && state.lastPath.EndsWith("spin.php") && player.balance < LowCoinsLimit)
 				meta["flags"] = new JObject { ["show_low_coins_popup"] = true };
+			// The reply's clock is not behind anything it announces, which is due at once.
+			meta["time"] = Math.Max(lastStamp, (long)meta["time"]);
 		}
 	}
 }
