@@ -64,10 +64,11 @@ public class RespinTests : ClientTest
 		var first = game.featureReelSets[0];
 		server.SetNextStops("flying_horse", server.StopsShowing("flying_horse", first, 1, "NI", "TR", "TE", "J", "Q"), 0);
 		TapFeatureDialog();
-		Assert.True(EngineLoop.RunUntil(() => ((TALLALOR.flyinghorseSS.GameNetwork)PMNetwork.Instance).subFeatureActive, 5000));
+		Assert.True(EngineLoop.RunUntil(() => server.Players[0].Sessions["flying_horse"].subFeatureID != null, 5000));
 
 		// The re-spin lands another horse on reel 4, which the reply fills with wilds.
 		server.SetNextStops("flying_horse", server.StopsShowing("flying_horse", first, 1, "NI", "TE", "TE", "J", "TR"), 0);
+		Assert.True(EngineLoop.RunUntil(() => ((TALLALOR.flyinghorseSS.GameNetwork)PMNetwork.Instance).subFeatureActive, 5000));
 		Assert.True(EngineLoop.RunUntil(() => server.Requests.Contains("games/flying_horse/sub_feature_spin.php"), 5000));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 

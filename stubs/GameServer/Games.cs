@@ -311,6 +311,8 @@ namespace GameServer
 					if (session.subFeatureID == null || request.Field("feature_id") != session.subFeatureID)
 						return null;
 					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.SubFeature) };
+				case "get_awards.php":
+					return new JObject { ["res"] = AwardsOf(game, player) };
 			}
 			return HandleWitchyWins(file, request, game, player, session) ?? HandlePacMan(file, request, game, player, session)
 				?? HandleGamble(file, request, game, player, session);

@@ -174,6 +174,7 @@ namespace GameServer
 				status = 401;
 				return "Invalid Device Session";
 			}
+			Acknowledge(request, session.player);
 
 			JObject data;
 			try
