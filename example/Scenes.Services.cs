@@ -3,16 +3,14 @@ using UnityEngine;
 namespace Example
 {
 	/// <summary>
-	/// The player services' part of the scenes: the string table (level comments, tier names and
-	/// auto-awards), the lobby's platinum room and its reminder, and in a game the awards counter,
-	/// the maxi jackpot counters and the mystery jackpot info.
+	/// The player services' part of the scenes: the lobby's platinum room and its reminder; in a game
+	/// the string table (level comments, tier names and auto-awards), the awards counter, the maxi
+	/// jackpot counters and the mystery jackpot info.
 	/// </summary>
 	public static partial class Scenes
 	{
 		static partial void LobbyServices(Transform ui)
 		{
-			Strings(ui);
-
 			var room = Node("PlatinumRoom", ui);
 			room.SetActive(false);
 			var button = Node("PlatinumRoomButton", ui, typeof(UIImageButton), typeof(SetState));
@@ -35,7 +33,8 @@ namespace Example
 
 		static partial void GameServices(Transform ui, string shortName)
 		{
-			Strings(ui);
+			// The lobby's string table, which the game's level comments and auto-awards read too.
+			Node("Strings", ui, typeof(PMStringsLoader)).GetComponent<PMStringsLoader>().stringData = Resources.Load<TextAsset>("strings/Strings");
 			ui.Find("Network").GetComponent<PMNetworkGame>().hasAwards = true;
 
 			var awards = Node("Awards", ui, typeof(UIImageButton), typeof(PlayerAwards));
@@ -47,11 +46,6 @@ namespace Example
 			maxicash.AddComponent<PMMaxicashDisplay>();
 
 			PMComponent.InstantiatePrefab(Resources.Load<GameObject>("prefabs/MysteryJackpotWon/MysteryJackpotInfo"), ui).name = "MysteryJackpotInfo";
-		}
-
-		static void Strings(Transform ui)
-		{
-			Node("Strings", ui, typeof(PMStringsLoader)).GetComponent<PMStringsLoader>().stringData = Resources.Load<TextAsset>("strings/ServiceStrings");
 		}
 	}
 }
