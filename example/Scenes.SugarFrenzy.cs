@@ -8,9 +8,10 @@ namespace Example
 	{
 		/// <summary>
 		/// A game with Sugar Frenzy: the screens' intro and feature screen (a prefab of a reelset of
-		/// the game's symbols and a win label), and the instantiator closed over the game's types.
+		/// the game's symbols and a win label), the instantiator closed over the game's types, and
+		/// the highlight that watches the main reelset's last reel.
 		/// </summary>
-		static void SugarFrenzyGame(Transform ui, PMBaseScreens screens, GameServer.GameData data, string shortName)
+		static void SugarFrenzyGame(Transform ui, PMBaseScreens screens, Reelset main, GameServer.GameData data, string shortName)
 		{
 			if (data.sugarFrenzySymbol == null)
 				return;
@@ -26,6 +27,7 @@ namespace Example
 			Type gameplay = GameType(shortName, "Gameplay"), network = GameType(shortName, "GameNetwork");
 			var handler = typeof(SugarFrenzyEventHandler<,>).MakeGenericType(gameplay, network);
 			Node("SugarFrenzyInstantiator", ui, typeof(SugarFrenzyInstantiator<,,>).MakeGenericType(handler, gameplay, GameType(shortName, "Screens")));
+			Node("SugarFrenzyHighlight", ui, typeof(Animator), typeof(SugarFrenzyHighlight)).GetComponent<SugarFrenzyHighlight>().reelset = main;
 		}
 	}
 }

@@ -163,12 +163,12 @@ namespace Example
 			var screensType = GameType(shortName, "Screens");
 			screens.AddComponent(screensType);
 			((PMBaseScreens)screens.GetComponent(screensType)).featureDialog = Resources.Load<FeatureDialog>("prefabs/Games/FeatureDialog");
-			SugarFrenzyGame(ui, (PMBaseScreens)screens.GetComponent(screensType), data, shortName);
 			screens.SetActive(true);
 
 			var reels = Node("Reels", ui);
 			var handler = GameType(shortName, "EventHandler");
 			var reelset = BuildReelset("Reelset", reels.transform, data, handler);
+			SugarFrenzyGame(ui, (PMBaseScreens)screens.GetComponent(screensType), reelset, data, shortName);
 
 			var gameplay = Node("Gameplay", ui);
 			gameplay.SetActive(false);

@@ -3,7 +3,7 @@ using TALLALOR.SugarFrenzySS;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Sugar Frenzy, in SafariSunset: the intro, the feature screen, its reelset joined to the gameplay.</summary>
+/// <summary>Sugar Frenzy, in SafariSunset: the highlight, the intro, the feature screen, its reelset joined to the gameplay.</summary>
 public class SugarFrenzyTests : ClientTest
 {
 	[Fact]
@@ -15,6 +15,8 @@ public class SugarFrenzyTests : ClientTest
 		Spin();
 
 		Assert.Equal(5, PMSharedData.freeGames);
+		// The highlight marks the symbol on the last reel.
+		Assert.Equal("Anticipation2", GameObject.Find("UI Root/SugarFrenzyHighlight").GetComponent<Animator>().currentState);
 		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<SugarFrenzyIntro>(), 500));
 		Assert.False(PMComponent.InstanceExists<SugarFrenzyFeature>());
 
