@@ -125,5 +125,6 @@ public abstract class ClientTest : EngineTest
 		PayoutManager.server_payouts = null;
 		PMPlayerMessage.messageQueue.Clear();
 		PMGameEvents.eventQueue.Clear();
+		((System.Collections.IDictionary)typeof(PMBundleLoader).GetField("entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 	}
 }
