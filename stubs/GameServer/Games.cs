@@ -40,6 +40,9 @@ namespace GameServer
 		/// <summary>A re-spin round's wall of wilds: its symbol and the re-spins it gives.</summary>
 		public string wallSymbol;
 		public int respins = 3;
+		/// <summary>Whopper games: the reels a wild fills, the cash rose symbol, the reply field of the
+		/// roses kept and (MayanGold) of the reels kept wild.</summary>
+		public string whopperReels, rose, rosesField, wildsField;
 
 		public bool IsWild(string symbol)
 		{
@@ -403,7 +406,7 @@ namespace GameServer
 			if (session.featureID != null && session.featureSpinsLeft == 0 && session.subFeatureID == null)
 				session.featureID = null;
 
-			if (entries.Count == 1)
+			if (entries.Count == 1 && (!feature || game.featureReelSets == null))
 				return entries[0];
 			var set = new JObject();
 			for (int index = 0; index < entries.Count; index++)
