@@ -8,7 +8,7 @@ namespace Example
 		/// <summary>
 		/// A whopper game: the overlay reelset whose whopper covers the reels the wilds fill, the wild
 		/// kept as a sticky symbol through the free games, and the feature's reelset with its own
-		/// overlay, shown only in the feature.
+		/// overlay, shown only in the feature. WildFireRiches has its own big-win banner.
 		/// </summary>
 		static partial void WhopperGame(Transform ui, Component gameplay, GameServer.GameData data, string shortName)
 		{
@@ -31,6 +31,9 @@ namespace Example
 
 			SetFields(gameplay, "normalPlayObjects", new List<GameObject> { main.gameObject, whopper.gameObject }, "featureObjects", new List<GameObject> { feature });
 			reelsets.Add(featureReelset);
+
+			if (shortName.StartsWith("wild_fire_riches"))
+				ui.Find("Screens").GetComponent<PMBaseScreens>().bigWin = Resources.Load<PMBigWin>("prefabs/Games/WildFire/BigWin");
 		}
 	}
 }

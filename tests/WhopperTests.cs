@@ -130,4 +130,18 @@ public class WhopperTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.Equal(new[] { "Mr", "Mr", "Mr" }, Shown(feature)[2]);
 	}
+
+	[Fact]
+	public void WildFireRichesBigWinShowsItsBannerUntilItPlaysOut()
+	{
+		Open("WildFireRiches");
+		server.SetNextStops("wild_fire_riches", server.StopsShowing("wild_fire_riches", 1, false, "H2", "H2", "H2", "H2", "H2"));
+		Spin();
+
+		// 400 on a bet of 20: the banner plays in, holds and plays out, then goes.
+		var banner = PMComponent.GetInstance<WWBigWin>(false);
+		Assert.NotNull(banner);
+		Assert.True(EngineLoop.RunUntil(() => banner.anim["BigWinAnim"].speed == 0f, 100));
+		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMBigWin>(), 1000));
+	}
 }

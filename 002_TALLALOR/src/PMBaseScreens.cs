@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// A game's screens: the prefabs of its feature dialog, Sugar Frenzy intro and screen, help and
-/// gamble screens. Registered under its base name, so any game's screens are found as PMBaseScreens.
+/// gamble screens, and its big-win banner. Registered under its base name, so any game's screens are found as PMBaseScreens.
 /// </summary>
 [PMRegisterBase(true)]
 public class PMBaseScreens : PMComponent
@@ -12,4 +12,5 @@ public class PMBaseScreens : PMComponent
 	public TALLALOR.SugarFrenzySS.SugarFrenzyFeature sugarFrenzyScreen;
 	public PMHelpScreen helpScreen;
 	public PMGamble gambleScreen;
+	public PMBigWin bigWin;
 }

@@ -14,6 +14,11 @@ public class PMWinEffect : PMComponent
 
 	public static void GenerateWinEffect(Reelset reelset, float win)
 	{
+		// A game with a big-win banner of its own shows it over the reelset as well.
+		var screens = GetInstance<PMBaseScreens>(false, true);
+		if (screens != null && screens.bigWin != null)
+			GetInstance<PMBigWin>(screens.bigWin).AdjustPosition(reelset, Vector3.zero);
+
 		var effect = GetInstance<PMWinEffect>(true, true);
 		if (effect == null)
 			return;
