@@ -22,6 +22,7 @@ public class SafariSunsetTests : ClientTest
 		Assert.Equal(server.Players[0].Sessions["dragon_lines"].window, Shown(MainReelset));
 
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>() && Gameplay.WinCounterCompleted(), 60000));
+		// Back in normal play: a press that only dismisses the win effect, then a spin on the normal reels.
 		if (PMComponent.InstanceExists<PMWinEffect>())
 			Example.Program.Click("UI Root/SpinButton");
 		Spin();

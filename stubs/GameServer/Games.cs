@@ -317,8 +317,8 @@ namespace GameServer
 		/// <summary>
 		/// A spin: stops drawn (or the ones set for it), the window evaluated against the paylines and
 		/// the paytable, the bet taken (not in feature spins) and the win added, free spins awarded by
-		/// scatters. A game with several feature reelsets answers its feature spins with one entry
-		/// per reelset, keyed by index.
+		/// scatters. A game with feature reelsets answers its feature spins with one entry per
+		/// reelset, keyed by index.
 		/// </summary>
 		JObject Spin(GameData game, Player player, GameSession session, Request request, SpinKind kind)
 		{
