@@ -43,6 +43,9 @@ namespace GameServer
 		/// <summary>Sugar Frenzy: the symbol that wins it, three in view, and the spins it gives.</summary>
 		public string sugarFrenzySymbol;
 		public int sugarFrenzySpins = 5;
+		/// <summary>Whopper games: the reels a wild fills, the cash rose symbol, the reply field of the
+		/// roses kept and (MayanGold) of the reels kept wild.</summary>
+		public string whopperReels, rose, rosesField, wildsField;
 
 		public bool IsWild(string symbol)
 		{
@@ -323,8 +326,8 @@ namespace GameServer
 		/// <summary>
 		/// A spin: stops drawn (or the ones set for it), the window evaluated against the paylines and
 		/// the paytable, the bet taken (not in feature spins) and the win added, free spins awarded by
-		/// scatters. A game with several feature reelsets answers its feature spins with one entry
-		/// per reelset, keyed by index.
+		/// scatters. A game with feature reelsets answers its feature spins with one entry per
+		/// reelset, keyed by index.
 		/// </summary>
 		JObject Spin(GameData game, Player player, GameSession session, Request request, SpinKind kind)
 		{
@@ -412,7 +415,7 @@ namespace GameServer
 			if (session.featureID != null && session.featureSpinsLeft == 0 && session.subFeatureID == null)
 				session.featureID = null;
 
-			if (entries.Count == 1)
+			if (entries.Count == 1 && (!feature || game.featureReelSets == null))
 				return entries[0];
 			var set = new JObject();
 			for (int index = 0; index < entries.Count; index++)
