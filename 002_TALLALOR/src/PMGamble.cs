@@ -254,12 +254,15 @@ public class PMGamble : PMComponent
     }
 
     /// <summary>
-    /// Gives control back to the reels and clears the gamble hint only if it is still showing.
+    /// Gives control back to the reels, resumes the music the gamble paused and clears the gamble
+    /// hint only if it is still showing.
     /// </summary>
     public override void OnDestroy() 
     {
         base.OnDestroy();
         gambling = false;
+        if (PMMusicSource.instance)
+            PMMusicSource.instance.Resume();
         PMSharedData.playerWin.UpdateListeners();
 
         if (PMComponent.InstanceExists<BaseSpinReelset>())

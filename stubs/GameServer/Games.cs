@@ -190,6 +190,8 @@ namespace GameServer
 					session.spins++;
 					session.stops = string.Join(",", session.nextStops);
 					session.lastSpinID = session.id + "-" + session.nextSpin++;
+					if (request.Field("type") == "normal")
+						OfferGamble(session, outcome.win, null);
 					session.nextStops = NextStops(game, session.reelIDs);
 					return new JObject
 					{
@@ -334,6 +336,7 @@ namespace GameServer
 			session.lastSpinID = session.id + "-" + session.nextSpin++;
 
 			var entries = new List<JObject>();
+			float win = 0f;
 			int freeSpins = 0;
 			bool subTriggered = false;
 			for (int index = 0; index < reelSets.Length; index++)
@@ -344,6 +347,7 @@ namespace GameServer
 				ApplyFamilyRules(game, session, window, data, kind);
 				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
 				player.balance += outcome.win;
+				win += outcome.win;
 				freeSpins += outcome.freeSpins;
 				subTriggered |= data["sub_trigger"] != null;
 				data.Remove("sub_trigger");
@@ -364,6 +368,8 @@ namespace GameServer
 				}
 			}
 			session.featureStops = entries.Select(e => e["stop_stops"].ToString()).ToArray();
+			if (!feature)
+				OfferGamble(session, win, entries[0]);
 
 			if (kind == SpinKind.SubFeature)
 				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);

@@ -211,7 +211,7 @@ namespace GameServer
 			if (request.Path.StartsWith("games/"))
 				return HandleGame(request, player);
 
-			return HandleClassic(request, player) ?? HandleServices(request, player) ?? HandleStore(request, session);
+			return HandleClassic(request, player) ?? HandleClassicGamble(request, player) ?? HandleServices(request, player) ?? HandleStore(request, session);
 		}
 
 		string LoginDevice(Request request, Session session)
