@@ -129,5 +129,13 @@ public class ClassicGambleTests : GambleTest
 		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMGamble>(), 500));
 		Assert.Contains("g/gamble_finish.php", server.Requests);
 		Assert.Equal(server.StartBalance - 20 + 120, server.Players[0].balance, 2);
+
+		// The kept win shows on: a new gamble on it is refused by the server, and the last card
+		// does not count again.
+		Example.Program.Click("UI Root/Gamble");
+		Example.Program.Tap(Screen.transform.Find("Hotspots/Hearts").gameObject);
+		Assert.True(EngineLoop.RunUntil(() => !Screen.alreadySelected, 500));
+		Assert.False(Screen.transform.Find("Result").gameObject.activeSelf);
+		Assert.Equal(120f, PMSharedData.playerWin.Value);
 	}
 }

@@ -101,6 +101,9 @@ public class PMGambleSelection : PMComponent
                 break;
         }
         
+        // The last round's card is cleared, so a request that fails or is skipped shows no card.
+        PMSharedData.nextGamble = null;
+
         // Offline outcome
         if (!PMNetwork.Instance.online)
         {
@@ -113,8 +116,8 @@ public class PMGambleSelection : PMComponent
         // Online outcome: check
         else if (!PMSharedData.gameTypeSS)
         {
-            // Online, the server call is expected to set PMSharedData.nextGamble. Any other value
-            // leaves the switch below with no result shown.
+            // Online, the server call is expected to set PMSharedData.nextGamble; without it the
+            // switch below gives the choice back.
             yield return StartCoroutine(PMNetwork.Instance.GambleWin(bet, choiceType, playerChoice, null, null));
         }
         else
@@ -165,6 +168,10 @@ public class PMGambleSelection : PMComponent
                     StartCoroutine(this.Win(selection == SelectionType.Select_Black ? 2 : 4, delay));
                 else
                     StartCoroutine(this.Lose(delay));
+                break;
+            // no card
+            default:
+                StartCoroutine(gamble.Reset());
                 break;
         }
     }
