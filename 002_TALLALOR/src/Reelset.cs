@@ -574,10 +574,15 @@ public class Reelset : ReelsetPaylines
 		}
 	}
 
+	/// <summary>
+	/// Moves with the other reelset from now on: each reel takes the other's remaining spin, offset
+	/// and spin state, so its target (where it lands) is counted the same way.
+	/// </summary>
 	public void SynchronizeSpin( Reelset other ) {
 		for ( int r = 0; r < this.ReelsCount; ++r ) {
 			reels[r].spin = other.reels[r].spin;
 			reels[r].offset = other.reels[r].offset;
+			reels[r].spinState = other.reels[r].spinState;
 		}
 	}
 

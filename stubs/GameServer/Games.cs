@@ -40,10 +40,12 @@ namespace GameServer
 		/// <summary>A re-spin round's wall of wilds: its symbol and the re-spins it gives.</summary>
 		public string wallSymbol;
 		public int respins = 3;
+		/// <summary>PacMan: the wild a Pacman's walk turns a blank into (it turns the other symbols into the wild).</summary>
+		public string pacmanWild;
 
 		public bool IsWild(string symbol)
 		{
-			return symbol == wild || (wallSymbol != null && symbol == wallSymbol);
+			return symbol == wild || (wallSymbol != null && symbol == wallSymbol) || (pacmanWild != null && symbol == pacmanWild);
 		}
 
 		[JsonIgnore]
@@ -283,6 +285,7 @@ namespace GameServer
 					unfinished["start_reels"] = new JObject(game.featureReelSets.Select((ids, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), ids)));
 					unfinished["start_stops"] = new JObject(session.featureStops.Select((stops, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), stops)));
 				}
+				PacManFeatureFields(session, unfinished);
 				res["unfinished_feature"] = unfinished;
 			}
 			return res;
@@ -328,6 +331,7 @@ namespace GameServer
 
 			if (!feature)
 			{
+				session.lastBet = totalBet;
 				player.balance -= totalBet;
 				Levels.AddPoints(player, (long)Math.Ceiling(totalBet));
 			}
@@ -389,11 +393,13 @@ namespace GameServer
 			foreach (var data in entries)
 			{
 				if (session.featureID != null)
-					data["feature"] = new JObject
-					{
-						["feature_id"] = session.featureID,
-						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
-					};
+				{
+					// A family's own feature fields (set by its rules) stay beside these.
+					var fields = data["feature"] as JObject ?? new JObject();
+					fields["feature_id"] = session.featureID;
+					fields["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture);
+					data["feature"] = fields;
+				}
 				if (session.subFeatureID != null)
 					data["sub_feature"] = new JObject
 					{

@@ -26,8 +26,7 @@ namespace GameServer
 		public readonly Dictionary<string, string> Bundles = new Dictionary<string, string>
 		{
 			["client.purchase_specials"] = "bundles/SpecialOffer",
-			["client.sidebar_special_coins"] = "bundles/SidebarSpecial",
-			["pacman"] = "bundles/PacMan"
+			["client.sidebar_special_coins"] = "bundles/SidebarSpecial"
 		};
 
 		/// <summary>Facebook as the server sees it: the users, by the access token they signed in with.</summary>

@@ -1,7 +1,8 @@
 // The Unity stand-in's frame loop, its own API for the host and the tests: Frame(), RunFrames(n),
 // RunUntil(condition, maxFrames), Post(action) from other threads, Reset(). Each frame advances the
 // simulated Time by a fixed step and runs, in Unity's order: queued callbacks, Start, FixedUpdate,
-// Update, coroutines, LateUpdate, end-of-frame coroutines, deferred destroys, a pending scene load.
+// trigger contacts, Update, coroutines, LateUpdate, end-of-frame coroutines, deferred destroys, a
+// pending scene load.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -193,6 +194,7 @@ namespace UnityEngine
 			}
 			RunStarts();
 			ForEachBehaviour("FixedUpdate");
+			TriggerContacts.Step();
 			RunCoroutines(Phase.Fixed);
 			ForEachBehaviour("Update");
 			RunCoroutines(Phase.Update);
@@ -253,6 +255,7 @@ namespace UnityEngine
 			toStart.Clear();
 			toDestroy.Clear();
 			timedDestroys.Clear();
+			TriggerContacts.Reset();
 			lock (posted)
 				posted.Clear();
 			lock (exceptions)
