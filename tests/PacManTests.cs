@@ -33,4 +33,38 @@ public class PacManTests : ClientTest
 		Assert.InRange(top.GetSymbolID(2, 0), 1, 4);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
 	}
+
+	[Fact]
+	public void MazeBonusPaysTheServersPrizeAndStartsTheFreeSpins()
+	{
+		Open("PacMan");
+		var game = server.Game("pacman");
+		server.SetNextStops("pacman", server.StopsShowing("pacman", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
+		server.SetNextPacmans(false, false, false, false, false);
+		server.SetNextBonus(10, 5);
+		Spin();
+		Assert.Equal(8, PMSharedData.freeGames);
+		float triggerWin = PMSharedData.playerWin.Value;
+
+		TapFeatureDialog();
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<TALLALOR.PacMan.PacmanFeature>(), 3000));
+		var maze = PMComponent.GetInstance<TALLALOR.PacMan.PacmanFeature>(false).transform;
+		Assert.True(EngineLoop.RunUntil(() => maze.Find("UI/Colliders").gameObject.activeSelf, 1000));
+		Example.Program.Tap(maze.Find("UI/Colliders/Select2").gameObject);
+
+		// The picked runner eats its lane's 15 dots, a blue ghost and the fruit of the 5 extra
+		// spins, then a ghost catches it: the results show the prize of 10 total bets.
+		Assert.True(EngineLoop.RunUntil(() => maze.Find("UI/Result").gameObject.activeSelf, 3000));
+		Assert.Equal("15", maze.Find("UI/Dots2").GetComponent<UILabel>().text);
+		Assert.False(maze.Find("Game/Ghosts/Ghost0").gameObject.activeSelf);
+		Assert.Equal("5", maze.Find("UI/FreeGames").GetComponent<UILabel>().text);
+		Assert.Equal("200", maze.Find("UI/Result/labelPrizeWin").GetComponent<UILabel>().text);
+
+		// The prize is paid once into the win, and the free spins, with the fruit's, begin.
+		Assert.True(EngineLoop.RunUntil(() => !maze && server.Requests.Contains("games/pacman/feature_spin.php") && SpinDone(), 3000));
+		Assert.Single(server.Requests, "games/pacman/collect.php");
+		Assert.Equal(8 + 5 - 1, PMSharedData.freeGames);
+		Assert.Equal(triggerWin + 10 * 20, PMSharedData.playerWin.Value - MainReelset.currentWin);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
 }

@@ -412,6 +412,9 @@ namespace TALLALOR.PacMan
 
 		public void EndGame()
         {
+            // The runner's death and the timer both end the game; only the first one counts.
+            if (gameOver) return;
+
             // Only the normal loop owner is destroyed here; StopSound(-1) silences the rest.
             Destroy(normalLoopOwner);
             PMMusicSource.instance.StopSound(-1);
