@@ -40,7 +40,6 @@ public class PacManTests : ClientTest
 		Open("PacMan");
 		var game = server.Game("pacman");
 		server.SetNextStops("pacman", server.StopsShowing("pacman", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-		server.SetNextPacmans(false, false, false, false, false);
 		server.SetNextBonus(10, 5);
 		Spin();
 		Assert.Equal(8, PMSharedData.freeGames);

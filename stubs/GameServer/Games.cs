@@ -430,7 +430,10 @@ namespace GameServer
 		public void SetNextStops(string slug, int[] stops, int reelset = 0)
 		{
 			lock (sync)
+			{
 				nextStops[slug + "#" + reelset] = stops;
+				SetOutcomeHasNoPacmans(slug, stops.Length);
+			}
 		}
 
 		/// <summary>Stops that show the given symbols on one row, a reel each, of the given reels

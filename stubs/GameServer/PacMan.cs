@@ -35,6 +35,14 @@ namespace GameServer
 				nextPacmans = reels;
 		}
 
+		/// <summary>A PacMan spin whose stops are set has no Pacmans unless they are set too.</summary>
+		void SetOutcomeHasNoPacmans(string slug, int reels)
+		{
+			var game = Game(slug);
+			if (game != null && game.pacmanWild != null && nextPacmans == null)
+				nextPacmans = new bool[reels];
+		}
+
 		/// <summary>The next maze bonus won, instead of a draw (a test's or a tester's call).</summary>
 		public void SetNextBonus(int prize, int extraspins, string jackpot = "NONE")
 		{
