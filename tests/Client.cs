@@ -125,6 +125,8 @@ public abstract class ClientTest : EngineTest
 		PayoutManager.server_payouts = null;
 		PMPlayerMessage.messageQueue.Clear();
 		PMGameEvents.eventQueue.Clear();
+		Set(typeof(PMAward), "queue", new Queue<string>());
+		Set(typeof(PMAward), "showing", false);
 		((System.Collections.IDictionary)typeof(PMBundleLoader).GetField("entries", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 	}
 }

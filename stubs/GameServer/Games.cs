@@ -46,10 +46,12 @@ namespace GameServer
 		/// <summary>Whopper games: the reels a wild fills, the cash rose symbol, the reply field of the
 		/// roses kept and (MayanGold) of the reels kept wild.</summary>
 		public string whopperReels, rose, rosesField, wildsField;
+		/// <summary>PacMan: the wild a Pacman's walk turns a blank into (it turns the other symbols into the wild).</summary>
+		public string pacmanWild;
 
 		public bool IsWild(string symbol)
 		{
-			return symbol == wild || (wallSymbol != null && symbol == wallSymbol);
+			return symbol == wild || (wallSymbol != null && symbol == wallSymbol) || (pacmanWild != null && symbol == pacmanWild);
 		}
 
 		[JsonIgnore]
@@ -198,6 +200,8 @@ namespace GameServer
 					session.spins++;
 					session.stops = string.Join(",", session.nextStops);
 					session.lastSpinID = session.id + "-" + session.nextSpin++;
+					if (request.Field("type") == "normal")
+						OfferGamble(session, outcome.win, null);
 					session.nextStops = NextStops(game, session.reelIDs);
 					return new JObject
 					{
@@ -289,6 +293,7 @@ namespace GameServer
 					unfinished["start_reels"] = new JObject(game.featureReelSets.Select((ids, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), ids)));
 					unfinished["start_stops"] = new JObject(session.featureStops.Select((stops, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), stops)));
 				}
+				PacManFeatureFields(session, unfinished);
 				if (session.sugarFrenzySubs != null)
 					unfinished["subs"] = session.sugarFrenzySubs;
 				res[session.sugarFrenzySubs != null ? "unfinished_sugar_frenzy" : "unfinished_feature"] = unfinished;
@@ -338,6 +343,7 @@ namespace GameServer
 
 			if (!feature)
 			{
+				session.lastBet = totalBet;
 				player.balance -= totalBet;
 				Levels.AddPoints(player, (long)Math.Ceiling(totalBet));
 			}
@@ -346,6 +352,7 @@ namespace GameServer
 			session.lastSpinID = session.id + "-" + session.nextSpin++;
 
 			var entries = new List<JObject>();
+			float win = 0f;
 			int freeSpins = 0;
 			bool subTriggered = false;
 			for (int index = 0; index < reelSets.Length; index++)
@@ -356,6 +363,7 @@ namespace GameServer
 				ApplyFamilyRules(game, session, window, data, kind);
 				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
 				player.balance += outcome.win;
+				win += outcome.win;
 				freeSpins += outcome.freeSpins;
 				subTriggered |= data["sub_trigger"] != null;
 				data.Remove("sub_trigger");
@@ -376,6 +384,8 @@ namespace GameServer
 				}
 			}
 			session.featureStops = entries.Select(e => e["stop_stops"].ToString()).ToArray();
+			if (!feature)
+				OfferGamble(session, win, entries[0]);
 
 			if (kind == SpinKind.SubFeature)
 				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);
@@ -395,11 +405,14 @@ namespace GameServer
 			foreach (var data in entries)
 			{
 				if (session.featureID != null)
-					data[session.sugarFrenzySubs != null ? "sugar_frenzy_feature" : "feature"] = new JObject
-					{
-						["feature_id"] = session.featureID,
-						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
-					};
+				{
+					// A family's own feature fields (set by its rules) stay beside these.
+					string field = session.sugarFrenzySubs != null ? "sugar_frenzy_feature" : "feature";
+					var fields = data[field] as JObject ?? new JObject();
+					fields["feature_id"] = session.featureID;
+					fields["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture);
+					data[field] = fields;
+				}
 				if (session.subFeatureID != null)
 					data["sub_feature"] = new JObject
 					{
@@ -430,7 +443,10 @@ namespace GameServer
 		public void SetNextStops(string slug, int[] stops, int reelset = 0)
 		{
 			lock (sync)
+			{
 				nextStops[slug + "#" + reelset] = stops;
+				SetOutcomeHasNoPacmans(slug, stops.Length);
+			}
 		}
 
 		/// <summary>Stops that show the given symbols on one row, a reel each, of the given reels
