@@ -319,7 +319,8 @@ namespace GameServer
 
 			var jackpots = new JObject();
 			foreach (var game in games.Values.Where(g => g.shortName != null))
-				jackpots[game.shortName] = new JObject { ["balance"] = JackpotOf(game.shortName) };
+				// A string, as the PacMan maze reads it.
+				jackpots[game.shortName] = new JObject { ["balance"] = JackpotOf(game.shortName).ToString(CultureInfo.InvariantCulture) };
 			meta["game_jackpots"] = jackpots;
 			meta["platinum_jackpot"] = new JObject { ["balance"] = PlatinumJackpot };
 
