@@ -178,7 +178,6 @@ namespace Example
 				SweetZoneGame(play, reels.transform, data, handler);
 			WhopperGame(ui, play, data, shortName);
 			PacManGame(ui, play, data, shortName);
-			WitchyWinsGame(ui, play, data, shortName);
 			gameplay.SetActive(true);
 
 			var spin = Node("SpinButton", ui, typeof(UIImageButton));
@@ -205,6 +204,7 @@ namespace Example
 
 			Node("Gamble", ui, typeof(UIImageButton), GameType(shortName, "PlayGamble"));
 			PlayerProgress(ui);
+			WitchyWinsGame(ui, play, data, shortName);
 
 			GameServices(ui, shortName);
 			GamePresentation(ui, shortName);

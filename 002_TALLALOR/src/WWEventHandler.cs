@@ -38,9 +38,11 @@ public class WWEventHandler : BaseEventHandler<WWGameplay, WWScreens, WWNetwork>
 	public override void OnSpinStart (Reelset reelset, int reelID) {
 		base.OnSpinStart(reelset, reelID);
 		// In free games the first reel's spin flags substitutions and clears the reel IDs so the
-		// outcome is rebuilt from the server.
-		if (PMSharedData.freeGames > 0 && reelID == 0) {
-			hasSubs = true;
+		// outcome is rebuilt from the server; in normal play it clears the flag.
+		if (reelID == 0) {
+			hasSubs = PMSharedData.freeGames > 0;
+		}
+		if (hasSubs && reelID == 0) {
 			reelset.currentReelIDs = null;
 		}
 	}

@@ -44,16 +44,16 @@ public class WWGamble : PMGamble {
 		(anims as MonoBehaviour).enabled = false;
 		PMMusicSource.instance.PlayDelayedSound(dropDownSound, 0.5f, false, true);
 		
-		// With no transition, the start steps run here; otherwise TransitionCompleted runs them
-		// later.
-		if(!usingTransition)
-			TransitionCompleted();
-		
 		maxGambles = 5;
 		
 		// Slots: 0 is the dealer card, 1 is the chosen player card, 2 to 4 are the other three
 		// cards shown.
 		oldCards = new GameObject[5];
+		
+		// With no transition, the start steps run here; otherwise TransitionCompleted runs them
+		// later.
+		if(!usingTransition)
+			TransitionCompleted();
 		
 		foreach(GameObject g in playerCards) {
 			g.GetComponent<Animation>()["WW_CardAnimation"].speed = cardAnimSpeed;

@@ -75,7 +75,9 @@ namespace GameServer
 		public float lastBet;
 		public int lastLines = 1;
 		public string featureID;
-		public int featureSpinsLeft;
+		public int featureSpinsLeft, featureSpinsDone;
+		/// <summary>What the last spin paid, all its reelsets together.</summary>
+		public float lastWin;
 	}
 
 	public partial class Server
@@ -332,6 +334,7 @@ namespace GameServer
 			player.totalSpins++;
 			session.spins++;
 			session.lastSpinID = session.id + "-" + session.nextSpin++;
+			session.lastWin = 0f;
 
 			var entries = new List<JObject>();
 			int freeSpins = 0;
@@ -344,6 +347,7 @@ namespace GameServer
 				ApplyFamilyRules(game, session, window, data, kind);
 				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
 				player.balance += outcome.win;
+				session.lastWin += outcome.win;
 				freeSpins += outcome.freeSpins;
 				subTriggered |= data["sub_trigger"] != null;
 				data.Remove("sub_trigger");
@@ -368,11 +372,15 @@ namespace GameServer
 			if (kind == SpinKind.SubFeature)
 				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);
 			else if (feature)
+			{
 				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + freeSpins;
+				session.featureSpinsDone++;
+			}
 			else if (freeSpins > 0)
 			{
 				session.featureID = Hex(6);
 				session.featureSpinsLeft = freeSpins;
+				session.featureSpinsDone = 0;
 			}
 			if (subTriggered && session.subFeatureID == null)
 			{
@@ -386,7 +394,8 @@ namespace GameServer
 					data["feature"] = new JObject
 					{
 						["feature_id"] = session.featureID,
-						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
+						["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture),
+						["spins_done"] = session.featureSpinsDone.ToString(CultureInfo.InvariantCulture)
 					};
 				if (session.subFeatureID != null)
 					data["sub_feature"] = new JObject

@@ -247,8 +247,6 @@ namespace UnityEngine
 		{
 			if (destroyed)
 				return;
-			foreach (var child in ownTransform.Children.ToList())
-				child.gameObject.DestroyNow();
 			bool wasActive = activeInHierarchy;
 			foreach (var c in components.ToList())
 			{
@@ -257,6 +255,8 @@ namespace UnityEngine
 					b.Destroyed(wasActive);
 				c.destroyed = true;
 			}
+			foreach (var child in ownTransform.Children.ToList())
+				child.gameObject.DestroyNow();
 			destroyed = true;
 			if (ownTransform.parent != null && !ownTransform.parent.gameObject.destroyed)
 				ownTransform.parent.RemoveChild(ownTransform);
