@@ -20,6 +20,11 @@ namespace Example
 			screens.gambleScreen = Resources.Load<WWGamble>("prefabs/WitchyWins/GambleScreen");
 			var explosion = Resources.Load<GameObject>("prefabs/WitchyWins/Explosion");
 
+			// The wild and the scatter are 3D symbols, with their own controllers.
+			var symbols = ui.Find("Reels/Reelset").GetComponent<SymbolManager>();
+			symbols.GetSymbolData(symbols.GetSymbolID(data.wild)).prefab3d = Resources.Load<GameObject>("prefabs/WitchyWins/Wild");
+			symbols.GetSymbolData(symbols.GetSymbolID(data.scatter)).prefab3d = Resources.Load<GameObject>("prefabs/WitchyWins/Scatter");
+
 			var scene = Node("Scene", ui);
 			scene.SetActive(false);
 			var anims = scene.AddComponent<WWMainAnimations>();
@@ -43,7 +48,7 @@ namespace Example
 			var button = spin.AddComponent<WWSpinButton>();
 			button.explosionPrefab = explosion;
 			button.explosionTransform = spin.transform;
-			button.startSound = Resources.Load<AudioClip>("sounds/SpinStart");
+			button.startSound = Resources.Load<AudioClip>("sounds/GameStart");
 			button.idleSound = Resources.Load<AudioClip>("sounds/SpinIdle");
 
 			ui.Find("PlayerWin").gameObject.AddComponent<WWTerminateCount>();

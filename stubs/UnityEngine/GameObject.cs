@@ -247,6 +247,7 @@ namespace UnityEngine
 		{
 			if (destroyed)
 				return;
+			// The object's own OnDestroy comes first, while its children are still there to find.
 			bool wasActive = activeInHierarchy;
 			foreach (var c in components.ToList())
 			{

@@ -1,0 +1,272 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The WW game (witchy wins): its spin, bottle bonus, hi-lo gamble, help and ambient pieces.</summary>
+public class WitchyWinsTests : ClientTest
+{
+	const string Slug = "witchy_wins";
+
+	GameServer.GameData Game
+	{
+		get { return server.Game(Slug); }
+	}
+
+	GameServer.GameSession Session
+	{
+		get { return server.Players[0].Sessions[Slug]; }
+	}
+
+	static string Text(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	[Fact]
+	public void SpinPaysWithTheButtonsBlastTheWinsGlowAndACountSkip()
+	{
+		Open("WitchyWins");
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.gameReels, 1, "CT", "CT", "CT", "CT", "NI"));
+		var spin = GameObject.Find("UI Root/SpinButton");
+
+		Example.Program.Click("UI Root/SpinButton");
+		Assert.True(spin.GetComponent<Animation>().isPlaying);
+		Assert.True(EngineLoop.RunUntil(() => spin.transform.Find("Explosion(Clone)") != null, 100));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+
+		// Four cats on the middle line pay 200 line bets: a big win, which the glow shows.
+		Assert.Equal(Session.lastWin, PMSharedData.playerWin.Value);
+		Assert.True(PMSharedData.playerWin.Value >= 200f);
+		Assert.True(PMComponent.InstanceExists<PMWinEffect>());
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UI Root/Scene/Glow").GetComponent<UITexture>().enabled, 10));
+
+		var count = GameObject.Find("UI Root/PlayerWin/Value").GetComponent<PMCounter>();
+		Assert.True(count.CurrentValue < count.TargetValue);
+		Example.Program.Click("UI Root/PlayerWin");
+		Assert.Equal(PMSharedData.playerWin.Value.ToString("0"), Text("UI Root/PlayerWin/Value"));
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+
+	/// <summary>Spins three scatters: the bonus's bottles come after the scatter's animation.</summary>
+	void TriggerBonus()
+	{
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
+		Spin();
+		Assert.Equal(10, PMSharedData.freeGames);
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<WWWitchesRichesFeature>(), 500));
+	}
+
+	[Fact]
+	public void BottlesSetTheFreeSpinsWhoseWildsFillTheirReelsThenNormalPlayReturns()
+	{
+		Open("WitchyWins");
+		TriggerBonus();
+
+		// The first free spin lands a wild on reel 2: the reply fills the reel with wilds.
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.featureReels, 1, "NI", "TE", "WI", "J", "Q"));
+		foreach (var bottle in new[] { 0, 2, 1 })
+		{
+			Assert.True(EngineLoop.RunUntil(() => WWBottleClick.canClick, 500));
+			Assert.True(Example.Program.Click("WitchesRiches(Clone)/Bottles/Bottle" + bottle));
+		}
+		Assert.Equal(10, PMSharedData.freeGames);
+		Assert.Equal(3f, PMSharedData.winMultiplier);
+		Assert.Equal("x3", PMComponent.GetInstance<WWWitchesRichesFeature>().multiplierLabel.text);
+
+		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 2 && SpinDone(), 1000));
+		Assert.Equal(new[] { "WI", "WI", "WI" }, Shown(MainReelset)[2]);
+		Assert.Equal(Session.window, Shown(MainReelset));
+		Assert.Equal(2, ((WWNetwork)PMNetwork.Instance).featureSubs.Count);
+
+		// The last free spin turns reel 1 wild; the next normal spin keeps its own symbols.
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 1 && SpinDone(), 20000));
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.featureReels, 1, "NI", "WI", "TE", "J", "Q"));
+		Assert.True(EngineLoop.RunUntil(() => !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>(), 5000));
+		Assert.Equal(new[] { "WI", "WI", "WI" }, Session.window[1]);
+		Example.Program.Click("UI Root/PlayerWin");
+		if (PMComponent.InstanceExists<PMWinEffect>())
+			Example.Program.Tap(PMComponent.GetInstance<PMWinEffect>().gameObject);
+
+		Spin();
+		Assert.Equal(Game.gameReels, MainReelset.currentReelIDs);
+		Assert.Equal(Session.window, Shown(MainReelset));
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+
+	[Fact]
+	public void UnpickedBottlesArePickedAfterThirtySecondsAndSumToTheServersSpins()
+	{
+		Open("WitchyWins");
+		TriggerBonus();
+		int spins = Session.featureSpinsLeft;
+		var feature = PMComponent.GetInstance<WWWitchesRichesFeature>();
+
+		EngineLoop.RunFrames(29 * 50);
+		Assert.Equal(0, feature.bottleLevel);
+		Assert.True(EngineLoop.RunUntil(() => feature.bottleLevel == 2 && WWBottleClick.canClick, 800));
+
+		// The running total shows the two bottles picked so far.
+		var picked = feature.GetComponentsInChildren<WWBottleClick>().Where(b => !b.GetComponent<Collider>().enabled)
+			.Select(b => int.Parse(b.transform.Find("WIN/FreeSpinsValue").GetComponent<UILabel>().text)).ToList();
+		Assert.Equal(2, picked.Count);
+		Assert.Equal(picked.Sum().ToString(), Text("WitchesRiches(Clone)/StaticWin/FreeSpinsValue"));
+		Assert.Equal("x2", Text("WitchesRiches(Clone)/StaticWin/MultiplierValue"));
+
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("WitchesRiches(Clone)/WinPanel") != null, 800));
+		int[] values = feature.GetComponentsInChildren<WWBottleClick>().Select(b => int.Parse(b.transform.Find("WIN/FreeSpinsValue").GetComponent<UILabel>().text)).ToArray();
+		Assert.Equal(spins, values.Sum());
+		Assert.Equal(spins, PMSharedData.freeGames);
+		Assert.Equal(3f, PMSharedData.winMultiplier);
+		Assert.Equal(spins.ToString(), Text("WitchesRiches(Clone)/WinPanel/FreeSpinsValue"));
+	}
+
+	/// <summary>Spins three aces on the middle line (30 to gamble) and opens the gamble.</summary>
+	void WinAndGamble(params string[] cards)
+	{
+		Open("WitchyWins");
+		server.SetNextCards(cards);
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.gameReels, 1, "A", "A", "A", "NI", "TE"));
+		Spin();
+		Assert.Equal(30f, PMSharedData.playerWin.Value);
+		Example.Program.Click("UI Root/Gamble");
+		Assert.True(PMComponent.InstanceExists<WWGamble>());
+	}
+
+	static bool Dealt(string slot, string card)
+	{
+		return GameObject.Find("UI Root/GambleScreen(Clone)/" + slot + "/Card/Faces/" + card) != null;
+	}
+
+	/// <summary>Picks a card once the dealer's card is shown.</summary>
+	static void Pick(int card)
+	{
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.GetInstance<WWGamble>().canClickCards, 500));
+		Example.Program.Click("UI Root/GambleScreen(Clone)/Hotspots/Card" + card);
+	}
+
+	/// <summary>The round is over: the gamble is closed, or offers its double again.</summary>
+	static bool RoundOver()
+	{
+		return !PMComponent.InstanceExists<WWGamble>() || !PMComponent.GetInstance<WWGamble>().doubleButton.IsInactive;
+	}
+
+	[Fact]
+	public void HiLoGambleDoublesOnAHigherCardAndKeepsTheWin()
+	{
+		WinAndGamble("5H", "9C", "KD");
+		double balance = server.Players[0].balance;
+
+		// The dealer's card is the one the spin's reply dealt.
+		Assert.True(Dealt("DealerCards", "5H"));
+		Pick(2);
+		Assert.True(EngineLoop.RunUntil(() => Dealt("Hotspots/Card2", "9C"), 50));
+		Assert.True(EngineLoop.RunUntil(RoundOver, 500));
+		Assert.Equal(60f, PMSharedData.playerWin.Value);
+		Assert.Equal(balance + 30, server.Players[0].balance, 2);
+		Assert.Equal("120", Text("UI Root/GambleScreen(Clone)/Panel/DoubleValue"));
+
+		Example.Program.Click("UI Root/GambleScreen(Clone)/Panel/KeepWin");
+		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMGamble>(), 500));
+		Assert.Contains("games/witchy_wins/spin_gamble_finish.php", server.Requests);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+		Spin();
+	}
+
+	[Fact]
+	public void HiLoEqualCardRedrawsAndALowerCardLosesTheWin()
+	{
+		WinAndGamble("7H", "7C", "QS", "3D");
+		double balance = server.Players[0].balance;
+
+		// Sevens: a tie leaves the win as it was, and the next round deals the queen.
+		Pick(0);
+		Assert.True(EngineLoop.RunUntil(RoundOver, 500));
+		Assert.Equal(30f, PMSharedData.playerWin.Value);
+		Assert.Equal(balance, server.Players[0].balance, 2);
+
+		Example.Program.Click("UI Root/GambleScreen(Clone)/Dealer");
+		Assert.True(Dealt("DealerCards", "QS"));
+		Pick(3);
+		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMGamble>(), 500));
+		Assert.Equal(0f, PMSharedData.playerWin.Value);
+		Assert.Equal(balance - 30, server.Players[0].balance, 2);
+
+		// The lost gamble is over: the button does not open it again.
+		Example.Program.Click("UI Root/Gamble");
+		Assert.False(PMComponent.InstanceExists<PMGamble>());
+	}
+
+	[Fact]
+	public void FiveWinsInARowAreKeptWithoutAsking()
+	{
+		WinAndGamble("2C", "3C", "2D", "3D", "2H", "3H", "2S", "3S", "4C", "5C", "6C");
+		double balance = server.Players[0].balance;
+
+		for (int round = 0; round < 5; round++)
+		{
+			if (round > 0)
+				Example.Program.Click("UI Root/GambleScreen(Clone)/Panel/Double");
+			Pick(round % 4);
+			Assert.True(EngineLoop.RunUntil(RoundOver, 500));
+		}
+
+		Assert.False(PMComponent.InstanceExists<PMGamble>());
+		Assert.Equal(balance + 30 * 31, server.Players[0].balance, 2);
+		Assert.Contains("games/witchy_wins/spin_gamble_finish.php", server.Requests);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+	}
+
+	[Fact]
+	public void HelpOpensPagesGoesBackAndCloses()
+	{
+		Open("WitchyWins");
+		var anims = PMComponent.GetInstance<WWMainAnimations>();
+
+		Example.Program.Click("UI Root/Help");
+		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("UI Root/HelpScreen(Clone)/Screen_Home") != null && !PMComponent.InstanceExists<PMTransition>(), 200));
+		Assert.False(anims.enabled);
+
+		Example.Program.Click("UI Root/HelpScreen(Clone)/Screen_Home/Paytable");
+		Assert.Null(GameObject.Find("UI Root/HelpScreen(Clone)/Screen_Home"));
+		Assert.NotNull(GameObject.Find("UI Root/HelpScreen(Clone)/Screen_Paytable"));
+		Example.Program.Click("UI Root/HelpScreen(Clone)/Screen_Paytable/Back");
+
+		// The awards page is the game's, named by the registry.
+		Example.Program.Click("UI Root/HelpScreen(Clone)/Screen_Home/Awards");
+		Assert.Equal("Witchy Wins", Text("UI Root/HelpScreen(Clone)/AwardsDialog(Clone)/Title"));
+		Assert.Null(GameObject.Find("UI Root/HelpScreen(Clone)/Screen_Paytable"));
+		Example.Program.Click("UI Root/HelpScreen(Clone)/AwardsDialog(Clone)/Back");
+		Assert.NotNull(GameObject.Find("UI Root/HelpScreen(Clone)/Screen_Home"));
+
+		Example.Program.Click("UI Root/HelpScreen(Clone)/Close");
+		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMHelpScreen>() && !PMComponent.InstanceExists<PMTransition>(), 200));
+		Assert.True(anims.enabled);
+		Spin();
+	}
+
+	[Fact]
+	public void SceneAnimatesTheSpiderLiftsOnATapTheCatPawsAndTheWildIsItsOwn()
+	{
+		Open("WitchyWins");
+		var anims = PMComponent.GetInstance<WWMainAnimations>();
+		Assert.True(anims.fireFly.GetComponent<Animation>().isPlaying);
+
+		// The spider drops within 20 seconds and hangs until a tap lifts it, with a blast.
+		Assert.True(EngineLoop.RunUntil(() => !anims.spiderUp, 20 * 50));
+		Example.Program.Click("UI Root/Scene/Spider");
+		Assert.True(anims.spiderUp);
+		Assert.Equal(1f, anims.spider.transform.GetChild(0).GetComponent<Animation>()["SpiderAnim"].speed);
+		Assert.NotNull(anims.spider.transform.Find("Explosion(Clone)"));
+		Assert.True(EngineLoop.RunUntil(() => anims.spider.transform.Find("Explosion(Clone)") == null, 100));
+
+		Example.Program.Click("UI Root/Scene/Cat");
+		EngineLoop.Frame();
+		Assert.True(anims.cat.GetBool("Cat_paw"));
+
+		// A wild in a win plays its own animation.
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.gameReels, 1, "WI", "A", "A", "NI", "TE"));
+		Spin();
+		Assert.True(PMSharedData.playerWin.Value > 0f);
+		Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<WWWildController>().Any(w => w.transform.Find("Body").GetComponent<Animation>().isPlaying), 100));
+	}
+}
