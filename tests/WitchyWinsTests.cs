@@ -202,6 +202,7 @@ public class WitchyWinsTests : ClientTest
 		WinAndGamble("2C", "3C", "2D", "3D", "2H", "3H", "2S", "3S", "4C", "5C", "6C");
 		double balance = server.Players[0].balance;
 
+		// Each round the dealer shows a two and the player turns a three; the fifth win keeps 30 x 32.
 		for (int round = 0; round < 5; round++)
 		{
 			if (round > 0)

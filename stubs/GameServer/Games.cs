@@ -275,7 +275,8 @@ namespace GameServer
 				var unfinished = new JObject
 				{
 					["feature_id"] = session.featureID,
-					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
+					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture),
+					["spins_done"] = session.featureSpinsDone.ToString(CultureInfo.InvariantCulture)
 				};
 				// Where the feature's reels stopped: one entry per reelset for a game with several.
 				if (session.featureStops != null && game.featureReelSets != null)
