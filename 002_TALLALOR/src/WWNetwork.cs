@@ -98,7 +98,7 @@ public class WWNetwork : FeatureGameNetwork {
 		WWWitchesRichesFeature.spinValues[1] = Mathf.Min(spins - 1, Mathf.Max(1, (spins / UnityEngine.Random.Range(2, spins / 2))));
 		spins -= WWWitchesRichesFeature.spinValues[1];
 		WWWitchesRichesFeature.spinValues[2] = spins;
-		// The server sends the spins only: each bottle adds x1, and the feature's paytable pays the rest.
+		// The server sends the spins only, and pays the feature's wins itself: each bottle adds x1.
 		WWWitchesRichesFeature.multiplierValues = new[] { 1, 1, 1 };
 	}
 
