@@ -84,10 +84,10 @@ public class WitchyWinsTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(() => !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>(), 5000));
 		Assert.Equal(new[] { "WI", "WI", "WI" }, Session.window[1]);
 		Example.Program.Click("UI Root/PlayerWin");
-		if (PMComponent.InstanceExists<PMWinEffect>())
-			Example.Program.Tap(PMComponent.GetInstance<PMWinEffect>().gameObject);
 
-		Spin();
+		// A win effect that a free spin dismissed leaves the button taking one tap for itself.
+		Assert.True(EngineLoop.RunUntil(() => { Example.Program.Click("UI Root/SpinButton"); return !Gameplay.HasProcessedSpin(); }, 10));
+		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.Equal(Game.gameReels, MainReelset.currentReelIDs);
 		Assert.Equal(Session.window, Shown(MainReelset));
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
