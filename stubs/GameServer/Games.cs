@@ -83,7 +83,9 @@ namespace GameServer
 		public float lastBet;
 		public int lastLines = 1;
 		public string featureID;
-		public int featureSpinsLeft;
+		public int featureSpinsLeft, featureSpinsDone;
+		/// <summary>What the last spin paid, all its reelsets together.</summary>
+		public float lastWin;
 		/// <summary>Set while the feature is a Sugar Frenzy: its substitutions.</summary>
 		public JObject sugarFrenzySubs;
 	}
@@ -285,7 +287,8 @@ namespace GameServer
 				var unfinished = new JObject
 				{
 					["feature_id"] = session.featureID,
-					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture)
+					["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture),
+					["spins_done"] = session.featureSpinsDone.ToString(CultureInfo.InvariantCulture)
 				};
 				// Where the feature's reels stopped: one entry per reelset for a game with several.
 				if (session.featureStops != null && game.featureReelSets != null)
@@ -350,9 +353,9 @@ namespace GameServer
 			player.totalSpins++;
 			session.spins++;
 			session.lastSpinID = session.id + "-" + session.nextSpin++;
+			session.lastWin = 0f;
 
 			var entries = new List<JObject>();
-			float win = 0f;
 			int freeSpins = 0;
 			bool subTriggered = false;
 			for (int index = 0; index < reelSets.Length; index++)
@@ -363,7 +366,7 @@ namespace GameServer
 				ApplyFamilyRules(game, session, window, data, kind);
 				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
 				player.balance += outcome.win;
-				win += outcome.win;
+				session.lastWin += outcome.win;
 				freeSpins += outcome.freeSpins;
 				subTriggered |= data["sub_trigger"] != null;
 				data.Remove("sub_trigger");
@@ -385,16 +388,20 @@ namespace GameServer
 			}
 			session.featureStops = entries.Select(e => e["stop_stops"].ToString()).ToArray();
 			if (!feature)
-				OfferGamble(session, win, entries[0]);
+				OfferGamble(session, session.lastWin, entries[0]);
 
 			if (kind == SpinKind.SubFeature)
 				session.subSpinsLeft = Math.Max(0, session.subSpinsLeft - 1);
 			else if (feature)
+			{
 				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + freeSpins;
+				session.featureSpinsDone++;
+			}
 			else if (SugarFrenzy(game, session) || freeSpins > 0)
 			{
 				session.featureID = Hex(6);
 				session.featureSpinsLeft = session.sugarFrenzySubs != null ? game.sugarFrenzySpins : freeSpins;
+				session.featureSpinsDone = 0;
 			}
 			if (subTriggered && session.subFeatureID == null)
 			{
@@ -411,6 +418,7 @@ namespace GameServer
 					var fields = data[field] as JObject ?? new JObject();
 					fields["feature_id"] = session.featureID;
 					fields["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture);
+					fields["spins_done"] = session.featureSpinsDone.ToString(CultureInfo.InvariantCulture);
 					data[field] = fields;
 				}
 				if (session.subFeatureID != null)
