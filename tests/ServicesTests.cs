@@ -39,6 +39,9 @@ public class ServicesTests : ClientTest
 
 	GameServer.Player Player { get { return server.Players[0]; } }
 
+	/// <summary>KingCat's stops that show no win, scatter, wild or trigger.</summary>
+	static readonly int[] NoWin = { 30, 5, 22, 4, 26 };
+
 	static string Text(string path)
 	{
 		var go = GameObject.Find(path);
@@ -169,6 +172,7 @@ public class ServicesTests : ClientTest
 		Open("KingCat");
 		double before = Player.balance;
 		server.SetDailyBonusReady(Player);
+		server.SetNextStops("king_cat", NoWin);
 
 		Spin();
 		Assert.True(Shows<PMDailyBonus>());
@@ -250,6 +254,7 @@ public class ServicesTests : ClientTest
 	{
 		Open("KingCat");
 		Player.balance = 110;
+		server.SetNextStops("king_cat", NoWin);
 
 		Spin();
 		Assert.True(Shows<PMLowFundsDialog>());

@@ -31,6 +31,9 @@ namespace GameServer
 		/// <summary>The draws of stops and cards; the seed is a setting, so runs repeat.</summary>
 		public System.Random Random { get; private set; }
 
+		/// <summary>The draws of ids, apart from the stops' and cards', whose number depends on timing.</summary>
+		readonly System.Random ids;
+
 		/// <summary>The app id the client signs its device login with.</summary>
 		public string AppID = "YOUR_APP_ID";
 
@@ -46,6 +49,7 @@ namespace GameServer
 		public Server(int seed = 1, string dataFolder = null)
 		{
 			Random = new System.Random(seed);
+			ids = new System.Random(seed);
 			LoadGames(dataFolder ?? Path.Combine(AppContext.BaseDirectory, "games"));
 
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -303,8 +307,8 @@ namespace GameServer
 		string Hex(int bytes)
 		{
 			var buffer = new byte[bytes];
-			lock (Random)
-				Random.NextBytes(buffer);
+			lock (ids)
+				ids.NextBytes(buffer);
 			return string.Concat(buffer.Select(b => b.ToString("x2")));
 		}
 

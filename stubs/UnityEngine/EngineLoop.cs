@@ -224,10 +224,17 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Runs n frames; after each, the requests in flight get their time (up to 10 s), so
+		/// their replies are handled on the next frame and a run repeats.</summary>
 		public static void RunFrames(int n)
 		{
 			for (int i = 0; i < n; i++)
+			{
 				Frame();
+				var waited = System.Diagnostics.Stopwatch.StartNew();
+				while ((WWW.InFlight > 0 || pendingWork()) && waited.ElapsedMilliseconds < 10000)
+					System.Threading.Thread.Sleep(1);
+			}
 		}
 
 		/// <summary>Runs frames until the condition holds; false if maxFrames ran out first. Waits a
