@@ -69,6 +69,9 @@ namespace Example
 					case "frames":
 						EngineLoop.RunFrames(words.Length > 1 ? int.Parse(words[1]) : 1);
 						break;
+					case "hold":
+						Hold(words.Length > 1 ? words[1] : "");
+						break;
 					case "show":
 						Console.WriteLine(Show());
 						break;
@@ -84,9 +87,11 @@ namespace Example
 					case "":
 						break;
 					default:
-						Console.WriteLine("Commands: click <object path>, frames <n>, show, outcome <stops>, serve <what> [args], quit");
+						Console.WriteLine("Commands: click <object path>, hold <key or object path> <frames>, frames <n>, show, outcome <stops>, serve <what> [args], quit");
 						break;
 				}
+				if (Application.quitRequested)
+					break;
 			}
 
 			Environment.Exit(0);
@@ -142,7 +147,36 @@ namespace Example
 			EngineLoop.Frame();
 		}
 
-		/// <summary>The scene, the player's balance, level and win, the reels (and the symbols animating), the music playing, the labels, open dialogs and a transition under way.</summary>
+		/// <summary>
+		/// Holds a key (a KeyCode name, such as Escape) or presses an object (OnPress) for the given
+		/// frames; a pressed object is then released and clicked, as a tap ends.
+		/// </summary>
+		static void Hold(string args)
+		{
+			int split = args.LastIndexOf(' ');
+			string what = split < 0 ? args : args.Substring(0, split);
+			int frames = split < 0 ? 60 : int.Parse(args.Substring(split + 1));
+			KeyCode key;
+			if (Enum.TryParse(what, out key))
+			{
+				Input.keysHeld.Add(key);
+				EngineLoop.RunFrames(frames);
+				Input.keysHeld.Remove(key);
+				return;
+			}
+			var target = GameObject.Find(what);
+			if (target == null)
+			{
+				Console.WriteLine("No active object " + what);
+				return;
+			}
+			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			EngineLoop.RunFrames(frames);
+			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			Tap(target);
+		}
+
+		/// <summary>The scene, the player's balance, level and win, the reels (and the symbols animating) and the overlays in view, the music playing, the labels, open dialogs, a big-win banner and a transition under way.</summary>
 		public static string Show()
 		{
 			var text = new StringBuilder();
@@ -151,7 +185,11 @@ namespace Example
 
 			if (PMSharedData.GetAllActiveReelsets != null)
 			{
-				foreach (var reelset in PMSharedData.GetAllActiveReelsets().Where(r => r))
+				// The gameplay's reelsets, then the overlays in view (reelsets that show a symbol over them).
+				var reelsets = PMSharedData.GetAllActiveReelsets().Where(r => r).ToList();
+				reelsets.AddRange(UnityEngine.Object.FindObjectsOfType<Reelset>().Where(r => !reelsets.Contains(r)
+					&& Enumerable.Range(0, r.ReelsCount).Any(reel => Enumerable.Range(0, r.GetVisibleSymbols(reel)).Any(row => Symbol(r, reel, row) != "EMPTY"))));
+				foreach (var reelset in reelsets)
 				{
 					text.AppendLine("Reelset " + reelset.name + " (stops " + reelset.currentSpinStops + ", reels " + reelset.currentReelIDs + "):");
 					for (int row = 0; row < reelset.GetMaxVisibleSymbols(); row++)
@@ -174,6 +212,8 @@ namespace Example
 			var dialogs = PMComponent.GetInstancesWithAttribute<PMModalComponentAttribute>().Select(d => d.GetType().Name).Distinct().ToList();
 			if (dialogs.Count > 0)
 				text.AppendLine("Dialogs: " + string.Join(", ", dialogs));
+			if (PMComponent.InstanceExists<PMBigWin>())
+				text.AppendLine("Banner: " + PMComponent.GetInstance<PMBigWin>(false).GetType().Name);
 			if (PMComponent.InstanceExists<PMTransition>())
 				text.AppendLine("Transition: " + PMComponent.GetInstance<PMTransition>(false).GetType().Name);
 			return text.ToString();

@@ -191,7 +191,7 @@ namespace Example
 			Node("Background", autoplay.transform, typeof(UISprite));
 			autoplay.AddComponent<ToggleAutoplay>();
 
-			BetLines(ui);
+			BetLines(ui, GameInfo.Data[shortName].GameSessionSS == null);
 
 			var win = Node("PlayerWin", ui);
 			win.SetActive(false);
@@ -204,6 +204,7 @@ namespace Example
 			freeGames.AddComponent<FreeGamesLabel>();
 
 			Node("Gamble", ui, typeof(UIImageButton), GameType(shortName, "PlayGamble"));
+			Node("Lobby", ui, typeof(UIImageButton), typeof(SceneLoader)).GetComponent<SceneLoader>().sceneName = PMSharedData.LobbyScene;
 			PlayerProgress(ui);
 			WitchyWinsGame(ui, play, data, shortName);
 
@@ -213,7 +214,8 @@ namespace Example
 			ui.gameObject.SetActive(true);
 		}
 
-		static void BetLines(Transform ui)
+		/// <summary>The bet buttons; the line buttons only in a classic game, as an SS spin sends only its line bet and plays every line.</summary>
+		static void BetLines(Transform ui, bool lineButtons)
 		{
 			var lines = Node("PlayerBetLines", ui);
 			lines.SetActive(false);
@@ -223,8 +225,11 @@ namespace Example
 			Node("DecBet", lines.transform, typeof(UIImageButton), typeof(DecreaseBet));
 			Label("Bet Value", lines.transform);
 			Label("Lines Value", lines.transform);
-			Node("IncLines", lines.transform, typeof(UIImageButton), typeof(IncreaseLines));
-			Node("DecLines", lines.transform, typeof(UIImageButton), typeof(DecreaseLines));
+			if (lineButtons)
+			{
+				Node("IncLines", lines.transform, typeof(UIImageButton), typeof(IncreaseLines));
+				Node("DecLines", lines.transform, typeof(UIImageButton), typeof(DecreaseLines));
+			}
 			Node("MaxBet", lines.transform, typeof(UIImageButton), typeof(MaxBet));
 			lines.AddComponent<PlayerBetLines>();
 			lines.SetActive(true);

@@ -37,6 +37,18 @@ public class ClassicTests : ClientTest
 	}
 
 	[Fact]
+	public void LineClicksMoveTheLinesAndTheTotalBet()
+	{
+		Open("SafariSunset");
+		Example.Program.Click("UI Root/PlayerBetLines/DecLines");
+		Assert.Equal("19", GameObject.Find("UI Root/PlayerBetLines/Lines Value").GetComponent<UILabel>().text);
+		Assert.Equal("BET 19", GameObject.Find("UI Root/PlayerBetLines/TotalBet/Value").GetComponent<UILabel>().text);
+		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
+		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
+		Assert.Equal("BET 20", GameObject.Find("UI Root/PlayerBetLines/TotalBet/Value").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
 	public void ScattersAwardFreeGamesCountedDownAtEachFreeSpin()
 	{
 		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));

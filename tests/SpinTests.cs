@@ -12,7 +12,7 @@ public class BetTests : ClientTest
 	}
 
 	[Fact]
-	public void BetAndLineClicksMoveWithinTheStepsAndTheMaxBet()
+	public void BetClicksMoveWithinTheStepsAndTheMaxBet()
 	{
 		Open("SafariSunset");
 		Assert.Equal("BET 20", Text("TotalBet/Value"));
@@ -20,13 +20,6 @@ public class BetTests : ClientTest
 		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
 		Assert.Equal("2", Text("Bet Value"));
 		Assert.Equal("BET 40", Text("TotalBet/Value"));
-
-		Example.Program.Click("UI Root/PlayerBetLines/DecLines");
-		Assert.Equal("19", Text("Lines Value"));
-		Assert.Equal(38f, Lines.TotalBet);
-		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
-		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
-		Assert.Equal("20", Text("Lines Value"));
 
 		// Level 1 allows a total bet of 100: the max bet stops at the step 5 x 20 lines.
 		Example.Program.Click("UI Root/PlayerBetLines/MaxBet");

@@ -28,12 +28,19 @@ public class FeatureDialog : PMFeatureDialog
 		//# stop any playing sounds
 		PMMusicSource.instance.StopSound(-1);
 		
-		// Started before base.Start, but its first step is a two-second wait, so the base setup
-		// runs first.
-		StartCoroutine(CaptureAndEnable());
+		// A transition hides the dialog while it captures, which stops its coroutines, so the
+		// reveal then starts once the transition has completed. Started before base.Start, but
+		// its first step is a two-second wait, so the base setup runs first.
+		if (!usingTransition)
+			TransitionCompleted();
 		
 		//# call base implementation
 		base.Start();
+	}
+	
+	public override void TransitionCompleted()
+	{
+		StartCoroutine(CaptureAndEnable());
 	}
 	
 	private IEnumerator CaptureAndEnable()

@@ -224,32 +224,32 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Runs n frames; after each, the requests in flight get their time (up to 10 s), so
-		/// their replies are handled on the next frame and a run repeats.</summary>
 		public static void RunFrames(int n)
 		{
 			for (int i = 0; i < n; i++)
-			{
-				Frame();
-				var waited = System.Diagnostics.Stopwatch.StartNew();
-				while ((WWW.InFlight > 0 || pendingWork()) && waited.ElapsedMilliseconds < 10000)
-					System.Threading.Thread.Sleep(1);
-			}
+				FrameAndReplies();
 		}
 
-		/// <summary>Runs frames until the condition holds; false if maxFrames ran out first. Waits a
-		/// little real time per frame while the condition is false, so replies from servers can arrive.</summary>
+		/// <summary>Runs frames until the condition holds; false if maxFrames ran out first.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
 		{
 			for (int i = 0; i < maxFrames; i++)
 			{
 				if (condition())
 					return true;
-				Frame();
-				if (WWW.InFlight > 0 || pendingWork())
-					System.Threading.Thread.Sleep(1);
+				FrameAndReplies();
 			}
 			return condition();
+		}
+
+		/// <summary>A frame, then the requests in flight get their time (up to 10 s), so their replies
+		/// are handled on the next frame whatever the machine's load, and a run repeats.</summary>
+		static void FrameAndReplies()
+		{
+			Frame();
+			var waited = System.Diagnostics.Stopwatch.StartNew();
+			while ((WWW.InFlight > 0 || pendingWork()) && waited.ElapsedMilliseconds < 10000)
+				System.Threading.Thread.Sleep(1);
 		}
 
 		/// <summary>Set by stand-ins with work on other threads (requests in flight), so RunUntil yields real time.</summary>
