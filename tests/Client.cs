@@ -78,11 +78,12 @@ public abstract class ClientTest : EngineTest
 			.Select(row => reelset.symbols.GetSymbolData(reelset.GetSymbolID(reel, row)).name).ToArray()).ToArray();
 	}
 
-	/// <summary>Waits for the feature's intro dialog to be shown (no transition over it) and taps
-	/// it, as the player does to start the feature.</summary>
+	/// <summary>Waits for the feature's intro dialog to be shown (no transition over it) with its
+	/// prompt revealed, and taps it, as the player does to start the feature.</summary>
 	protected static void TapFeatureDialog()
 	{
-		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.InstanceExists<PMTransition>(), 3000));
+		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.InstanceExists<PMTransition>()
+			&& PMComponent.GetInstance<PMFeatureDialog>(false).transform.Find("Intro").gameObject.activeSelf, 3000));
 		Example.Program.Tap(PMComponent.GetInstance<PMFeatureDialog>(false).gameObject);
 	}
 

@@ -45,6 +45,39 @@ public class StartTests : ClientTest
 	}
 
 	[Fact]
+	public void LobbyButtonGoesBackToTheLobbyWhoseTilesOpenAnotherGame()
+	{
+		Open("KingCat");
+		Spin();
+
+		Example.Program.Click("UI Root/Lobby");
+		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == PMSharedData.LobbyScene && GameObject.Find("UI Root/Games") != null, 5000));
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+		Assert.True(Example.Program.OpenGame("SafariSunset"));
+	}
+
+	[Fact]
+	public void HeldEscapeOpensTheExitDialogWhoseButtonsCancelOrQuit()
+	{
+		Open("KingCat");
+		Input.keysHeld.Add(KeyCode.Escape);
+		EngineLoop.RunFrames(5);
+		Input.keysHeld.Remove(KeyCode.Escape);
+		Assert.Single(Object.FindObjectsOfType<PMExitDialog>());
+
+		Example.Program.Click("UI Root/ExitDialog(Clone)/Cancel");
+		EngineLoop.RunFrames(2);
+		Assert.False(PMComponent.InstanceExists<PMExitDialog>());
+
+		Input.keysHeld.Add(KeyCode.Escape);
+		EngineLoop.RunFrames(2);
+		Input.keysHeld.Remove(KeyCode.Escape);
+		Example.Program.Click("UI Root/ExitDialog(Clone)/Quit");
+		Assert.True(Application.quitRequested);
+		Application.quitRequested = false;
+	}
+
+	[Fact]
 	public void RefusedLoginOpensTheAccountError()
 	{
 		server.RefuseLogins = true;
