@@ -75,6 +75,9 @@ public class ServicesTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(SpinDone, 100));
 		Assert.False(TrySpin());
 
+		// A reload before the claim lists it unclaimed; the claim counts it again.
+		PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.GetAwardsListSS());
+		Assert.True(EngineLoop.RunUntil(() => Text("UI Root/Awards/Value") == "0/8", 100));
 		double before = Player.balance;
 		Example.Program.Click("UI Root/Award(Clone)");
 		Assert.True(EngineLoop.RunUntil(() => Player.balance == before + 3000 && PMSharedData.playerBalance.Value == Player.balance, 2000));

@@ -120,6 +120,20 @@ public class PMAward : PMComponent
 		return awards == null ? null : awards.FirstOrDefault(a => a.id == key || a.name == key);
 	}
 
+	/// <summary>
+	/// Counts the listed award as won, once, and returns it (null when the list has no such award).
+	/// </summary>
+	static AwardData Won(string key)
+	{
+		var award = Find(key);
+		if (award != null && !award.won)
+		{
+			award.won = true;
+			awardsWon++;
+		}
+		return award;
+	}
+
 	static IEnumerator ShowQueued()
 	{
 		while (queue.Count > 0)
@@ -130,12 +144,7 @@ public class PMAward : PMComponent
 			string key = queue.Dequeue();
 			showing = true;
 
-			var award = Find(key);
-			if (award != null && !award.won)
-			{
-				award.won = true;
-				awardsWon++;
-			}
+			var award = Won(key);
 			PMPlayerPrefs.SetString("award-" + key, "won");
 
 			var popup = GetInstance<PMAward>(true, true);
@@ -165,14 +174,14 @@ public class PMAward : PMComponent
 	}
 
 	/// <summary>
-	/// Dismisses the pop-up; an award of the server's list is claimed, and its coins arrive with the
-	/// reply.
+	/// Dismisses the pop-up; an award of the server's list is claimed, its coins arrive with the
+	/// reply, and once claimed it counts as won in whatever list the client holds by then.
 	/// </summary>
 	void OnClick()
 	{
 		var award = Find(awardKey);
 		if (award != null && PMNetwork.Instance && PMNetwork.Instance.online)
-			PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.ClaimAward(award.id, award.name, null, null));
+			PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.ClaimAward(award.id, award.name, () => Won(award.id), null));
 		Release();
 	}
 }
