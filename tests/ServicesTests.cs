@@ -191,6 +191,7 @@ public class ServicesTests : ClientTest
 		Spin();
 		Assert.True(Shows<PMDailyBonus>());
 		Assert.True(EngineLoop.RunUntil(() => PMComponent.ModalExists, 100));
+		Assert.Equal("4000", Text("UI Root/DailyBonus(Clone)/Coins"));
 		before = Player.balance;
 		Example.Program.Click("UI Root/DailyBonus(Clone)/Collect");
 		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMDailyBonus>(), 2000));

@@ -31,9 +31,12 @@ public class PMDailyBonus : PMSpecialOffer
 
 		var data = PMSharedData.dailyBonusData.Value;
 		string day = (data.days_consecutive + 1).ToString();
-		string coins;
+		string coins, multiplier;
 		dayLabel.text = "Day " + day;
-		coinsLabel.text = data.coins != null && data.coins.TryGetValue(day, out coins) ? coins : string.Empty;
+		// The claim pays the day's coins times the day's multiplier.
+		if (data.multipliers == null || !data.multipliers.TryGetValue(day, out multiplier))
+			multiplier = "1";
+		coinsLabel.text = data.coins != null && data.coins.TryGetValue(day, out coins) ? (float.Parse(coins) * float.Parse(multiplier)).ToString() : string.Empty;
 	}
 
 	void Collect()
