@@ -20,13 +20,14 @@ namespace GameServer
 
 		/// <summary>
 		/// The bundles listed, by key (a registry short name for a game's bundle): the client's
-		/// resource folder that the bundle file names. A game the stand-in has no data for is offered
-		/// as a download.
+		/// resource folder that the bundle file names. One game, RumbleRumble, is offered as a
+		/// download.
 		/// </summary>
 		public readonly Dictionary<string, string> Bundles = new Dictionary<string, string>
 		{
 			["client.purchase_specials"] = "bundles/SpecialOffer",
-			["client.sidebar_special_coins"] = "bundles/SidebarSpecial"
+			["client.sidebar_special_coins"] = "bundles/SidebarSpecial",
+			["rumble_rumble"] = "bundles/RumbleRumble"
 		};
 
 		/// <summary>Facebook as the server sees it: the users, by the access token they signed in with.</summary>
