@@ -65,7 +65,7 @@ public class ShopTests : StoreTest
 		Example.Program.Click("UI Root/Shop");
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find(Shop + "/Grid/coins_large") != null, 5000));
 		Assert.Equal("30000", GameObject.Find(Shop + "/Grid/coins_medium/Coins").GetComponent<UILabel>().text);
-		Assert.Equal("$0.99", GameObject.Find(Shop + "/Grid/coins_medium/Price").GetComponent<UILabel>().text);
+		Assert.Equal("$4.99", GameObject.Find(Shop + "/Grid/coins_medium/Price").GetComponent<UILabel>().text);
 
 		Example.Program.Click(Shop + "/Grid/coins_medium");
 		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMBusyCursor>(), 5000));

@@ -1,4 +1,4 @@
-// The billing stand-in's store: every purchase is declined (PaymentDeclined) unless a test's own call has set the next one paid.
+// The billing stand-in's store: a catalogue of products and prices; every purchase is declined (PaymentDeclined) unless a test's own call has set the next one paid.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,6 +9,14 @@ namespace UnityEngine.Purchasing
 		static readonly object gate = new object();
 		static string nextReceipt;
 		static readonly List<string> confirmed = new List<string>();
+
+		/// <summary>The store's catalogue: the coin packs it sells (those the game server stand-in lists) and their prices in US dollars.</summary>
+		internal static readonly Dictionary<string, decimal> Catalogue = new Dictionary<string, decimal>
+		{
+			["coins_small"] = 0.99m,
+			["coins_medium"] = 4.99m,
+			["coins_large"] = 9.99m
+		};
 
 		/// <summary>
 		/// For tests only: the next purchase is paid and handed to ProcessPurchase with this receipt.

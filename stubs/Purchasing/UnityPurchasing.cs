@@ -1,5 +1,6 @@
-// Stand-in for Unity IAP's StandardPurchasingModule, ConfigurationBuilder and UnityPurchasing: a billing stand-in whose store offers the products asked for and declines every payment.
+// Stand-in for Unity IAP's StandardPurchasingModule, ConfigurationBuilder and UnityPurchasing: a billing stand-in whose store offers the products of its catalogue at their prices and declines every payment.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine.Purchasing.Extension;
 
@@ -34,10 +35,12 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		/// <summary>The store comes up at the next frame with exactly the products asked for, each available at a plain price.</summary>
+		/// <summary>The store comes up at the next frame with the products asked for: those of its catalogue available at their prices, the others not.</summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
-			var products = builder.products.Select(d => new Product(d, new ProductMetadata("$0.99", d.id, "USD", 0.99m), true));
+			var products = builder.products.Select(d => StandInStore.Catalogue.ContainsKey(d.id)
+				? new Product(d, new ProductMetadata("$" + StandInStore.Catalogue[d.id].ToString(CultureInfo.InvariantCulture), d.id, "USD", StandInStore.Catalogue[d.id]), true)
+				: new Product(d, new ProductMetadata("", "", "", 0m), false));
 			var controller = new StandInStore.Controller(listener, new ProductCollection(products));
 			EngineLoop.Post(() => listener.OnInitialized(controller, controller));
 		}
