@@ -35,15 +35,17 @@ public class PacManTests : ClientTest
 	}
 
 	[Fact]
-	public void MazeBonusPaysTheServersPrizeAndStartsTheFreeSpins()
+	public void MazeBonusPaysTheServersPrizeAndAnnouncedJackpotThenStartsTheFreeSpins()
 	{
 		Open("PacMan");
 		var game = server.Game("pacman");
 		server.SetNextStops("pacman", server.StopsShowing("pacman", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-		server.SetNextBonus(10, 5);
+		server.SetNextBonus(10, 5, "MAJOR");
+		server.Jackpots["pacman"] = 75000;
 		Spin();
 		Assert.Equal(8, PMSharedData.freeGames);
 		float triggerWin = PMSharedData.playerWin.Value;
+		double balance = server.Players[0].balance;
 
 		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<TALLALOR.PacMan.PacmanFeature>(), 3000));
@@ -51,17 +53,21 @@ public class PacManTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(() => maze.Find("UI/Colliders").gameObject.activeSelf, 1000));
 		Example.Program.Tap(maze.Find("UI/Colliders/Select2").gameObject);
 
-		// The picked runner eats its lane's 15 dots, a blue ghost and the fruit of the 5 extra
-		// spins, then a ghost catches it: the results show the prize of 10 total bets.
+		// The picked runner eats its lane's 15 dots, the blue ghost of the announced jackpot and the
+		// fruit of the 5 extra spins, then a ghost catches it: the results show the prize of 10 total
+		// bets and the jackpot, both paid as shown.
 		Assert.True(EngineLoop.RunUntil(() => maze.Find("UI/Result").gameObject.activeSelf, 3000));
 		Assert.Equal("15", maze.Find("UI/Dots2").GetComponent<UILabel>().text);
 		Assert.False(maze.Find("Game/Ghosts/Ghost0").gameObject.activeSelf);
 		Assert.Equal("5", maze.Find("UI/FreeGames").GetComponent<UILabel>().text);
 		Assert.Equal("200", maze.Find("UI/Result/labelPrizeWin").GetComponent<UILabel>().text);
+		Assert.Equal("75,000", maze.Find("UI/Result/labelJackpotWin").GetComponent<UILabel>().text);
+		Assert.True(EngineLoop.RunUntil(() => server.Requests.FindAll(r => r == "games/pacman/collect.php").Count == 2, 100));
+		Assert.Equal(balance + 75000 + 10 * 20, server.Players[0].balance);
 
 		// The prize is paid once into the win, and the free spins, with the fruit's, begin.
 		Assert.True(EngineLoop.RunUntil(() => !maze && server.Requests.Contains("games/pacman/feature_spin.php") && SpinDone(), 3000));
-		Assert.Single(server.Requests, "games/pacman/collect.php");
+		Assert.Equal(2, server.Requests.FindAll(r => r == "games/pacman/collect.php").Count);
 		Assert.Equal(8 + 5 - 1, PMSharedData.freeGames);
 		Assert.Equal(triggerWin + 10 * 20, PMSharedData.playerWin.Value - MainReelset.currentWin);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));

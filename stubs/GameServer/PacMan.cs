@@ -21,8 +21,8 @@ namespace GameServer
 
 	public partial class Server
 	{
-		/// <summary>A jackpot tier's pay, in total bets.</summary>
-		static readonly Dictionary<string, int> PacManJackpots = new Dictionary<string, int> { ["MINI"] = 10, ["MINOR"] = 25, ["MAJOR"] = 100, ["GRAND"] = 500 };
+		/// <summary>The maze's jackpot tiers; each pays the game's jackpot, as announced in the replies' meta.</summary>
+		static readonly string[] PacManJackpots = { "MINI", "MINOR", "MAJOR", "GRAND" };
 
 		readonly Dictionary<GameSession, PacManBonus> bonuses = new Dictionary<GameSession, PacManBonus>();
 		bool[] nextPacmans;
@@ -63,10 +63,12 @@ namespace GameServer
 				player.balance += bonus.prize * bonus.bet;
 				session.featureSpinsLeft += bonus.extraspins;
 			}
-			else if (request.Field("type") == "jackpot" && PacManJackpots.ContainsKey(bonus.jackpot) && !bonus.jackpotPaid)
+			else if (request.Field("type") == "jackpot" && PacManJackpots.Contains(bonus.jackpot) && !bonus.jackpotPaid)
 			{
 				bonus.jackpotPaid = true;
-				player.balance += PacManJackpots[bonus.jackpot] * bonus.bet;
+				player.balance += JackpotOf(game.shortName);
+				// Won, the jackpot starts again.
+				Jackpots.Remove(game.shortName);
 			}
 			return new JObject();
 		}
@@ -98,7 +100,7 @@ namespace GameServer
 				{
 					prize = new[] { 5, 10, 20 }[Random.Next(3)],
 					extraspins = Random.Next(2) * 5,
-					jackpot = Random.Next(10) == 0 ? PacManJackpots.Keys.ElementAt(Random.Next(PacManJackpots.Count)) : "NONE"
+					jackpot = Random.Next(10) == 0 ? PacManJackpots[Random.Next(PacManJackpots.Length)] : "NONE"
 				};
 				nextBonus = null;
 				bonus.bet = session.lastBet;
