@@ -22,6 +22,12 @@ public class WitchyWinsTests : ClientTest
 		return GameObject.Find(path).GetComponent<UILabel>().text;
 	}
 
+	/// <summary>A picked bottle's value ("FreeSpinsValue" or "MultiplierValue", shown "x2").</summary>
+	static int Value(WWBottleClick bottle, string label)
+	{
+		return int.Parse(bottle.transform.Find("WIN/" + label).GetComponent<UILabel>().text.TrimStart('x'));
+	}
+
 	[Fact]
 	public void SpinPaysWithTheButtonsBlastTheWinsGlowAndACountSkip()
 	{
@@ -57,23 +63,32 @@ public class WitchyWinsTests : ClientTest
 	}
 
 	[Fact]
-	public void BottlesSetTheFreeSpinsWhoseWildsFillTheirReelsThenNormalPlayReturns()
+	public void BottlesSetTheFreeSpinsPaidAtTheirMultiplierWhoseWildsFillTheirReelsThenNormalPlayReturns()
 	{
 		Open("WitchyWins");
 		TriggerBonus();
 
-		// The first free spin lands a wild on reel 2: the reply fills the reel with wilds.
-		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.featureReels, 1, "NI", "TE", "WI", "J", "Q"));
+		// The first free spin lands a wild on reel 2: the reply fills the reel with wilds, and the
+		// cats on the middle row win three lines of 50 line bets.
+		server.SetNextStops(Slug, server.StopsShowing(Slug, Game.featureReels, 1, "CT", "CT", "WI", "NI", "TE"));
 		foreach (var bottle in new[] { 0, 2, 1 })
 		{
 			Assert.True(EngineLoop.RunUntil(() => WWBottleClick.canClick, 500));
 			Assert.True(Example.Program.Click("WitchesRiches(Clone)/Bottles/Bottle" + bottle));
 		}
+		Assert.True(EngineLoop.RunUntil(() => WWBottleClick.canClick, 500));
+		var feature = PMComponent.GetInstance<WWWitchesRichesFeature>();
+		int multiplier = feature.GetComponentsInChildren<WWBottleClick>().Sum(b => Value(b, "MultiplierValue"));
 		Assert.Equal(10, PMSharedData.freeGames);
-		Assert.Equal(3f, PMSharedData.winMultiplier);
-		Assert.Equal("x3", PMComponent.GetInstance<WWWitchesRichesFeature>().multiplierLabel.text);
+		Assert.Equal(multiplier, PMSharedData.winMultiplier);
+		Assert.Equal("x" + multiplier, feature.multiplierLabel.text);
 
+		// The free spin pays its wins at the multiplier the bottles showed.
+		double balance = server.Players[0].balance;
 		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 2 && SpinDone(), 1000));
+		Assert.Equal(150f * multiplier, Session.lastWin);
+		Assert.Equal(Session.lastWin, MainReelset.currentWin);
+		Assert.Equal(balance + Session.lastWin, server.Players[0].balance);
 		Assert.Equal(new[] { "WI", "WI", "WI" }, Shown(MainReelset)[2]);
 		Assert.Equal(Session.window, Shown(MainReelset));
 		Assert.Equal(2, ((WWNetwork)PMNetwork.Instance).featureSubs.Count);
@@ -105,18 +120,17 @@ public class WitchyWinsTests : ClientTest
 		Assert.Equal(0, feature.bottleLevel);
 		Assert.True(EngineLoop.RunUntil(() => feature.bottleLevel == 2 && WWBottleClick.canClick, 800));
 
-		// The running total shows the two bottles picked so far.
-		var picked = feature.GetComponentsInChildren<WWBottleClick>().Where(b => !b.GetComponent<Collider>().enabled)
-			.Select(b => int.Parse(b.transform.Find("WIN/FreeSpinsValue").GetComponent<UILabel>().text)).ToList();
+		// The running totals show the two bottles picked so far.
+		var picked = feature.GetComponentsInChildren<WWBottleClick>().Where(b => !b.GetComponent<Collider>().enabled).ToList();
 		Assert.Equal(2, picked.Count);
-		Assert.Equal(picked.Sum().ToString(), Text("WitchesRiches(Clone)/StaticWin/FreeSpinsValue"));
-		Assert.Equal("x2", Text("WitchesRiches(Clone)/StaticWin/MultiplierValue"));
+		Assert.Equal(picked.Sum(b => Value(b, "FreeSpinsValue")).ToString(), Text("WitchesRiches(Clone)/StaticWin/FreeSpinsValue"));
+		Assert.Equal("x" + picked.Sum(b => Value(b, "MultiplierValue")), Text("WitchesRiches(Clone)/StaticWin/MultiplierValue"));
 
 		Assert.True(EngineLoop.RunUntil(() => GameObject.Find("WitchesRiches(Clone)/WinPanel") != null, 800));
-		int[] values = feature.GetComponentsInChildren<WWBottleClick>().Select(b => int.Parse(b.transform.Find("WIN/FreeSpinsValue").GetComponent<UILabel>().text)).ToArray();
-		Assert.Equal(spins, values.Sum());
+		var bottles = feature.GetComponentsInChildren<WWBottleClick>();
+		Assert.Equal(spins, bottles.Sum(b => Value(b, "FreeSpinsValue")));
 		Assert.Equal(spins, PMSharedData.freeGames);
-		Assert.Equal(3f, PMSharedData.winMultiplier);
+		Assert.Equal(bottles.Sum(b => Value(b, "MultiplierValue")), PMSharedData.winMultiplier);
 		Assert.Equal(spins.ToString(), Text("WitchesRiches(Clone)/WinPanel/FreeSpinsValue"));
 	}
 

@@ -72,10 +72,10 @@ public class WWNetwork : FeatureGameNetwork {
 
 	protected override void CustomProcessFeatureSS(Reelset reelset, PMNetworkGame.SSSpinResponse result) {
 		// Only on the first feature spin, when spins_done is zero, are the free games set and the
-		// bottle values rolled.
+		// bottle values filled.
 		if (result.res.feature != null && int.Parse(result.res.feature["spins_done"] as string) == 0) {
 			PMSharedData.freeGames = int.Parse(result.res.feature["spins_left"] as string);
-			PopulateWitchesRiches();
+			PopulateWitchesRiches(result.res.feature);
 		}
 		var rs = result as WWFeatureSpinResponse;
 		// A response of the plain type carries no substitutions, so the list is set to null.
@@ -86,7 +86,7 @@ public class WWNetwork : FeatureGameNetwork {
 		ProcessFeatureSubs(rs.feature_subs);
 	}
 
-	void PopulateWitchesRiches () {
+	void PopulateWitchesRiches (Dictionary<string, object> feature) {
 		int spins = PMSharedData.freeGames;
 		// Splits the free games into three bottle values that add up to the total, leaving room
 		// for at least one spin per later bottle. For 12 spins with a roll of 3: min(10, max(1,
@@ -98,17 +98,17 @@ public class WWNetwork : FeatureGameNetwork {
 		WWWitchesRichesFeature.spinValues[1] = Mathf.Min(spins - 1, Mathf.Max(1, (spins / UnityEngine.Random.Range(2, spins / 2))));
 		spins -= WWWitchesRichesFeature.spinValues[1];
 		WWWitchesRichesFeature.spinValues[2] = spins;
-		// The server sends the spins only, and pays the feature's wins itself: each bottle adds x1.
-		WWWitchesRichesFeature.multiplierValues = new[] { 1, 1, 1 };
+		// The server sends each bottle's multiplier ("2,1,1"), and pays the feature's wins at their sum.
+		WWWitchesRichesFeature.multiplierValues = Array.ConvertAll((feature["multipliers"] as string).Split(','), int.Parse);
 	}
 
 	protected override void CustomResumeFeature () {
 		base.CustomResumeFeature();
 		PMSharedData.freeGames = int.Parse(PMNetworkGame.unfinishedFeature["spins_left"] as string);
-		// A resumed feature with no spins played re-rolls the bottle values, as a first spin
+		// A resumed feature with no spins played fills the bottle values again, as a first spin
 		// would.
 		if ((PMNetworkGame.unfinishedFeature["spins_done"] as string) == "0") {
-			PopulateWitchesRiches();
+			PopulateWitchesRiches(PMNetworkGame.unfinishedFeature);
 		}
 		if (PMNetworkGame.unfinishedFeature.ContainsKey("feature_subs")) {
 			ProcessFeatureSubs(PMNetworkGame.unfinishedFeature["feature_subs"] as Dictionary<string, object>);

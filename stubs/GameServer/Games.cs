@@ -297,6 +297,7 @@ namespace GameServer
 					unfinished["start_stops"] = new JObject(session.featureStops.Select((stops, i) => new JProperty(i.ToString(CultureInfo.InvariantCulture), stops)));
 				}
 				PacManFeatureFields(session, unfinished);
+				WitchyWinsFeatureFields(session, unfinished);
 				if (session.sugarFrenzySubs != null)
 					unfinished["subs"] = session.sugarFrenzySubs;
 				res[session.sugarFrenzySubs != null ? "unfinished_sugar_frenzy" : "unfinished_feature"] = unfinished;
@@ -364,7 +365,8 @@ namespace GameServer
 				var window = Window(game, reelSets[index], stops);
 				var data = new JObject();
 				ApplyFamilyRules(game, session, window, data, kind);
-				var outcome = Evaluate(game, window, lineBet, totalBet, feature);
+				int multiplier = feature ? FeatureMultiplier(session) : 1;
+				var outcome = Evaluate(game, window, lineBet * multiplier, totalBet * multiplier, feature);
 				player.balance += outcome.win;
 				session.lastWin += outcome.win;
 				freeSpins += outcome.freeSpins;

@@ -21,6 +21,8 @@ namespace GameServer
 		}
 
 		readonly Dictionary<GameSession, HiLo> hiLo = new Dictionary<GameSession, HiLo>();
+		/// <summary>Each session's bottle bonus: the three bottles' multipliers, drawn when its free spins are won.</summary>
+		readonly Dictionary<GameSession, int[]> bottles = new Dictionary<GameSession, int[]>();
 
 		/// <summary>The next cards dealt in the hi-lo gamble, in order, instead of draws (a test's or a
 		/// tester's call); they share the gamble's queue of set cards.</summary>
@@ -86,9 +88,25 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>What the session's feature spins pay, in times the paytable: the sum of its bottles' multipliers.</summary>
+		int FeatureMultiplier(GameSession session)
+		{
+			int[] multipliers;
+			return bottles.TryGetValue(session, out multipliers) ? multipliers.Sum() : 1;
+		}
+
+		/// <summary>The bottles' multipliers ("2,1,1") in the feature fields of a reply or of an unfinished feature.</summary>
+		void WitchyWinsFeatureFields(GameSession session, JObject feature)
+		{
+			int[] multipliers;
+			if (bottles.TryGetValue(session, out multipliers))
+				feature["multipliers"] = string.Join(",", multipliers);
+		}
+
 		/// <summary>
-		/// A normal spin offers its win to the hi-lo gamble, with the dealer's first card. In the
-		/// free spins, a wild fills its reel: the cells it takes go out as "feature_subs".
+		/// A normal spin offers its win to the hi-lo gamble, with the dealer's first card; one that wins
+		/// the free spins draws the bottles' multipliers, x1 or x2 each. In the free spins, a wild fills
+		/// its reel: the cells it takes go out as "feature_subs".
 		/// </summary>
 		void WitchyWinsRules(GameData game, GameSession session, string[][] window, JObject data, SpinKind kind)
 		{
@@ -99,6 +117,12 @@ namespace GameServer
 			{
 				var gamble = hiLo[session] = new HiLo { spinID = session.lastSpinID, card = DealCard(null) };
 				data["unfinished_gamble"] = new JObject { ["spin_id"] = gamble.spinID, ["gamble_card"] = gamble.card, ["finished"] = false };
+				if (Table(game.freeSpins, window.Sum(r => r.Count(s => s == game.scatter))) > 0)
+				{
+					bottles[session] = new[] { 1 + Random.Next(2), 1 + Random.Next(2), 1 + Random.Next(2) };
+					data["feature"] = new JObject();
+					WitchyWinsFeatureFields(session, (JObject)data["feature"]);
+				}
 				return;
 			}
 
