@@ -86,8 +86,9 @@ namespace GameServer
 		public int featureSpinsLeft, featureSpinsDone;
 		/// <summary>What the last spin paid, all its reelsets together.</summary>
 		public float lastWin;
-		/// <summary>Set while the feature is a Sugar Frenzy: its substitutions.</summary>
+		/// <summary>Set while the feature is a Sugar Frenzy: its substitutions, and what its spins have paid.</summary>
 		public JObject sugarFrenzySubs;
+		public float sugarFrenzyWin;
 	}
 
 	public partial class Server
@@ -315,7 +316,8 @@ namespace GameServer
 				case "spin.php":
 					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.Normal) };
 				case "feature_spin.php":
-					if (session.featureID == null || request.Field("feature_id") != session.featureID)
+				case "sugar_frenzy_spin.php":
+					if (session.featureID == null || request.Field("feature_id") != session.featureID || (file == "sugar_frenzy_spin.php") != (session.sugarFrenzySubs != null))
 						return null;
 					return new JObject { ["res"] = Spin(game, player, session, request, SpinKind.Feature) };
 				case "sub_feature_spin.php":
@@ -396,6 +398,7 @@ namespace GameServer
 			{
 				session.featureSpinsLeft = Math.Max(0, session.featureSpinsLeft - 1) + freeSpins;
 				session.featureSpinsDone++;
+				session.sugarFrenzyWin += session.lastWin;
 			}
 			else if (SugarFrenzy(game, session) || freeSpins > 0)
 			{
@@ -420,6 +423,8 @@ namespace GameServer
 					fields["spins_left"] = session.featureSpinsLeft.ToString(CultureInfo.InvariantCulture);
 					fields["spins_done"] = session.featureSpinsDone.ToString(CultureInfo.InvariantCulture);
 					data[field] = fields;
+					if (feature && session.sugarFrenzySubs != null)
+						data["feature_win_counter"] = session.sugarFrenzyWin;
 				}
 				if (session.subFeatureID != null)
 					data["sub_feature"] = new JObject
@@ -434,7 +439,10 @@ namespace GameServer
 			if (session.subFeatureID != null && session.subSpinsLeft == 0)
 				session.subFeatureID = null;
 			if (session.featureID != null && session.featureSpinsLeft == 0 && session.subFeatureID == null)
+			{
 				session.featureID = null;
+				session.sugarFrenzySubs = null;
+			}
 
 			if (entries.Count == 1 && (!feature || game.featureReelSets == null))
 				return entries[0];
@@ -606,6 +614,7 @@ namespace GameServer
 			WhopperRules(game, session, window, data, kind);
 			PacManRules(game, session, window, data, kind);
 			WitchyWinsRules(game, session, window, data, kind);
+			SugarFrenzyRules(session, window, data, kind);
 		}
 
 		static float Table(string values, int count)

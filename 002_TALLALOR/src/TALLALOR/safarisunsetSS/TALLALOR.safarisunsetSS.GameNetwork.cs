@@ -23,6 +23,8 @@ namespace TALLALOR.safarisunsetSS
                     return "games/dragon_lines/spin.php";
                 case "feature_spin":
                     return "games/dragon_lines/feature_spin.php";
+                case "sugar_frenzy_spin":
+                    return "games/dragon_lines/sugar_frenzy_spin.php";
                 case "awards":
                     return "games/dragon_lines/get_awards.php";
                 case "paytable":
