@@ -342,16 +342,18 @@ namespace TALLALOR
 
         /// <summary>
         /// Starts at once without a fade, unlike StartFeature; the intro is released first so it
-        /// does not stay over the new content.
+        /// does not stay over the new content, and the reelsets so far stay out of its spins. The
+        /// feature screen spins its reels itself.
         /// </summary>
         protected virtual void StartSugarFrenzy()
         {
             PMComponent.ReleaseInstance<TALLALOR.SugarFrenzySS.SugarFrenzyIntro>();
+            foreach (Reelset reelset in reelsets)
+                reelset.IsInactive = true;
             (PMComponent.GetInstance("SugarFrenzyInstantiator") as TALLALOR.SugarFrenzySS.ISugarFrenzyInstantiator).InstantiateSugarFrenzy();
 
             BlockModal = false;
             PMComponent.GetInstance<BaseSpinReelset>(true, false).Activate();
-            PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
         }
 
         /// <summary>
