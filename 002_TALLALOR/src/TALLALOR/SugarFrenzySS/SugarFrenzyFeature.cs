@@ -7,7 +7,20 @@ namespace TALLALOR.SugarFrenzySS {
 		where GameplayType : PMComponent, IDefaultGameplay
 		where GameNetworkType : BaseGameNetwork 
 	{
-		
+		/// <summary>
+		/// The strips are rebuilt on each spin, so the last spin's substitutions leave them.
+		/// </summary>
+		public override void OnSpinStart(Reelset reelset, int reelID) {
+			base.OnSpinStart(reelset, reelID);
+			if (reelID == 0)
+				reelset.currentReelIDs = null;
+		}
+
+		public override void OnOutcomeSet(Reelset reelset) {
+			foreach (BaseGameNetwork.SugarFrenzySubTriple sub in (PMNetwork.Instance as GameNetworkType).sugarfrenzysubs)
+				reelset.SetTargetReelItem(sub.reel, sub.pos, reelset.symbols.GetSymbolID(sub.symbol));
+			base.OnOutcomeSet(reelset);
+		}
 	}
 
 	[PMRegisterBase(true)]
