@@ -35,6 +35,7 @@ public class BaseGameNetwork : PMNetwork {
 	public static string nextReelIDs;
 
 	public List<SugarFrenzySubTriple> sugarfrenzysubs;
+	public float sugarFrenzyWinCounter;
 	
 	protected virtual void CustomFeatureSpinData(WWWForm form) {}
 
@@ -243,6 +244,7 @@ public class BaseGameNetwork : PMNetwork {
 	
 	protected PMNetworkGame.SSSpinResponse ProcessSugarFrenzyResponse(SSSugarFrenzyResponse res) {
 		ProcessSugarFrenzySubs(res.res.feature_subs);
+		sugarFrenzyWinCounter = res.res.feature_win_counter;
 		return new PMNetworkGame.SSSpinResponse() {
 			res = res.res
 		};

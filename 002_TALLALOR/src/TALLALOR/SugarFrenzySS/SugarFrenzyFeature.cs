@@ -21,6 +21,11 @@ namespace TALLALOR.SugarFrenzySS {
 				reelset.SetTargetReelItem(sub.reel, sub.pos, reelset.symbols.GetSymbolID(sub.symbol));
 			base.OnOutcomeSet(reelset);
 		}
+
+		protected override void SpinCompleted(Reelset reelset) {
+			PMComponent.GetInstance<SugarFrenzyFeature>().winLabel.text = (PMNetwork.Instance as GameNetworkType).sugarFrenzyWinCounter.ToString("###########0");
+			base.SpinCompleted(reelset);
+		}
 	}
 
 	[PMRegisterBase(true)]
