@@ -273,10 +273,11 @@ public class BaseGameNetwork : PMNetwork {
 		
 		// A Sugar Frenzy feature wins over a normal feature when the response has both.
 		if (result.res.sugar_frenzy_feature != null) {
-			PMNetworkGame.sugarFrenzyFeature = true;
 			featureID = result.res.sugar_frenzy_feature["feature_id"] as string;
 			// spins_left arrives as a string; int.Parse throws if it is missing or not a number.
 			PMSharedData.freeGames = int.Parse(result.res.sugar_frenzy_feature["spins_left"] as string);
+			// Its last spin (none left) ends it, so the next spin is a normal one.
+			PMNetworkGame.sugarFrenzyFeature = PMSharedData.freeGames > 0;
 			PMSharedData.winMultiplier = 1;
 			CustomProcessSugarFrenzy(reelset, result);
 		} else if (result.res.feature != null) {

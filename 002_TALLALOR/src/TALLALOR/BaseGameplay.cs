@@ -258,14 +258,23 @@ namespace TALLALOR
         }
 
         /// <summary>
-        /// Leaves the feature behind an opaque fade: restores normal objects, runs the base
-        /// teardown and loads the next reel strips while the screen is covered. ApplyReelIDs is not
-        /// called here.
+        /// Leaves the feature behind an opaque fade: releases a Sugar Frenzy screen and its reelset,
+        /// putting the others back in play, restores normal objects, runs the base teardown and loads
+        /// the next reel strips while the screen is covered. ApplyReelIDs is not called here.
         /// </summary>
         public override void DeactivateFeature()
         {
             PMFadeTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
             {
+                TALLALOR.SugarFrenzySS.SugarFrenzyFeature sugarFrenzy = PMComponent.GetInstance<TALLALOR.SugarFrenzySS.SugarFrenzyFeature>(false);
+                if (sugarFrenzy)
+                {
+                    reelsets.Remove(sugarFrenzy.mainReelset);
+                    foreach (Reelset reelset in reelsets)
+                        reelset.IsInactive = false;
+                    sugarFrenzy.Release();
+                }
+
                 SetObjectsState(false);
 
                 base.DeactivateFeature();
