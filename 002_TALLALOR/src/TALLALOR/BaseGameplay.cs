@@ -258,14 +258,23 @@ namespace TALLALOR
         }
 
         /// <summary>
-        /// Leaves the feature behind an opaque fade: restores normal objects, runs the base
-        /// teardown and loads the next reel strips while the screen is covered. ApplyReelIDs is not
-        /// called here.
+        /// Leaves the feature behind an opaque fade: releases a Sugar Frenzy screen and its reelset,
+        /// putting the others back in play, restores normal objects, runs the base teardown and loads
+        /// the next reel strips while the screen is covered. ApplyReelIDs is not called here.
         /// </summary>
         public override void DeactivateFeature()
         {
             PMFadeTransition transition = PMTransition.CreateTransition<PMFadeTransition>(delegate()
             {
+                TALLALOR.SugarFrenzySS.SugarFrenzyFeature sugarFrenzy = PMComponent.GetInstance<TALLALOR.SugarFrenzySS.SugarFrenzyFeature>(false);
+                if (sugarFrenzy)
+                {
+                    reelsets.Remove(sugarFrenzy.mainReelset);
+                    foreach (Reelset reelset in reelsets)
+                        reelset.IsInactive = false;
+                    sugarFrenzy.Release();
+                }
+
                 SetObjectsState(false);
 
                 base.DeactivateFeature();
@@ -342,16 +351,18 @@ namespace TALLALOR
 
         /// <summary>
         /// Starts at once without a fade, unlike StartFeature; the intro is released first so it
-        /// does not stay over the new content.
+        /// does not stay over the new content, and the reelsets so far stay out of its spins. The
+        /// feature screen spins its reels itself.
         /// </summary>
         protected virtual void StartSugarFrenzy()
         {
             PMComponent.ReleaseInstance<TALLALOR.SugarFrenzySS.SugarFrenzyIntro>();
+            foreach (Reelset reelset in reelsets)
+                reelset.IsInactive = true;
             (PMComponent.GetInstance("SugarFrenzyInstantiator") as TALLALOR.SugarFrenzySS.ISugarFrenzyInstantiator).InstantiateSugarFrenzy();
 
             BlockModal = false;
             PMComponent.GetInstance<BaseSpinReelset>(true, false).Activate();
-            PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
         }
 
         /// <summary>
