@@ -81,8 +81,8 @@ namespace Example
 			var tiles = Node("Games", ui);
 			foreach (var entry in GameInfo.Data)
 			{
+				// A tile goes by its game's short name: the registry's ids are not unique.
 				var tile = Node(entry.Value.GameName, tiles.transform, typeof(StartGame)).GetComponent<StartGame>();
-				tile.GameID = entry.Value.GameIndex;
 				tile.GameShortName = entry.Key;
 
 				var status = Node("Status", tile.transform);

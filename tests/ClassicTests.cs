@@ -1,4 +1,3 @@
-using PMGameInfo;
 using UnityEngine;
 using Xunit;
 
@@ -8,17 +7,9 @@ using Xunit;
 /// </summary>
 public class ClassicTests : ClientTest
 {
-	readonly CustomGameSessionSS starter = GameInfo.Data["safari_sunset"].GameSessionSS;
-
 	public ClassicTests()
 	{
-		GameInfo.Data["safari_sunset"].GameSessionSS = null;
-	}
-
-	public override void Dispose()
-	{
-		GameInfo.Data["safari_sunset"].GameSessionSS = starter;
-		base.Dispose();
+		PlayClassic();
 	}
 
 	[Fact]
@@ -51,17 +42,16 @@ public class ClassicTests : ClientTest
 	[Fact]
 	public void ScattersAwardFreeGamesCountedDownAtEachFreeSpin()
 	{
-		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));
-		Open("SafariSunset");
-
-		Spin();
+		WinFeature("SafariSunset", "dragon_lines");
 
 		var handler = MainReelset.GetComponent<TALLALOR.safarisunsetSS.EventHandler>();
 		Assert.Equal(handler.freeGamesBonus[0], PMSharedData.freeGames);
 		double charged = server.Players[0].balance;
+		float triggerWin = PMSharedData.playerWin.Value;
 		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == handler.freeGamesBonus[0] - 2, 20000));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
-		Assert.True(server.Players[0].balance >= charged);
+		// The free spins cost nothing: the server adds what the client paid itself for them.
+		Assert.True(EngineLoop.RunUntil(() => server.Players[0].balance == charged + PMSharedData.playerWin.Value - triggerWin, 500));
 	}
 }

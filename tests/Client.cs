@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using PMGameInfo;
 using Xunit;
 using UnityEngine;
 
@@ -20,8 +21,19 @@ public abstract class ClientTest : EngineTest
 
 	public override void Dispose()
 	{
+		if (sessionStarter != null)
+			GameInfo.Data["safari_sunset"].GameSessionSS = sessionStarter;
 		base.Dispose();
 		server.Dispose();
+	}
+
+	CustomGameSessionSS sessionStarter;
+
+	/// <summary>Plays SafariSunset as a classic game (without its SS session starter) until the test ends.</summary>
+	protected void PlayClassic()
+	{
+		sessionStarter = GameInfo.Data["safari_sunset"].GameSessionSS;
+		GameInfo.Data["safari_sunset"].GameSessionSS = null;
 	}
 
 	/// <summary>Logs in from the lobby; true once the player is in.</summary>
@@ -38,6 +50,14 @@ public abstract class ClientTest : EngineTest
 			field.SetValue(null, value);
 		else
 			type.GetProperty(name, flags).SetValue(null, value);
+	}
+
+	/// <summary>Opens the game and spins three scatters on the middle row, which win its free games.</summary>
+	protected void WinFeature(string game, string slug)
+	{
+		server.SetNextStops(slug, server.StopsShowing(slug, 1, false, "SC", "SC", "SC", "NI", "TE"));
+		Open(game);
+		Spin();
 	}
 
 	/// <summary>Logs in and opens the game from its lobby tile.</summary>

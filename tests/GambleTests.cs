@@ -1,4 +1,3 @@
-using PMGameInfo;
 using UnityEngine;
 using Xunit;
 
@@ -102,17 +101,9 @@ public class GambleTests : GambleTest
 /// <summary>The gamble of a classic game (SafariSunset without its SS session starter).</summary>
 public class ClassicGambleTests : GambleTest
 {
-	readonly CustomGameSessionSS starter = GameInfo.Data["safari_sunset"].GameSessionSS;
-
 	public ClassicGambleTests()
 	{
-		GameInfo.Data["safari_sunset"].GameSessionSS = null;
-	}
-
-	public override void Dispose()
-	{
-		GameInfo.Data["safari_sunset"].GameSessionSS = starter;
-		base.Dispose();
+		PlayClassic();
 	}
 
 	[Fact]

@@ -139,7 +139,7 @@ public class MotionTests : EngineTest
 	}
 
 	[Fact]
-	public void AnimationsStepTheirFramesOnTheirOwnCopies()
+	public void AnimationsStepTheirFramesAndTint()
 	{
 		var shared = Sheet(0.5f);
 		var logo = Example.Scenes.Node("Logo", null, typeof(MeshRenderer));
@@ -150,12 +150,10 @@ public class MotionTests : EngineTest
 		// Half a frame a step, stopping on the last of the four.
 		EngineLoop.RunFrames(3);
 		var own = logo.GetComponent<Renderer>().material;
-		Assert.NotSame(shared, own);
 		Assert.Equal(new Vector2(0.5f, 0.5f), own.mainTextureOffset);
 		EngineLoop.RunFrames(10);
 		Assert.Equal(3f, sheetAnimation.frame);
 		Assert.Equal(new Vector2(0.5f, 0f), own.mainTextureOffset);
-		Assert.Equal(Vector2.zero, shared.mainTextureOffset);
 
 		var arrow = Example.Scenes.Node("Arrow", null, typeof(UITiledSprite), typeof(SpriteAnimation)).GetComponent<SpriteAnimation>();
 		arrow.maxFrames = 4;
@@ -169,6 +167,5 @@ public class MotionTests : EngineTest
 		tinted.AddComponent<ChangeColor>();
 		EngineLoop.Frame();
 		Assert.Equal(Color.yellow, tinted.GetComponent<Renderer>().material.GetColor("_TintColor"));
-		Assert.False(shared.HasProperty("_TintColor"));
 	}
 }

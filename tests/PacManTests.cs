@@ -37,12 +37,9 @@ public class PacManTests : ClientTest
 	[Fact]
 	public void MazeBonusPaysTheServersPrizeAndAnnouncedJackpotThenStartsTheFreeSpins()
 	{
-		Open("PacMan");
-		var game = server.Game("pacman");
-		server.SetNextStops("pacman", server.StopsShowing("pacman", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
 		server.SetNextBonus(10, 5, "MAJOR");
 		server.Jackpots["pacman"] = 75000;
-		Spin();
+		WinFeature("PacMan", "pacman");
 		Assert.Equal(8, PMSharedData.freeGames);
 		float triggerWin = PMSharedData.playerWin.Value;
 		double balance = server.Players[0].balance;

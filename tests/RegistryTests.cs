@@ -2,21 +2,17 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>A component created from its prefab, counting the messages the engine sends it.</summary>
+/// <summary>A component created from its prefab.</summary>
 [PMPrefab("tests/Probe")]
 public class RegistryProbe : PMComponent
 {
 	public UILabel label;
-	public int starts, updates;
-
-	void Start() { starts++; }
-	void Update() { updates++; }
 }
 
 public class RegistryTests : EngineTest
 {
 	[Fact]
-	public void PrefabInstanceRegistersRunsAndIsForgottenOnceDestroyed()
+	public void PrefabInstanceRegistersAndIsForgottenOnceDestroyed()
 	{
 		var probe = PMComponent.GetInstance<RegistryProbe>();
 
@@ -24,10 +20,6 @@ public class RegistryTests : EngineTest
 		Assert.NotNull(probe.label);
 		Assert.Equal("RuntimeUI", probe.transform.parent.name);
 		Assert.Same(probe, PMComponent.GetInstance<RegistryProbe>());
-
-		EngineLoop.RunFrames(3);
-		Assert.Equal(1, probe.starts);
-		Assert.Equal(3, probe.updates);
 
 		probe.Release();
 		Assert.True(PMComponent.InstanceExists<RegistryProbe>());

@@ -120,12 +120,10 @@ public class SpinTests : ClientTest
 	}
 
 	[Fact]
-	public void FreeGamesFromTheReplyCountDownAndLockTheBet()
+	public void FreeGamesFromTheReplyCountDownOnTheFeatureReelsLockTheBetAndReturn()
 	{
-		Open("SafariSunset");
-		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));
-
-		Spin();
+		var game = server.Game("dragon_lines");
+		WinFeature("SafariSunset", "dragon_lines");
 		Assert.Equal(10, PMSharedData.freeGames);
 		var label = GameObject.Find("UI Root/FreeGames/Label").GetComponent<UILabel>();
 		EngineLoop.Frame();
@@ -138,9 +136,16 @@ public class SpinTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 8, 20000));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		Assert.Equal("8 Free Games Remaining", label.text);
+		Assert.Equal(game.featureReels, MainReelset.currentReelIDs);
+		Assert.Equal(server.Players[0].Sessions["dragon_lines"].window, Shown(MainReelset));
 
-		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning(), 60000));
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>() && Gameplay.WinCounterCompleted(), 60000));
 		Assert.True(SpinRequests >= 11);
+		// Back in normal play: a press that only dismisses the win effect, then a spin on the normal reels.
+		if (PMComponent.InstanceExists<PMWinEffect>())
+			Example.Program.Click("UI Root/SpinButton");
+		Spin();
+		Assert.Equal(game.gameReels, MainReelset.currentReelIDs);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
 	}
 }

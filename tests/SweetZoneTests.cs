@@ -29,11 +29,8 @@ public class FeatureFlowTests : ClientTest
 	[Fact]
 	public void FeatureIsEnteredThroughItsDialogSpunOnItsReelsetsAndLeft()
 	{
-		Open("KingCat");
 		var game = server.Game("king_cat");
-		server.SetNextStops("king_cat", server.StopsShowing("king_cat", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-
-		Spin();
+		WinFeature("KingCat", "king_cat");
 		Assert.Equal(10, PMSharedData.freeGames);
 		TapFeatureDialog();
 
@@ -55,10 +52,8 @@ public class RespinTests : ClientTest
 	[Fact]
 	public void FlyingHorseRespinsBehindAWallOfWilds()
 	{
-		Open("FlyingHorse");
 		var game = server.Game("flying_horse");
-		server.SetNextStops("flying_horse", server.StopsShowing("flying_horse", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-		Spin();
+		WinFeature("FlyingHorse", "flying_horse");
 
 		// The first feature spin lands a horse in the middle of reel 1: the re-spin round opens.
 		var first = game.featureReelSets[0];
@@ -85,10 +80,7 @@ public class ResumeTests : ClientTest
 	[Fact]
 	public void UnfinishedFeatureResumesFromTheSession()
 	{
-		Open("KingCat");
-		var game = server.Game("king_cat");
-		server.SetNextStops("king_cat", server.StopsShowing("king_cat", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-		Spin();
+		WinFeature("KingCat", "king_cat");
 		TapFeatureDialog();
 		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 3 && SpinDone(), 5000));
 

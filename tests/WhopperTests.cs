@@ -3,34 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>SafariSunset's free games through the plain base classes.</summary>
-public class SafariSunsetTests : ClientTest
-{
-	[Fact]
-	public void FreeGamesPlayOnTheFeatureReelsAndReturn()
-	{
-		Open("SafariSunset");
-		var game = server.Game("dragon_lines");
-		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-
-		Spin();
-		Assert.Equal(10, PMSharedData.freeGames);
-		TapFeatureDialog();
-
-		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 2 && SpinDone(), 5000));
-		Assert.Equal(game.featureReels, MainReelset.currentReelIDs);
-		Assert.Equal(server.Players[0].Sessions["dragon_lines"].window, Shown(MainReelset));
-
-		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>() && Gameplay.WinCounterCompleted(), 60000));
-		// Back in normal play: a press that only dismisses the win effect, then a spin on the normal reels.
-		if (PMComponent.InstanceExists<PMWinEffect>())
-			Example.Program.Click("UI Root/SpinButton");
-		Spin();
-		Assert.Equal(game.gameReels, MainReelset.currentReelIDs);
-		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
-	}
-}
-
 /// <summary>The whopper games: cash roses and sticky wilds through the free games, the whopper
 /// overlay over the reels the wilds fill, and each game's own substitution rule.</summary>
 public class WhopperTests : ClientTest
@@ -40,12 +12,9 @@ public class WhopperTests : ClientTest
 	/// spin has landed, its substitutions still to be placed.</summary>
 	Reelset FirstFeatureSpin(string gameName, string slug, params string[] symbols)
 	{
-		Open(gameName);
-		var game = server.Game(slug);
-		server.SetNextStops(slug, server.StopsShowing(slug, game.gameReels, 1, "SC", "SC", "SC", "NI", "TE"));
-		Spin();
+		WinFeature(gameName, slug);
 		Assert.Equal(10, PMSharedData.freeGames);
-		server.SetNextStops(slug, server.StopsShowing(slug, game.featureReels, 1, symbols));
+		server.SetNextStops(slug, server.StopsShowing(slug, 1, true, symbols));
 		TapFeatureDialog();
 		var feature = PMSharedData.GetAllReelsets()[1];
 		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 2 && feature.gameObject.activeInHierarchy && !feature.Spinning() && !Gameplay.HasProcessedSpin(), 5000));

@@ -29,8 +29,6 @@ public class PMAward : PMComponent
 
 	public class AwardInfo
 	{
-		public string id;
-		public float coins;
 	}
 
 	public static List<AwardData> awards;

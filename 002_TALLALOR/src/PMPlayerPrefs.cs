@@ -11,12 +11,10 @@ public static class PMPlayerPrefs
 		void SetInt(string key, int value);
 		void SetFloat(string key, float value);
 		void SetString(string key, string value);
-		int GetInt(string key, int defaultValue);
 		float GetFloat(string key, float defaultValue);
 		string GetString(string key, string defaultValue);
 		bool HasKey(string key);
 		void DeleteKey(string key);
-		void DeleteAll();
 		void Save();
 	}
 
@@ -25,12 +23,10 @@ public static class PMPlayerPrefs
 		public void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
 		public void SetFloat(string key, float value) { PlayerPrefs.SetFloat(key, value); }
 		public void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
-		public int GetInt(string key, int defaultValue) { return PlayerPrefs.GetInt(key, defaultValue); }
 		public float GetFloat(string key, float defaultValue) { return PlayerPrefs.GetFloat(key, defaultValue); }
 		public string GetString(string key, string defaultValue) { return PlayerPrefs.GetString(key, defaultValue); }
 		public bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
 		public void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
-		public void DeleteAll() { PlayerPrefs.DeleteAll(); }
 		public void Save() { PlayerPrefs.Save(); }
 	}
 
@@ -49,11 +45,9 @@ public static class PMPlayerPrefs
 	public static void SetInt(string key, int value) { Prefs.SetInt(key, value); }
 	public static void SetFloat(string key, float value) { Prefs.SetFloat(key, value); }
 	public static void SetString(string key, string value) { Prefs.SetString(key, value); }
-	public static int GetInt(string key, int defaultValue = 0) { return Prefs.GetInt(key, defaultValue); }
 	public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.GetFloat(key, defaultValue); }
 	public static string GetString(string key, string defaultValue = "") { return Prefs.GetString(key, defaultValue); }
 	public static bool HasKey(string key) { return Prefs.HasKey(key); }
 	public static void DeleteKey(string key) { Prefs.DeleteKey(key); }
-	public static void DeleteAll() { Prefs.DeleteAll(); }
 	public static void Save() { Prefs.Save(); }
 }

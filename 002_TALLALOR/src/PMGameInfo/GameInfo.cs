@@ -126,7 +126,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches", new GameData {
-				GameIndex = 16,
+				GameIndex = 13,
 				GameName = "WildFireRiches",
 				GameTitle = "Wild Fire Riches",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
@@ -134,7 +134,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches_sap", new GameData {
-				GameIndex = 17,
+				GameIndex = 14,
 				GameName = "WildFireRichesSAP",
 				GameTitle = "Wild Fire Riches SAP",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
