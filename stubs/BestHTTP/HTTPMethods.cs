@@ -14,7 +14,6 @@ namespace BestHTTP
 		Processing,
 		Finished,
 		Error,
-		Aborted,
 		ConnectionTimedOut,
 		TimedOut
 	}

@@ -1,17 +1,15 @@
-// Stand-in for the Facebook SDK's AccessToken: the token and user id of the signed-in user, if any.
+// Stand-in for the Facebook SDK's AccessToken: the token of the signed-in user, if any.
 namespace Facebook.Unity
 {
 	public class AccessToken
 	{
-		internal AccessToken(string tokenString, string userId)
+		internal AccessToken(string tokenString)
 		{
 			TokenString = tokenString;
-			UserId = userId;
 		}
 
 		public static AccessToken CurrentAccessToken { get; internal set; }
 
 		public string TokenString { get; private set; }
-		public string UserId { get; private set; }
 	}
 }

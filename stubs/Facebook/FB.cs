@@ -18,8 +18,6 @@ namespace Facebook.Unity
 			get { return "stand-in-app"; }
 		}
 
-		public static bool IsInitialized { get; private set; }
-
 		public static bool IsLoggedIn
 		{
 			get { return AccessToken.CurrentAccessToken != null; }
@@ -29,7 +27,6 @@ namespace Facebook.Unity
 		{
 			EngineLoop.Post(() =>
 			{
-				IsInitialized = true;
 				if (onInitComplete != null)
 					onInitComplete();
 			});
@@ -52,16 +49,16 @@ namespace Facebook.Unity
 			}
 			StandInResult result;
 			if (id == null)
-				result = new StandInResult(JsonConvert.SerializeObject(new { cancelled = true }), true, null);
+				result = new StandInResult(JsonConvert.SerializeObject(new { cancelled = true }), null);
 			else
 			{
 				var granted = permissions == null ? new string[0] : permissions.ToArray();
-				result = new StandInResult(JsonConvert.SerializeObject(new { user_id = id, access_token = tokenString, name = name, permissions = granted }), false, null);
+				result = new StandInResult(JsonConvert.SerializeObject(new { user_id = id, access_token = tokenString, name = name, permissions = granted }), null);
 			}
 			EngineLoop.Post(() =>
 			{
 				if (id != null)
-					AccessToken.CurrentAccessToken = new AccessToken(tokenString, id);
+					AccessToken.CurrentAccessToken = new AccessToken(tokenString);
 				if (callback != null)
 					callback(result);
 			});
@@ -82,7 +79,7 @@ namespace Facebook.Unity
 				appRequests.Add(new KeyValuePair<string, string[]>(message, recipients));
 				id = (++requestCount).ToString();
 			}
-			var result = new StandInResult(JsonConvert.SerializeObject(new { request = id, to = recipients }), false, null);
+			var result = new StandInResult(JsonConvert.SerializeObject(new { request = id, to = recipients }), null);
 			if (callback != null)
 				EngineLoop.Post(() => callback(result));
 		}
@@ -91,7 +88,7 @@ namespace Facebook.Unity
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
 		{
 			if (callback != null)
-				EngineLoop.Post(() => callback(new StandInResult("{}", false, null)));
+				EngineLoop.Post(() => callback(new StandInResult("{}", null)));
 		}
 
 		public static class Mobile

@@ -224,7 +224,6 @@ namespace GameServer
 			bool valid = request.Field("salt") == session.salt && session.salt != null
 				&& request.Field("pass") == Hash(MD5.Create(), session.salt + AppID);
 			session.deviceAuthed = valid;
-			session.udid = request.Field("udid");
 			if (!valid)
 				return Json(new JObject { ["meta"] = new JObject { ["status"] = "fail", ["status_reason"] = "Invalid Device Login" }, ["data"] = new JObject() });
 			return Reply(session, new JObject { ["version"] = "1.0.0" });
@@ -328,7 +327,7 @@ namespace GameServer
 
 	class Session
 	{
-		public string id, salt, udid;
+		public string id, salt;
 		public bool deviceAuthed;
 		public Player player;
 	}

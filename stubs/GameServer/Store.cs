@@ -102,7 +102,7 @@ namespace GameServer
 			if (product == null)
 				throw new Refused("Unknown product");
 
-			var purchase = new Purchase { product = product.Item1, coins = product.Item2 };
+			var purchase = new Purchase { coins = product.Item2 };
 			string key = Hex(16);
 			player.Purchases[key] = purchase;
 			string coins = product.Item2.ToString(CultureInfo.InvariantCulture);
@@ -284,7 +284,7 @@ namespace GameServer
 	/// <summary>A coin pack bought: open until its receipt is accepted or it is cancelled.</summary>
 	public class Purchase
 	{
-		public string product, receipt, cancelReason;
+		public string receipt, cancelReason;
 		public int coins;
 	}
 

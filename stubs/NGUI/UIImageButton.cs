@@ -28,13 +28,6 @@ public class UIImageButton : MonoBehaviour
 		}
 	}
 
-	/// <summary>The opposite of IsInactive: whether the button takes clicks.</summary>
-	public bool isEnabled
-	{
-		get { return !inactive; }
-		set { IsInactive = !value; }
-	}
-
 	void OnEnable()
 	{
 		Refresh();

@@ -6,8 +6,6 @@ public class UIStretch : MonoBehaviour
 	public enum Style
 	{
 		None,
-		Horizontal,
-		Vertical,
 		Both
 	}
 

@@ -6,30 +6,26 @@ namespace UnityEngine.Purchasing
 {
 	public class ProductDefinition
 	{
-		internal ProductDefinition(string id, ProductType type)
+		internal ProductDefinition(string id)
 		{
 			this.id = id;
-			this.type = type;
 		}
 
 		public string id { get; private set; }
-		public ProductType type { get; private set; }
 	}
 
 	public class ProductMetadata
 	{
-		internal ProductMetadata(string priceString, string description, string currencyCode, decimal price)
+		internal ProductMetadata(string priceString, string description, string currencyCode)
 		{
 			localizedPriceString = priceString;
 			localizedDescription = description;
 			isoCurrencyCode = currencyCode;
-			localizedPrice = price;
 		}
 
 		public string localizedPriceString { get; private set; }
 		public string localizedDescription { get; private set; }
 		public string isoCurrencyCode { get; private set; }
-		public decimal localizedPrice { get; private set; }
 	}
 
 	public class Product

@@ -69,7 +69,7 @@ namespace UnityEngine.Purchasing
 				var product = collection.WithID(productId);
 				if (product == null)
 				{
-					var unknown = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata("", "", "", 0m), false);
+					var unknown = new Product(new ProductDefinition(productId), new ProductMetadata("", "", ""), false);
 					EngineLoop.Post(() => listener.OnPurchaseFailed(unknown, PurchaseFailureReason.ProductUnavailable));
 					return;
 				}

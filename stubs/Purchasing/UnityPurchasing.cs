@@ -28,7 +28,7 @@ namespace UnityEngine.Purchasing
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
 			if (!products.Any(p => p.id == id))
-				products.Add(new ProductDefinition(id, type));
+				products.Add(new ProductDefinition(id));
 			return this;
 		}
 	}
@@ -39,8 +39,8 @@ namespace UnityEngine.Purchasing
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			var products = builder.products.Select(d => StandInStore.Catalogue.ContainsKey(d.id)
-				? new Product(d, new ProductMetadata("$" + StandInStore.Catalogue[d.id].ToString(CultureInfo.InvariantCulture), d.id, "USD", StandInStore.Catalogue[d.id]), true)
-				: new Product(d, new ProductMetadata("", "", "", 0m), false));
+				? new Product(d, new ProductMetadata("$" + StandInStore.Catalogue[d.id].ToString(CultureInfo.InvariantCulture), d.id, "USD"), true)
+				: new Product(d, new ProductMetadata("", "", ""), false));
 			var controller = new StandInStore.Controller(listener, new ProductCollection(products));
 			EngineLoop.Post(() => listener.OnInitialized(controller, controller));
 		}

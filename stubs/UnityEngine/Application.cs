@@ -8,14 +8,13 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Mouse0 = 323 }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+	public enum RuntimePlatform { LinuxPlayer = 13, WebGLPlayer = 17 }
+	public enum KeyCode { Escape = 27 }
 
 	public static class SleepTimeout
 	{
 		public const int NeverSleep = -1;
-		public const int SystemSetting = -2;
 	}
 
 	public static class Application
@@ -24,19 +23,12 @@ namespace UnityEngine
 
 		public static string productName { get; set; } = "TALLALOR";
 		public static string version { get; set; } = "1.0";
-		public static string bundleIdentifier { get; set; } = "com.tallalor.slots";
-		public static string identifier { get { return bundleIdentifier; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return false; } }
-		public static bool runInBackground { get; set; }
 		public static int targetFrameRate { get; set; } = -1;
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-		public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "Cache"); } }
 
 		/// <summary>The folder of PlayerPrefs and other saved state; the host or a test sets it
 		/// (default: the UNITY_PERSISTENT_DATA_PATH variable, else "PersistentData" beside the program).</summary>
@@ -64,17 +56,8 @@ namespace UnityEngine
 				externalEvalHandler(script);
 		}
 
-		public static void ExternalCall(string functionName, params object[] args)
-		{
-			ExternalEval(functionName + "(" + string.Join(",", args.Select(a => JsonConvert.SerializeObject(a))) + ")");
-		}
-
 		public static bool CanStreamedLevelBeLoaded(string levelName) { return SceneManagement.SceneManager.IsRegistered(levelName); }
-
-		public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
-
-		public static string lastOpenedURL;
-		public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("OpenURL: " + url); }
+		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
 		public static bool quitRequested;
 		public static void Quit() { quitRequested = true; }
@@ -85,25 +68,13 @@ namespace UnityEngine
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
 		public static int sleepTimeout { get; set; }
-		public static bool fullScreen { get; set; }
-		public static float dpi { get { return 96f; } }
-		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
-
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
 
 	/// <summary>Keys held down are set by the host (none by default).</summary>
 	public static class Input
 	{
 		public static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
 		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return keysHeld.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static Vector3 mousePosition { get; set; }
-		public static int touchCount { get { return 0; } }
 	}
 
 	public static class Debug
@@ -113,22 +84,13 @@ namespace UnityEngine
 		public static bool isDebugBuild { get; set; } = true;
 
 		public static void Log(object message) { if (verbose) Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { if (verbose) Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
 		public static void LogException(Exception e)
 		{
-			EngineLoop.RecordException(e);
 			Console.Error.WriteLine("Exception: " + e);
 		}
-
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void Break() { }
 	}
 
 	/// <summary>Prefs in a JSON file under Application.persistentDataPath, written on each change.</summary>
@@ -202,21 +164,12 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8f) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
 	}
 }
 
@@ -238,8 +191,5 @@ namespace UnityEngine
 				return File.ReadAllText(file).Trim();
 			}
 		}
-
-		public static string deviceModel { get { return "Stand-in"; } }
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Component, Behaviour, MonoBehaviour and Transform: the lifecycle messages called
-// by reflection as Unity does, coroutines and Invoke, and the transform hierarchy with its local and
+// by reflection as Unity does, coroutines, and the transform hierarchy with its local and
 // world placement.
 using System;
 using System.Collections;
@@ -18,27 +18,18 @@ namespace UnityEngine
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner == null ? null : owner.transform; } }
 		public override string name { get { return owner == null ? base.name : owner.name; } set { if (owner != null) owner.name = value; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
 		public bool CompareTag(string t) { return owner.CompareTag(t); }
 		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) { return owner.GetComponentInChildren(type, includeInactive); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(false); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-		public Component GetComponentInParent(Type type) { return owner.GetComponentInParent(type); }
-		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.BroadcastMessage(methodName, value, options); }
 
 		internal override void DestroyNow()
 		{
@@ -130,8 +121,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> methodCache = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-
-		public bool useGUILayout { get; set; }
 
 		internal static MethodInfo FindMethod(Type type, string method, int argCount)
 		{
@@ -248,8 +237,6 @@ namespace UnityEngine
 			return co;
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
 		public void StopCoroutine(IEnumerator routine)
 		{
 			foreach (var co in coroutines.Where(c => c.Holds(routine)).ToList())
@@ -273,47 +260,6 @@ namespace UnityEngine
 			foreach (var co in coroutines.ToList())
 				co.Stop();
 		}
-
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			var co = StartCoroutine(Invoker(methodName, time, repeatRate));
-			if (co != null)
-				co.invokeName = methodName;
-		}
-
-		IEnumerator Invoker(string methodName, float time, float repeatRate)
-		{
-			if (time > 0f)
-				yield return new WaitForSeconds(time);
-			else
-				yield return null;
-			while (true)
-			{
-				Invoke(FindMethod(GetType(), methodName, 0), null);
-				if (repeatRate < 0f)
-					yield break;
-				yield return new WaitForSeconds(repeatRate);
-			}
-		}
-
-		public void CancelInvoke()
-		{
-			foreach (var co in coroutines.Where(c => c.invokeName != null).ToList())
-				co.Stop();
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			foreach (var co in coroutines.Where(c => c.invokeName == methodName).ToList())
-				co.Stop();
-		}
-
-		public bool IsInvoking(string methodName) { return coroutines.Any(c => c.invokeName == methodName && !c.done); }
-		public bool IsInvoking() { return coroutines.Any(c => c.invokeName != null && !c.done); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -330,7 +276,6 @@ namespace UnityEngine
 		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
 		public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Transform parent
 		{
@@ -342,22 +287,6 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
-		public void SetAsLastSibling()
-		{
-			if (parentTransform == null)
-				return;
-			parentTransform.children.Remove(this);
-			parentTransform.children.Add(this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			if (parentTransform == null)
-				return;
-			parentTransform.children.Remove(this);
-			parentTransform.children.Insert(0, this);
-		}
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -387,24 +316,8 @@ namespace UnityEngine
 			get { return parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl); }
 		}
 
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } }
-
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-
-		public void Translate(Vector3 delta) { localPos += delta; }
-		public void Translate(float x, float y, float z) { localPos += new Vector3(x, y, z); }
-		public void Rotate(Vector3 euler) { localRot = localRot * Quaternion.Euler(euler); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-
-		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
@@ -457,14 +370,6 @@ namespace UnityEngine
 		}
 
 		public Transform FindChild(string n) { return Find(n); }
-
-		public bool IsChildOf(Transform other)
-		{
-			for (var t = this; t != null; t = t.parentTransform)
-				if (t == other)
-					return true;
-			return false;
-		}
 
 		public void DetachChildren()
 		{

@@ -21,28 +21,17 @@ namespace UnityEngine
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool done;
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal string methodName, invokeName;
+		internal string methodName;
 		internal bool done;
 		internal object waitingFor;
 		internal float resumeTime;
@@ -138,15 +127,9 @@ namespace UnityEngine
 		static readonly List<Object> toDestroy = new List<Object>();
 		static readonly List<KeyValuePair<float, Object>> timedDestroys = new List<KeyValuePair<float, Object>>();
 		static readonly Queue<Action> posted = new Queue<Action>();
-		static readonly List<Exception> exceptions = new List<Exception>();
 
 		/// <summary>Simulated seconds added to Time.time by each frame.</summary>
 		public static float FrameStep = 0.02f;
-
-		/// <summary>Exceptions that scripts threw inside the loop (Unity logs them and goes on).</summary>
-		public static IList<Exception> Exceptions { get { lock (exceptions) return exceptions.ToList(); } }
-
-		internal static void RecordException(Exception e) { lock (exceptions) exceptions.Add(e); }
 
 		/// <summary>Queues an action from any thread; it runs on the loop at the start of the next frame.</summary>
 		public static void Post(Action action)
@@ -267,8 +250,6 @@ namespace UnityEngine
 			TriggerContacts.Reset();
 			lock (posted)
 				posted.Clear();
-			lock (exceptions)
-				exceptions.Clear();
 			Time.Reset();
 			SceneManagement.SceneManager.Reset();
 			Resources.ClearCache();
@@ -333,19 +314,14 @@ namespace UnityEngine
 	{
 		static float now, delta = 0.02f;
 		static int frames;
-		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
 		public static float time { get { return now; } }
 		public static float unscaledTime { get { return now; } }
 		public static float timeSinceLevelLoad { get { return now - levelLoadTime; } }
 		public static float deltaTime { get { return delta * timeScale; } }
-		public static float unscaledDeltaTime { get { return delta; } }
-		public static float smoothDeltaTime { get { return delta; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedTime { get { return now; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get { return frames; } }
-		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 		internal static float levelLoadTime;
 
 		internal static void Advance(float step)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's GameObject: active flags, tag and layer, the scene's object list, components
 // (AddComponent runs Awake and OnEnable at once when active, RequireComponent honoured), lookups and
-// SendMessage/BroadcastMessage.
+// SendMessage.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,12 +26,6 @@ namespace UnityEngine
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, false) { }
-
-		public GameObject(string name, params Type[] componentTypes) : this(name, false)
-		{
-			foreach (var t in componentTypes)
-				AddComponent(t);
-		}
 
 		GameObject(string name, bool constructing)
 		{
@@ -65,9 +59,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return activeFlag; } }
 		public bool activeInHierarchy { get { return activeFlag && !isAsset && !underConstruction && !destroyed && (ownTransform.parent == null || ownTransform.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		public bool isStatic { get; set; }
-		public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetActiveScene(); } }
 
 		internal void SetActiveFlag(bool value) { activeFlag = value; }
 
@@ -205,18 +196,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			for (var t = ownTransform; t != null; t = t.parent)
-				t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var go in SelfAndDescendantsWhere(false).ToList())
-				go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-
 		/// <summary>Finds an active object by name, or by a path such as "Root/Child".</summary>
 		public static GameObject Find(string name)
 		{
@@ -240,7 +219,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray(); }
 
 		internal override void DestroyNow()

@@ -16,9 +16,6 @@ namespace UnityEngine
 		string objectName = "";
 
 		public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return instanceID; }
 
 		internal static bool IsDead(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
@@ -53,8 +50,6 @@ namespace UnityEngine
 			if (!IsDead(obj))
 				obj.DestroyNow();
 		}
-
-		public static void DestroyObject(Object obj, float t = 0f) { Destroy(obj, t); }
 
 		internal virtual void DestroyNow() { destroyed = true; }
 
@@ -104,18 +99,8 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			var result = Instantiate(original);
-			var t = result as GameObject != null ? ((GameObject)result).transform : (result as Component)?.transform;
-			if (t != null)
-				t.SetParent(parent, false);
-			return result;
-		}
-
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
 
 		/// <summary>Active objects of the type, in an array of that type (as Unity gives it).</summary>
 		public static Object[] FindObjectsOfType(Type type)
@@ -134,9 +119,6 @@ namespace UnityEngine
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 	}
-
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSave = 52, HideAndDontSave = 61 }
 
 	/// <summary>
 	/// Instantiate's deep copy: the GameObject tree with its components, each component's

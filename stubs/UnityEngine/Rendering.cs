@@ -5,11 +5,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-	public enum RenderTextureFormat { ARGB32, Depth, Default = 7 }
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Color = 2, Depth = 3, Nothing = 4 }
+	public enum FilterMode { Point, Bilinear }
+	public enum TextureWrapMode { Clamp }
+	public enum TextureFormat { ARGB32 = 5 }
+	public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
 	public class Shader : Object
 	{
@@ -25,8 +24,6 @@ namespace UnityEngine
 				return s;
 			}
 		}
-
-		public bool isSupported { get { return true; } }
 		public int renderQueue { get; set; } = 2000;
 	}
 
@@ -75,19 +72,14 @@ namespace UnityEngine
 
 		public float GetFloat(string property) { float v; return floats.TryGetValue(property, out v) ? v : 0f; }
 		public void SetFloat(string property, float value) { floats[property] = value; }
-		public int GetInt(string property) { return (int)GetFloat(property); }
-		public void SetInt(string property, int value) { SetFloat(property, value); }
 		public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
 		public void SetColor(string property, Color value) { colors[property] = value; }
-		public void SetVector(string property, Vector4 value) { SetColor(property, value); }
-		public Vector4 GetVector(string property) { return GetColor(property); }
 		public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
 		public void SetTexture(string property, Texture value) { textures[property] = value; }
 		public Vector2 GetTextureOffset(string property) { Vector2 v; return offsets.TryGetValue(property, out v) ? v : Vector2.zero; }
 		public void SetTextureOffset(string property, Vector2 value) { offsets[property] = value; }
 		public Vector2 GetTextureScale(string property) { Vector2 v; return scales.TryGetValue(property, out v) ? v : Vector2.one; }
 		public void SetTextureScale(string property, Vector2 value) { scales[property] = value; }
-		public void CopyPropertiesFromMaterial(Material m) { foreach (var p in m.floats) floats[p.Key] = p.Value; foreach (var p in m.colors) colors[p.Key] = p.Value; foreach (var p in m.textures) textures[p.Key] = p.Value; }
 	}
 
 	public class Texture : Object
@@ -96,7 +88,6 @@ namespace UnityEngine
 		public virtual int height { get; set; } = 8;
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; }
 	}
 
 	public class Texture2D : Texture
@@ -105,9 +96,7 @@ namespace UnityEngine
 
 		public Texture2D() : this(8, 8) { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
-
-		public TextureFormat format { get; private set; } = TextureFormat.ARGB32;
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
 		/// <summary>Keeps the bytes (no decoding); true for any non-empty data.</summary>
 		public bool LoadImage(byte[] data)
@@ -117,41 +106,20 @@ namespace UnityEngine
 		}
 
 		public byte[] EncodeToPNG() { return encoded; }
-		public void Apply() { }
-		public void SetPixel(int x, int y, Color c) { }
-		public Color GetPixel(int x, int y) { return Color.clear; }
-		public Color[] GetPixels() { return new Color[width * height]; }
-		public void SetPixels(Color[] colors) { }
-		public void ReadPixels(Rect source, int destX, int destY) { }
-		public bool Resize(int w, int h) { width = w; height = h; return true; }
 	}
 
 	public class RenderTexture : Texture
 	{
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
-
-		public int depth { get; set; }
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 		public bool useMipMap { get; set; }
-		public bool isPowerOfTwo { get; set; }
-		public static RenderTexture active { get; set; }
-		public bool Create() { return true; }
-		public void Release() { }
-		public bool IsCreated() { return true; }
-		public void DiscardContents() { }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) { return GetTemporary(width, height, depthBuffer); }
-		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	public class Sprite : Object
 	{
 		public Texture2D texture { get; set; } = new Texture2D();
 		public Rect rect { get; set; } = new Rect(0, 0, 8, 8);
-		public Rect textureRect { get { return rect; } }
-		public Vector2 pivot { get; set; }
-		public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect, pivot = pivot }; }
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { texture = texture, rect = rect }; }
 	}
 
 	public class Mesh : Object
@@ -160,9 +128,6 @@ namespace UnityEngine
 		public Vector3[] vertices { get { return verts; } set { verts = value ?? new Vector3[0]; } }
 		public int[] triangles { get; set; } = new int[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Vector2[] uv2 { get; set; } = new Vector2[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
-		public Color[] colors { get; set; } = new Color[0];
 		public int vertexCount { get { return verts.Length; } }
 		public Bounds bounds { get; set; }
 
@@ -179,21 +144,13 @@ namespace UnityEngine
 			bounds = b;
 		}
 
-		public void RecalculateNormals() { normals = new Vector3[verts.Length]; }
-		public void Clear() { verts = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; }
-		public void MarkDynamic() { }
+		public void RecalculateNormals() { }
 	}
 
 	public class Renderer : Component
 	{
 		Material own;
 		public Material sharedMaterial { get; set; }
-		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value != null && value.Length > 0 ? value[0] : null; } }
-		public bool enabled { get; set; } = true;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
 
 		/// <summary>The renderer's own copy of its shared material, made on first use.</summary>
 		public Material material
@@ -215,31 +172,13 @@ namespace UnityEngine
 				sharedMaterial = value;
 			}
 		}
-
-		public Material[] materials { get { return new[] { material }; } set { material = value != null && value.Length > 0 ? value[0] : null; } }
 	}
 
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { }
 
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite { get; set; }
-		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
-	}
-
-	public class LineRenderer : Renderer
-	{
-		public int positionCount { get; set; }
-		public void SetPosition(int index, Vector3 position) { }
-	}
-
-	public class MeshFilter : Component
-	{
-		public Mesh sharedMesh { get; set; }
-		public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
 	}
 
 	public class Camera : Behaviour
@@ -249,56 +188,28 @@ namespace UnityEngine
 		public Camera() { lock (cameras) cameras.Add(this); }
 
 		public static Camera main { get { lock (cameras) return cameras.Find(c => c && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")) ?? cameras.Find(c => c && c.enabled && c.gameObject.activeInHierarchy); } }
-		public static Camera current { get { return main; } }
-		public static Camera[] allCameras { get { lock (cameras) return cameras.FindAll(c => c && c.enabled && c.gameObject.activeInHierarchy).ToArray(); } }
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public float depth { get; set; }
 		public RenderTexture targetTexture { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-		public Color backgroundColor { get; set; }
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
-		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 
 		public Rect pixelRect
 		{
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
 			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
 		}
-
-		/// <summary>Counts the renders asked for; nothing is drawn.</summary>
-		public int renderCount { get; private set; }
-		public void Render() { renderCount++; }
-
-		public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return p; }
-		public Vector3 WorldToViewportPoint(Vector3 p) { return p; }
-		public Vector3 ViewportToWorldPoint(Vector3 p) { return p; }
-		public Ray ScreenPointToRay(Vector3 p) { return new Ray(p, Vector3.forward); }
+		public void Render() { }
 	}
-
-	public struct Ray
-	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
-	}
-
-	public enum LightType { Spot, Directional, Point }
 
 	public class Light : Behaviour
 	{
 		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public LightType type { get; set; } = LightType.Point;
 	}
 
 	public class Collider : Component
@@ -315,42 +226,27 @@ namespace UnityEngine
 	}
 
 	public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; }
-	public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } }
 
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public Vector3 velocity { get; set; }
 	}
 
-	/// <summary>Draw calls are counted, not drawn.</summary>
+	/// <summary>Draws nothing.</summary>
 	public static class Graphics
 	{
-		public static int drawCalls;
-		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { drawCalls++; }
-		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera) { drawCalls++; }
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { drawCalls++; }
-		public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { drawCalls++; }
-		public static void Blit(Texture source, RenderTexture dest) { }
-		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
 	}
 
 	public static class GL
 	{
-		public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1;
+		public const int QUADS = 7;
 		public static void PushMatrix() { }
 		public static void PopMatrix() { }
 		public static void LoadOrtho() { }
-		public static void LoadIdentity() { }
 		public static void Begin(int mode) { }
 		public static void End() { }
-		public static void Color(Color c) { }
 		public static void TexCoord2(float x, float y) { }
 		public static void Vertex3(float x, float y, float z) { }
-		public static void Vertex(Vector3 v) { }
-		public static void TexCoord(Vector3 v) { }
-		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-		public static void MultMatrix(Matrix4x4 m) { }
 	}
 }

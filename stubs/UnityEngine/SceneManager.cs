@@ -12,15 +12,11 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public bool isLoaded { get; internal set; }
-		public int buildIndex { get; internal set; }
-		public bool IsValid() { return name != null; }
 	}
 
 	public static class SceneManager
 	{
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-		static readonly List<string> order = new List<string>();
 		static readonly List<KeyValuePair<string, AsyncOperation>> pending = new List<KeyValuePair<string, AsyncOperation>>();
 		static readonly List<LoadSceneMode> pendingModes = new List<LoadSceneMode>();
 		static Scene active;
@@ -30,14 +26,10 @@ namespace UnityEngine.SceneManagement
 		/// <summary>The host's part: registers the builder that creates a scene's objects.</summary>
 		public static void Register(string sceneName, Action build)
 		{
-			if (!builders.ContainsKey(sceneName))
-				order.Add(sceneName);
 			builders[sceneName] = build;
 		}
 
 		public static bool IsRegistered(string sceneName) { return sceneName != null && builders.ContainsKey(sceneName); }
-
-		public static int sceneCountInBuildSettings { get { return order.Count; } }
 
 		public static Scene GetActiveScene() { return active; }
 
@@ -53,8 +45,6 @@ namespace UnityEngine.SceneManagement
 			pending.Add(new KeyValuePair<string, AsyncOperation>(sceneName, new AsyncOperation()));
 			pendingModes.Add(mode);
 		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
@@ -78,7 +68,7 @@ namespace UnityEngine.SceneManagement
 				if (mode == LoadSceneMode.Single)
 				{
 					GameObject.DestroyScene();
-					active = new Scene { name = load.Key, isLoaded = true, buildIndex = order.IndexOf(load.Key) };
+					active = new Scene { name = load.Key };
 					Time.levelLoadTime = Time.time;
 				}
 				try
@@ -91,12 +81,9 @@ namespace UnityEngine.SceneManagement
 				}
 				load.Value.done = true;
 				if (sceneLoaded != null)
-					sceneLoaded(new Scene { name = load.Key, isLoaded = true, buildIndex = order.IndexOf(load.Key) }, mode);
+					sceneLoaded(new Scene { name = load.Key }, mode);
 			}
 		}
-
-		/// <summary>Names the active scene without building it (a host that creates the objects itself).</summary>
-		public static void SetActiveSceneName(string sceneName) { active = new Scene { name = sceneName, isLoaded = true, buildIndex = order.IndexOf(sceneName) }; }
 
 		internal static void Reset()
 		{

@@ -13,12 +13,9 @@ namespace UnityEngine
 
 		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null) { AddField(fieldName, Convert.ToBase64String(contents)); }
 
 		/// <summary>The fields as (name, value) pairs, in the order they were added.</summary>
 		public IList<KeyValuePair<string, string>> Fields { get { return fields.AsReadOnly(); } }
-
-		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 
 		public byte[] data
 		{
@@ -26,25 +23,20 @@ namespace UnityEngine
 		}
 	}
 
-	public class WWW : IDisposable
+	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 		static int inFlight;
 		volatile bool finished;
 		byte[] body = new byte[0];
 		string failure;
-		Dictionary<string, string> headers = new Dictionary<string, string>();
 
 		internal static int InFlight { get { return inFlight; } }
 
-		public string url { get; private set; }
-
 		public WWW(string url) : this(url, (byte[])null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form == null ? null : form.data, form == null ? null : form.headers) { }
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> requestHeaders = null)
 		{
-			this.url = url;
 			Interlocked.Increment(ref inFlight);
 			System.Threading.Tasks.Task.Run(async () =>
 			{
@@ -60,9 +52,6 @@ namespace UnityEngine
 						response = await client.PostAsync(url, content);
 					}
 					body = await response.Content.ReadAsByteArrayAsync();
-					foreach (var h in response.Headers.Concat(response.Content.Headers))
-						headers[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-					headers["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
 					if (!response.IsSuccessStatusCode)
 						failure = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
@@ -83,7 +72,6 @@ namespace UnityEngine
 		public string error { get { return finished ? failure : null; } }
 		public byte[] bytes { get { return finished ? body : new byte[0]; } }
 		public string text { get { return finished ? System.Text.Encoding.UTF8.GetString(body) : ""; } }
-		public Dictionary<string, string> responseHeaders { get { return headers; } }
 
 		/// <summary>A blank texture of the placeholder size (no image decoding).</summary>
 		public Texture2D texture
@@ -95,9 +83,6 @@ namespace UnityEngine
 				return t;
 			}
 		}
-
-		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-		public void Dispose() { }
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
 		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }

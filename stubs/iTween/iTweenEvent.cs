@@ -6,18 +6,11 @@ public class iTweenEvent : MonoBehaviour
 	public string tweenName = "";
 	public bool playAutomatically = true;
 	[SerializeField] bool playing;
-	[SerializeField] int playCount;
 
 	/// <summary>Whether the tween was played and not stopped since.</summary>
 	public bool isPlaying
 	{
 		get { return playing; }
-	}
-
-	/// <summary>How many times it was played.</summary>
-	public int timesPlayed
-	{
-		get { return playCount; }
 	}
 
 	void OnEnable()
@@ -29,7 +22,6 @@ public class iTweenEvent : MonoBehaviour
 	public void Play()
 	{
 		playing = true;
-		playCount++;
 	}
 
 	public void Stop()
