@@ -187,7 +187,8 @@ namespace Example
 			{
 				// The gameplay's reelsets, then the overlays in view (reelsets that show a symbol over them).
 				var reelsets = PMSharedData.GetAllActiveReelsets().Where(r => r).ToList();
-				reelsets.AddRange(UnityEngine.Object.FindObjectsOfType<Reelset>().Where(r => !PMSharedData.GetAllReelsets().Contains(r)
+				var gameplay = PMSharedData.GetAllReelsets();
+				reelsets.AddRange(UnityEngine.Object.FindObjectsOfType<Reelset>().Where(r => !gameplay.Contains(r)
 					&& Enumerable.Range(0, r.ReelsCount).Any(reel => Enumerable.Range(0, r.GetVisibleSymbols(reel)).Any(row => Symbol(r, reel, row) != "EMPTY"))));
 				foreach (var reelset in reelsets)
 				{

@@ -32,11 +32,11 @@ public class ClassicTests : ClientTest
 	{
 		Open("SafariSunset");
 		Example.Program.Click("UI Root/PlayerBetLines/DecLines");
-		Assert.Equal("19", GameObject.Find("UI Root/PlayerBetLines/Lines Value").GetComponent<UILabel>().text);
-		Assert.Equal("BET 19", GameObject.Find("UI Root/PlayerBetLines/TotalBet/Value").GetComponent<UILabel>().text);
+		Assert.Equal("19", Text("UI Root/PlayerBetLines/Lines Value"));
+		Assert.Equal("BET 19", Text("UI Root/PlayerBetLines/TotalBet/Value"));
 		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
 		Example.Program.Click("UI Root/PlayerBetLines/IncLines");
-		Assert.Equal("BET 20", GameObject.Find("UI Root/PlayerBetLines/TotalBet/Value").GetComponent<UILabel>().text);
+		Assert.Equal("BET 20", Text("UI Root/PlayerBetLines/TotalBet/Value"));
 	}
 
 	[Fact]

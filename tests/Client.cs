@@ -52,6 +52,13 @@ public abstract class ClientTest : EngineTest
 			type.GetProperty(name, flags).SetValue(null, value);
 	}
 
+	/// <summary>The label's text at the path; null when no active object is there.</summary>
+	protected static string Text(string path)
+	{
+		var go = GameObject.Find(path);
+		return go == null ? null : go.GetComponent<UILabel>().text;
+	}
+
 	/// <summary>Opens the game and spins three scatters on the middle row, which win its free games.</summary>
 	protected void WinFeature(string game, string slug)
 	{

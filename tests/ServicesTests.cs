@@ -42,12 +42,6 @@ public class ServicesTests : ClientTest
 	/// <summary>KingCat's stops that show no win, scatter, wild or trigger.</summary>
 	static readonly int[] NoWin = { 30, 5, 22, 4, 26 };
 
-	static string Text(string path)
-	{
-		var go = GameObject.Find(path);
-		return go == null ? null : go.GetComponent<UILabel>().text;
-	}
-
 	static bool Shows<T>() where T : PMComponent
 	{
 		return EngineLoop.RunUntil(() => PMComponent.InstanceExists<T>(), 300);

@@ -6,26 +6,21 @@ public class BetTests : ClientTest
 {
 	static PlayerBetLines Lines { get { return PMComponent.GetInstance<PlayerBetLines>(false); } }
 
-	static string Text(string path)
-	{
-		return GameObject.Find("UI Root/PlayerBetLines/" + path).GetComponent<UILabel>().text;
-	}
-
 	[Fact]
 	public void BetClicksMoveWithinTheStepsAndTheMaxBet()
 	{
 		Open("SafariSunset");
-		Assert.Equal("BET 20", Text("TotalBet/Value"));
+		Assert.Equal("BET 20", Text("UI Root/PlayerBetLines/TotalBet/Value"));
 
 		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
-		Assert.Equal("2", Text("Bet Value"));
-		Assert.Equal("BET 40", Text("TotalBet/Value"));
+		Assert.Equal("2", Text("UI Root/PlayerBetLines/Bet Value"));
+		Assert.Equal("BET 40", Text("UI Root/PlayerBetLines/TotalBet/Value"));
 
 		// Level 1 allows a total bet of 100: the max bet stops at the step 5 x 20 lines.
 		Example.Program.Click("UI Root/PlayerBetLines/MaxBet");
 		Assert.Equal(100f, Lines.TotalBet);
 		Example.Program.Click("UI Root/PlayerBetLines/IncBet");
-		Assert.Equal("BET 100", Text("TotalBet/Value"));
+		Assert.Equal("BET 100", Text("UI Root/PlayerBetLines/TotalBet/Value"));
 
 		Example.Program.Click("UI Root/PlayerBetLines/DecBet");
 		Assert.Equal(40f, Lines.TotalBet);

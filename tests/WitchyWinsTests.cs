@@ -17,11 +17,6 @@ public class WitchyWinsTests : ClientTest
 		get { return server.Players[0].Sessions[Slug]; }
 	}
 
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
-	}
-
 	/// <summary>A picked bottle's value ("FreeSpinsValue" or "MultiplierValue", shown "x2").</summary>
 	static int Value(WWBottleClick bottle, string label)
 	{
