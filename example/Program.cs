@@ -120,9 +120,11 @@ namespace Example
 			return EngineLoop.RunUntil(() => PMNetworkCore.playerAuthed && !PMComponent.InstanceExists<PMLoadingIndicator>() && PMSharedData.currentLevel.Value != "", 20000);
 		}
 
-		/// <summary>Clicks the game's lobby tile and runs frames until its scene has started.</summary>
+		/// <summary>Lets the lobby's tiles settle (each checks its lock and bundle on every sixth fixed
+		/// step), clicks the game's tile and runs frames until its scene has started.</summary>
 		public static bool OpenGame(string gameName)
 		{
+			EngineLoop.RunFrames(6);
 			Click("UI Root/Games/" + gameName);
 			return EngineLoop.RunUntil(() => PMCore.ActiveSceneName == gameName && GameObject.Find("UI Root/Gameplay") != null && Time.timeSinceLevelLoad > 0.5f, 20000);
 		}
@@ -183,7 +185,7 @@ namespace Example
 			text.AppendLine("Scene: " + PMCore.ActiveSceneName);
 			text.AppendLine("Balance: " + PMSharedData.playerBalance.Value.ToString("0.00") + "  Level: " + PMSharedData.currentLevel.Value + "  Win: " + PMSharedData.playerWin.Value.ToString("0.00") + "  Free games: " + PMSharedData.freeGames);
 
-			if (PMSharedData.GetAllActiveReelsets != null)
+			if (PMSharedData.GetAllReelsets != null)
 			{
 				// The gameplay's reelsets, then the overlays in view (reelsets that show a symbol over them).
 				var reelsets = PMSharedData.GetAllActiveReelsets().Where(r => r).ToList();

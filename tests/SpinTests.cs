@@ -84,17 +84,19 @@ public class SpinTests : ClientTest
 		Open("SafariSunset");
 		var button = GameObject.Find("UI Root/SpinButton");
 
+		var image = button.GetComponent<UIImageButton>();
+
+		// The hold ends while the first spin's request locks the button: its release click is not the stop.
 		button.SendMessage("OnPress", true);
-		EngineLoop.RunFrames(60);
+		Assert.True(EngineLoop.RunUntil(() => PMSharedData.autoPlay && image.IsInactive, 100));
 		button.SendMessage("OnPress", false);
 		Example.Program.Click("UI Root/SpinButton");
 
 		Assert.True(PMSharedData.autoPlay);
-		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 3, 20000));
+		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 3 && !image.IsInactive, 20000));
 
-		// A tap while the button is locked (a spin under way) is not taken: the player taps again.
-		var image = button.GetComponent<UIImageButton>();
-		Assert.True(EngineLoop.RunUntil(() => { if (!image.IsInactive) Example.Program.Click("UI Root/SpinButton"); return !PMSharedData.autoPlay; }, 5000));
+		Example.Program.Click("UI Root/SpinButton");
+		Assert.True(EngineLoop.RunUntil(() => !PMSharedData.autoPlay, 5));
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		int spins = SpinRequests;
 		EngineLoop.RunFrames(300);
@@ -136,9 +138,7 @@ public class SpinTests : ClientTest
 
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.freeGames == 0 && !Gameplay.FeatureRunning() && !PMComponent.InstanceExists<PMTransition>() && Gameplay.WinCounterCompleted(), 60000));
 		Assert.True(SpinRequests >= 11);
-		// Back in normal play: a press that only dismisses the win effect, then a spin on the normal reels.
-		if (PMComponent.InstanceExists<PMWinEffect>())
-			Example.Program.Click("UI Root/SpinButton");
+		// Back in normal play: a spin on the normal reels.
 		Spin();
 		Assert.Equal(game.gameReels, MainReelset.currentReelIDs);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));

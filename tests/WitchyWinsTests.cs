@@ -46,6 +46,12 @@ public class WitchyWinsTests : ClientTest
 		Example.Program.Click("UI Root/PlayerWin");
 		Assert.Equal(PMSharedData.playerWin.Value.ToString("0"), Text("UI Root/PlayerWin/Value"));
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
+
+		// Each tap spins once: the first also releases the win effect.
+		int spins = SpinRequests;
+		Spin();
+		Spin();
+		Assert.Equal(spins + 2, SpinRequests);
 	}
 
 	/// <summary>Spins three scatters: the bonus's bottles come after the scatter's animation.</summary>
@@ -95,9 +101,8 @@ public class WitchyWinsTests : ClientTest
 		Assert.Equal(new[] { "WI", "WI", "WI" }, Session.window[1]);
 		Example.Program.Click("UI Root/PlayerWin");
 
-		// A win effect that a free spin dismissed leaves the button taking one tap for itself.
-		Assert.True(EngineLoop.RunUntil(() => { Example.Program.Click("UI Root/SpinButton"); return !Gameplay.HasProcessedSpin(); }, 10));
-		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
+		// A win effect that a free spin dismissed takes none of the player's taps.
+		Spin();
 		Assert.Equal(Game.gameReels, MainReelset.currentReelIDs);
 		Assert.Equal(Session.window, Shown(MainReelset));
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));

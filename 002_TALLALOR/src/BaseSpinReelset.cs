@@ -32,15 +32,15 @@ public class BaseSpinReelset : PMComponent, IDefaultSpinReelset {
 	}
 
 	void HandleClick() {
-		if (imgBtn.IsInactive)
-			return;
-		
 		// The click that ends a hold which started autoplay is swallowed here, and the flag is
 		// then reset for the next click.
 		if (!canClick) {
 			canClick = true;
 			return;
 		}
+
+		if (imgBtn.IsInactive)
+			return;
 
 		if (PMSharedData.autoPlay && handleAutoplay) {
 			DisableAutoPlay();

@@ -327,7 +327,6 @@ public class DefaultSpinReelset<GameplayType> : BaseSpinReelset where GameplayTy
             {
                 effect.Release();
             }
-            canClick = false;
             // Win effects are dismissed first and the spin retried on the next frame.
             StartCoroutine(LateSpin());
             return true;
