@@ -129,13 +129,20 @@ namespace Example
 			return EngineLoop.RunUntil(() => PMCore.ActiveSceneName == gameName && GameObject.Find("UI Root/Gameplay") != null && Time.timeSinceLevelLoad > 0.5f, 20000);
 		}
 
-		/// <summary>Sends OnClick to the object at the path, as a tap does, and runs a frame.</summary>
+		/// <summary>Sends OnClick to the object at the path, as a tap does, and runs a frame; a greyed-out
+		/// button (IsInactive, its collider off) takes no tap.</summary>
 		public static bool Click(string path)
 		{
 			var target = GameObject.Find(path);
 			if (target == null)
 			{
 				Console.WriteLine("No active object " + path);
+				return false;
+			}
+			var button = target.GetComponent<UIImageButton>();
+			if (button != null && button.IsInactive)
+			{
+				Console.WriteLine("Inactive object " + path + ": the tap is not taken");
 				return false;
 			}
 			Tap(target);

@@ -90,7 +90,7 @@ public class SpinTests : ClientTest
 		button.SendMessage("OnPress", true);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.autoPlay && image.IsInactive, 100));
 		button.SendMessage("OnPress", false);
-		Example.Program.Click("UI Root/SpinButton");
+		Example.Program.Tap(button);
 
 		Assert.True(PMSharedData.autoPlay);
 		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 3 && !image.IsInactive, 20000));
