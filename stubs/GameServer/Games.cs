@@ -624,5 +624,11 @@ namespace GameServer
 			var table = (values ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 			return count >= 1 && count <= table.Length ? float.Parse(table[count - 1], CultureInfo.InvariantCulture) : 0f;
 		}
+
+		/// <summary>True when the window shows enough scatters to win the game's free spins.</summary>
+		static bool WinsFreeSpins(GameData game, string[][] window)
+		{
+			return Table(game.freeSpins, window.Sum(r => r.Count(s => s == game.scatter))) > 0;
+		}
 	}
 }

@@ -94,7 +94,7 @@ namespace GameServer
 			PacManBonus bonus;
 			if (kind == SpinKind.Feature && bonuses.TryGetValue(session, out bonus))
 				bonus.spinsDone++;
-			else if (kind == SpinKind.Normal && Table(game.freeSpins, window.Sum(r => r.Count(s => s == game.scatter))) > 0)
+			else if (kind == SpinKind.Normal && WinsFreeSpins(game, window))
 			{
 				bonus = nextBonus ?? new PacManBonus
 				{

@@ -117,7 +117,7 @@ namespace GameServer
 			{
 				var gamble = hiLo[session] = new HiLo { spinID = session.lastSpinID, card = DealCard(null) };
 				data["unfinished_gamble"] = new JObject { ["spin_id"] = gamble.spinID, ["gamble_card"] = gamble.card, ["finished"] = false };
-				if (Table(game.freeSpins, window.Sum(r => r.Count(s => s == game.scatter))) > 0)
+				if (WinsFreeSpins(game, window))
 				{
 					bottles[session] = new[] { 1 + Random.Next(2), 1 + Random.Next(2), 1 + Random.Next(2) };
 					data["feature"] = new JObject();
