@@ -56,7 +56,7 @@ public class PMCore : PMSharedData
 	
 	public static void ParseUTCTime(string time)
 	{
-		var serverTime = System.DateTime.Parse(time);
+		var serverTime = System.DateTime.Parse(time, null, System.Globalization.DateTimeStyles.AdjustToUniversal);
 		// Offset is local UTC minus server time; UTCNow subtracts it to follow the server clock.
 		timeOffset = System.DateTime.UtcNow.Subtract(serverTime);
 	}
