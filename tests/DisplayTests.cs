@@ -120,6 +120,20 @@ public class DisplayTests : EngineTest
 	}
 
 	[Fact]
+	public void FeatureWinsEndedMidCountCompleteTheWinThenFadeAway()
+	{
+		var wins = FeatureWins(1200);
+		EngineLoop.RunFrames(20);
+		wins.Terminate();
+		EngineLoop.Frame();
+		Assert.Equal("1200", wins.label.text);
+		Assert.Equal(1200f, PMComponent.GetInstance<PMPlayerWin>(false).CurrentValue);
+		Assert.True(EngineLoop.RunUntil(() => wins == null, 200));
+		Assert.True(PMSharedData.canGamble.Value);
+		PMSharedData.playerWin.Value = 0;
+	}
+
+	[Fact]
 	public void SharedValueCallsItsLiveListenersOnChangeOnly()
 	{
 		var value = new PMSharedFloat(0);

@@ -13,6 +13,7 @@ public class PMFeatureWins : PMComponent
 	public UILabel label;
 	public GameObject FX;
 	protected bool countStarted;
+	protected bool terminated;
 
 	public bool autoDarkBackground = true;
 
@@ -77,7 +78,8 @@ public class PMFeatureWins : PMComponent
 
 	public void Terminate()
 	{
-		current = target;
+		// The next counting step lands on target and completes the count.
+		terminated = true;
 	}
 
 	void FixedUpdate()
@@ -92,7 +94,7 @@ public class PMFeatureWins : PMComponent
 		// Example: 1000 remaining gives about 22.2.
 		step = Mathf.Min(step, Mathf.Max(step / 45.0f, minDecrease));
 		if (countStarted)
-			current += step;
+			current = terminated ? target : current + step;
 		// The label updates before counting starts too, showing the current value.
 		label.text = current.ToString(formatString);
 		
