@@ -42,10 +42,15 @@ public class MotionTests : EngineTest
 		music.PlayOneShot(new AudioClip { name = "Bell" });
 		Assert.True(music.IsPlaying(PMMusicSource.EFFECT_CHANNEL));
 		Assert.Equal("Bell", channels[PMMusicSource.EFFECT_ONE_SHOT].lastOneShot.name);
+		// The effect stops with its object while the music crossfades; the crossfade runs on.
+		music.PlayCrossfadeSound(new AudioClip { name = "Finale" }, 2f, true);
 		owner.SetActive(false);
 		EngineLoop.Frame();
 		Assert.False(music.IsPlaying(PMMusicSource.EFFECT_CHANNEL));
 		Assert.True(music.IsPlaying());
+		EngineLoop.RunFrames(101);
+		Assert.False(channels[0].isPlaying);
+		Assert.Equal(0.8f, channels[1].volume, 3);
 	}
 
 	/// <summary>Shows a hidden dialog with the transition, then releases it with another.</summary>

@@ -171,6 +171,7 @@ public class PMMusicSource : MonoBehaviour
 			for(int i = 0; i < 2; ++i)
 				audioSources[i].Stop();
 			hasStopObject[0] = false;
+			volumeTransition = 0f;
 		}
 		else
 		{
@@ -181,12 +182,12 @@ public class PMMusicSource : MonoBehaviour
 				audioSources [EFFECT_ONE_SHOT].Stop ();
 				hasStopObject [1] = false;
 			} 
-			else
+			else if (channel != EFFECT_ONE_SHOT)
 			{
 				hasStopObject [0] = false;
+				volumeTransition = 0f;
 			}
 		}
-		volumeTransition = 0f;
 	}
 
 	public AudioSource GetEffectSource()
