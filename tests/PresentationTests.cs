@@ -188,5 +188,10 @@ public class WebPrefsTests : ClientTest
 		Assert.True(Start());
 		Assert.Single(server.Players);
 		Assert.Equal(server.Players[0].id, PMSharedData.currentPlayerID.Value);
+
+		// A deleted key is gone from the page once saved.
+		PMPlayerPrefs.DeleteKey("tokenkey");
+		PMPlayerPrefs.Save();
+		Assert.Null(JObject.Parse(WebPage.LocalStorage[Application.productName])["tokenkey"]);
 	}
 }

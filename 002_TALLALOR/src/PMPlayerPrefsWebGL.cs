@@ -124,11 +124,13 @@ public class PMPlayerPrefsWebGL : PMPlayerPrefs.IPlayerPrefs
     public void DeleteKey(string key)
     {
         _db.Remove(key);
+        _dirty = true;
     }
 
     public void DeleteAll()
     {
         _db.Clear();
+        _dirty = true;
     }
 
     public void Save()
