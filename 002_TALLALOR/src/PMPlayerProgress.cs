@@ -133,9 +133,9 @@ public class PMPlayerProgress : PMComponent
 			return;
 		}
 		
-        // With points at 0 and pointsNeeded at 0 the target is left unchanged, which avoids 0/0.
+        // With pointsNeeded at 0 the target is left unchanged, which avoids a division by zero.
         // Example: 250 of 1000 gives 0.25.
-        if ((long)PMSharedData.currentPoints != 0 || (long)PMSharedData.pointsNeeded != 0)
+        if ((long)PMSharedData.pointsNeeded != 0)
 			targetValue = (long)PMSharedData.currentPoints / (float)(long)PMSharedData.pointsNeeded;
 	}
 	
