@@ -144,3 +144,44 @@ public class SpinTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
 	}
 }
+
+/// <summary>A reelset of its own, spun, stopped and set up through its own calls.</summary>
+public class ReelTests : EngineTest
+{
+	class SpinEnds : ReelsetEventHandler
+	{
+		public int count;
+		public override void OnSpinEnd(Reelset reelset) { count++; }
+	}
+
+	readonly Reelset reelset;
+
+	public ReelTests()
+	{
+		reelset = Example.Scenes.BuildReelset("Reelset", null, Example.Scenes.GameData("safari_sunset"), typeof(SpinEnds));
+	}
+
+	void SpinAll(int amount)
+	{
+		for (int i = 0; i < reelset.ReelsCount; i++)
+			reelset.Spin(i, amount, true);
+	}
+
+	[Fact]
+	public void SpinEndsAfterABouncingTerminateAndAfterTheLastFallingSymbol()
+	{
+		var ends = reelset.GetComponent<SpinEnds>();
+
+		// Terminated right after the reset, on a symbol edge: the reels still land and bounce.
+		SpinAll(20);
+		reelset.Terminate(true);
+		Assert.True(EngineLoop.RunUntil(() => ends.count == 1, 100));
+		Assert.False(reelset.Spinning());
+
+		// A symbol still falling when the last reel stops: the spin ends once it lands.
+		reelset.ExplodeReelItem(0, 0);
+		SpinAll(10);
+		Assert.True(EngineLoop.RunUntil(() => ends.count == 2, 1000));
+	}
+
+}

@@ -466,9 +466,9 @@ public class Reelset : ReelsetPaylines
 	}
 
 	/// <summary>
-	/// One fixed tick for all reels. isSpinning is sampled before UpdateSpin and isAnimating after
-	/// it, so OnSpinEnd fires on exactly the tick where the last moving reel or falling symbol
-	/// comes to rest, not on later idle ticks.
+	/// One fixed tick for all reels. isSpinning (a reel moving or a symbol falling) is sampled
+	/// before the updates and isAnimating after them, so OnSpinEnd fires on exactly the tick where
+	/// the last moving reel or falling symbol comes to rest, not on later idle ticks.
 	/// </summary>
 	private void Animate()
 	{
@@ -478,7 +478,7 @@ public class Reelset : ReelsetPaylines
 		for ( int i = 0 ; i < this.ReelsCount ; ++i ) {
 			ReelsetTypes.ReelData data = this.reels[i];
 			this.UpdateAnimations( data );
-			if ( data.spin != 0.0f ) {
+			if ( data.spin != 0.0f || data.fallingSymbols.Count > 0 ) {
 				isSpinning = true;
 			}
 			this.UpdateSpin( data );
@@ -626,18 +626,19 @@ public class Reelset : ReelsetPaylines
 	}
 
 	/// <summary>
-	/// With bounce, each spinning reel keeps only its fractional remainder, so it settles and then
-	/// bounces normally. Without bounce, the remaining whole steps are applied to startup at once
-	/// and the reel ends immediately, with no landing or bounce events.
+	/// With bounce, each spinning reel keeps only what takes it to the next symbol edge (a whole
+	/// symbol when it sits on one), so it settles and then bounces normally. Without bounce, the
+	/// remaining whole steps are applied to startup at once and the reel ends immediately, with no
+	/// landing or bounce events.
 	/// </summary>
 	public void Terminate( bool bounce = false )
 	{
 		if ( bounce ) {
 			for ( int i = 0 ; i < this.ReelsCount ; ++i ) {
-				if ( this.reels[i].spinState != ReelsetTypes.eSpinState.SpinState_Spin ) {
+				if ( this.reels[i].spinState != ReelsetTypes.eSpinState.SpinState_Spin || this.reels[i].spin == 0.0f ) {
 					continue;
 				}
-				this.reels[i].spin -= (int)this.reels[i].spin;
+				this.reels[i].spin -= (float)Math.Ceiling( this.reels[i].spin ) - 1;
 			}
 		} else {
 			bool spinEnded = false;
@@ -676,7 +677,7 @@ public class Reelset : ReelsetPaylines
 		}
 		if ( bounce ) {
 			if ( data.spinState == ReelsetTypes.eSpinState.SpinState_Spin ) {
-				data.spin -= (int)data.spin;
+				data.spin -= (float)Math.Ceiling( data.spin ) - 1;
 			}
 		} else {
 			// The fraction of spin is dropped along with offset; only whole steps move the strip.
