@@ -184,4 +184,16 @@ public class ReelTests : EngineTest
 		Assert.True(EngineLoop.RunUntil(() => ends.count == 2, 1000));
 	}
 
+	[Fact]
+	public void RenamingASymbolToATakenNameKeepsTheNameLookups()
+	{
+		var symbols = reelset.symbols;
+		int last = symbols.SymbolCount - 1;
+		string lastName = symbols.GetSymbolData(last).name;
+
+		symbols.GetSymbolData(0).name = "A";
+
+		Assert.Equal(last, symbols.GetSymbolID(lastName));
+		Assert.Equal(-1, symbols.GetSymbolID("NI"));
+	}
 }

@@ -103,9 +103,9 @@ public class SymbolManager : MonoBehaviour {
 	public void UpdateQuickAccess(){
 		quickAccess.Clear();
 		for(int i = 0; i < symbols.Count; i++){
-			// Unnamed symbols cannot be looked up by name. Two symbols with the same non-empty
-			// name make Add throw.
-			if(symbols[i].name == string.Empty)	continue;
+			// Unnamed symbols cannot be looked up by name. Of two symbols with the same non-empty
+			// name, the first keeps it.
+			if(symbols[i].name == string.Empty || quickAccess.ContainsKey(symbols[i].name))	continue;
 			quickAccess.Add(symbols[i].name, i);
 		}
 	}
