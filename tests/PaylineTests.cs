@@ -57,6 +57,12 @@ public class PaylineTests : EngineTest
 
 		Assert.True(line.Active);
 		Assert.Equal(30f, line.PayAmount);
+
+		// A pay table with fractional pays.
+		PayoutManager.server_payouts["A"] = "0,0,2.5";
+		reelset.GetComponent<PayoutManager>().UpdateFromServer();
+		reelset.CheckValidPaylines();
+		Assert.Equal(2.5f, line.PayAmount);
 	}
 
 	[Fact]

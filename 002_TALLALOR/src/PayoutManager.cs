@@ -81,11 +81,11 @@ public class PayoutManager : MonoBehaviour {
             var values = server_payouts[kvp.Key].Split(',');
 
             // A short server list repeats its last value, e.g. "0,5" over 4 slots gives 0,5,5,5.
-            int lastPay = 0;
+            float lastPay = 0;
             for (int i = 0; i < payouts[onlineIndex].symbols[symbolID].pays.Count; i++)
             {
                 if (i < values.Length)
-                    lastPay = int.Parse(values[i]);
+                    lastPay = float.Parse(values[i]);
                 payouts[onlineIndex].symbols[symbolID].pays[i] = lastPay;
             }
 
