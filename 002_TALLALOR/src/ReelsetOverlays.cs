@@ -14,7 +14,7 @@ public class ReelsetOverlays : ReelsetRendering
   /// </summary>
   bool UseNoClipLayer(ReelsetTypes.SymbolOverlay o,ReelsetTypes.ReelData reel)
   {
-    return useNoClipLayer&&!o.underlay&&(!o.clip||reel.symbols[o.symbolID].PositionOffset.isValid()||
+    return useNoClipLayer&&(!o.clip||reel.symbols[o.symbolID].PositionOffset.isValid()||
       ((o.animated||reel.spin<1f)&&FullyVisible(reel.id,GetOverlayLocation(reel.id,o),OverlayToSymbol(o).Size)))
       &&(!o.underlay||o.popup);
   }
