@@ -569,7 +569,7 @@ public class ReelsetRendering : ReelsetCore {
 		for(int r=0; r<ReelsCount; r++) {
 			ReelsetTypes.ReelData reel = reels[r];
 			int rvisible = reel.visibleSymbols;
-			float offset = 0.5f * (maxVisibleSymbols - rvisible) + reel.symbolOffset.y;
+			float offset = 0.5f * (maxVisibleSymbols - rvisible) + reel.symbolOffset.y / symbolHeight;
 			Matrix4x4 matrix;
 			// Outer reels get double-width masks pushed outward half a symbol so the edges are
 			// covered.
