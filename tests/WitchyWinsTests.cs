@@ -256,7 +256,48 @@ public class WitchyWinsTests : ClientTest
 		Example.Program.Click("UI Root/HelpScreen(Clone)/Close");
 		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMHelpScreen>() && !PMComponent.InstanceExists<PMTransition>(), 200));
 		Assert.True(anims.enabled);
+
+		// Opened and closed at once a few times, the help leaves the tree's eyes one loop: each
+		// look at least two seconds after the last.
+		for (int i = 0; i < 3; i++)
+		{
+			Example.Program.Click("UI Root/Help");
+			Assert.True(EngineLoop.RunUntil(() => PMComponent.InstanceExists<PMHelpScreen>() && !PMComponent.InstanceExists<PMTransition>(), 200));
+			Example.Program.Click("UI Root/HelpScreen(Clone)/Close");
+			Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMHelpScreen>() && !PMComponent.InstanceExists<PMTransition>(), 200));
+		}
+		float lookedAt = -10f;
+		bool looking = false;
+		Assert.False(EngineLoop.RunUntil(() =>
+		{
+			bool began = !looking && anims.eyes.Any(e => e.isPlaying);
+			looking = anims.eyes.Any(e => e.isPlaying);
+			if (!began)
+				return false;
+			bool tooSoon = Time.time - lookedAt < 1.9f;
+			lookedAt = Time.time;
+			return tooSoon;
+		}, 45 * 50));
 		Spin();
+	}
+
+	[Fact]
+	public void HelpOutsideANamedGameSwitchesPagesAndAnAwardRowWithoutItsArtShowsItsTexts()
+	{
+		// No game is loaded, so the help screen has no awards page.
+		PMComponent.InstantiatePrefab(Resources.Load<GameObject>("prefabs/WitchyWins/HelpScreen"), GameObject.Find("RuntimeUI").transform);
+		Example.Program.Click("RuntimeUI/HelpScreen(Clone)/Screen_Home/Paytable");
+		Assert.Null(GameObject.Find("RuntimeUI/HelpScreen(Clone)/Screen_Home"));
+		Assert.NotNull(GameObject.Find("RuntimeUI/HelpScreen(Clone)/Screen_Paytable"));
+
+		// The award list has no art of that name: the row still shows the award.
+		var row = Example.Scenes.Node("Row", null, typeof(WWAwardsItem));
+		foreach (var name in new[] { "Prefab", "Label1", "Label2", "Coins", "CoinsBack", "Stars", "StarsBack" })
+			Example.Scenes.Node(name, row.transform, typeof(UILabel));
+		row.GetComponent<WWAwardsItem>().UpdateAwardItem("Five aces", null, new GameObject("AwardList"), "five-A", 1000, 2, "Five aces on a line", true);
+		Assert.Equal("Five aces", row.transform.Find("Label1").GetComponent<UILabel>().text);
+		Assert.Equal("1,000", row.transform.Find("Coins").GetComponent<UILabel>().text);
+		Assert.Equal("2", row.transform.Find("Stars").GetComponent<UILabel>().text);
 	}
 
 	[Fact]

@@ -24,9 +24,8 @@ public class WWAwardsItem : PMAwardsItem
             {
                 Transform p = transform.FindChild("Prefab");
                 Debug.Log(spritename);
-                // FindChild(spritename) throws when the prefab has no child with that name; only a
-                // missing "Objects" is logged.
-                Transform objects = awardListPrefab.transform.FindChild(spritename).FindChild("Objects");
+                // A prefab with no child of that name, or one without "Objects", is logged.
+                Transform objects = awardListPrefab.transform.FindChild(spritename + "/Objects");
                 if (objects != null)
                 {
                     InstantiatePrefab(objects.gameObject, p);

@@ -14,7 +14,7 @@ public class WWHelpScreenButton : PMHelpScreenButton {
 		{
 			if(button == this) continue;
 			
-			button.screen.SetActive(false);
+			if(button.screen) button.screen.SetActive(false);
 			button.SetHighlight(false);
 		}
 

@@ -39,9 +39,9 @@ public class WWMainAnimations : PMComponent {
 		foreach (Animation eye in eyes) {
 			eye.Stop();
 		}
-		// Stopping by name only ends coroutines started with the string overload, so the
-		// PlayEyesAnim started by reference in OnEnable keeps running.
-		StopCoroutine("PlayEyesAnim");
+		// Disabling the component does not stop its coroutines, so the loops are stopped here and
+		// OnEnable starts them afresh.
+		StopAllCoroutines();
 		spider.transform.GetChild(0).gameObject.GetComponent<Animation>().Stop();
 	}
 
@@ -125,6 +125,7 @@ public class WWMainAnimations : PMComponent {
 
 		cat.SetBool(idleHash, false);
 
+		StopCoroutine(catAnim);
 		StartCoroutine(catAnim);
 	}
 
