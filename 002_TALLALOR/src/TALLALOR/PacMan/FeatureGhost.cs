@@ -71,6 +71,7 @@ namespace TALLALOR.PacMan
             {
                 return;
             }
+            isBlue = false;
 			speed = defaultSpeed;
             transform.FindChild("BlueBody").gameObject.SetActive(false);
             transform.FindChild("Body").gameObject.SetActive(true);
