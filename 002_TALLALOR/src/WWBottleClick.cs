@@ -31,6 +31,7 @@ public class WWBottleClick : PMComponent
 	void AutoClick() {
 		autoClicked = true;
 		OnClick();
+		autoClicked = false;
 	}
 	
     void OnClick() {

@@ -114,8 +114,10 @@ public class WWGambleSelection : PMComponent {
 		int rnd;
 		
 		if(!PMNetwork.Instance.online) {
-			rnd = Random.Range(0, gambleResponse.Length);
-			selection = gambleResponse[rnd];
+			do {
+				rnd = Random.Range(0, gambleResponse.Length);
+				selection = gambleResponse[rnd];
+			} while(selection == PMSharedData.nextGamble);
 		} else {
 			// The network call writes its result into nextGamble, so the dealer card is saved
 			// first and put back afterwards.
@@ -135,6 +137,7 @@ public class WWGambleSelection : PMComponent {
 			
 			byte[] rndbyte = new byte[3];
 			rnd_.GetBytes(rndbyte);
+			rnd_.Dispose();
 			// Taking a byte modulo 52 makes the first 48 cards a little more likely than the last
 			// four.
 			rnd = rndbyte[0] % gambleResponse.Length;
