@@ -9,6 +9,11 @@ public class RegistryProbe : PMComponent
 	public UILabel label;
 }
 
+/// <summary>A generic component, registered under its name without the generic suffix.</summary>
+public class RegistryGenericProbe<T> : PMComponent
+{
+}
+
 public class RegistryTests : EngineTest
 {
 	[Fact]
@@ -26,8 +31,16 @@ public class RegistryTests : EngineTest
 		EngineLoop.Frame();
 
 		Assert.True(probe == null);
+		Assert.False(probe != null);
 		Assert.False(PMComponent.InstanceExists<RegistryProbe>());
 		Assert.Null(PMComponent.GetInstance<RegistryProbe>(false));
+
+		// A generic type is found under its registered name.
+		var prefab = new GameObject("Generic");
+		prefab.SetActive(false);
+		var generic = PMComponent.NewInstance(prefab.AddComponent<RegistryGenericProbe<int>>());
+		Assert.NotNull(generic);
+		Assert.Same(generic, PMComponent.GetInstance<RegistryGenericProbe<int>>());
 	}
 
 	[Fact]

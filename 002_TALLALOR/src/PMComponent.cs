@@ -59,7 +59,7 @@ public class PMComponent : PMCore
 		if (aNull != bNull)
 			return true;
 		else
-			return !System.Object.Equals(a, b);
+			return !aNull && !System.Object.Equals(a, b);
 	}
 	
 	private static bool Is3D(object[] attributes)
@@ -289,10 +289,10 @@ public class PMComponent : PMCore
 		
 		// Parent order: a live instance of the attribute's parent type, otherwise the 3D or 2D
 		// runtime UI root by tag, otherwise no parent.
-		var parentObject = parentType != null && InstanceExists(parentType.Name) ? GetInstance(parentType.Name).transform:
+		var parentObject = parentType != null && InstanceExists(parentType.Name.Split(new char[1]{'`'})[0]) ? GetInstance(parentType.Name.Split(new char[1]{'`'})[0]).transform:
 			is3D ? GameObject.FindWithTag("RuntimeUI3D").transform: is2D ? GameObject.FindWithTag("RuntimeUI").transform : null;
 		
-		string keyName = info.Name;
+		string keyName = info.Name.Split(new char[1]{'`'})[0];
 		
 		// Get the current instance count
 		int counter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
@@ -324,7 +324,7 @@ public class PMComponent : PMCore
 	public static T GetInstance<T> (bool instantiate=true, bool inactive=true) where T : PMComponent
 	{
 		System.Type info = typeof(T);
-		string name = info.Name;
+		string name = info.Name.Split(new char[1]{'`'})[0];
 		
 		// Dead entries are purged first so that ContainsKey and index 0 refer to a live object.
 		Cleanup(name);
@@ -368,7 +368,7 @@ public class PMComponent : PMCore
 		}
 		
 		var info = prefab.GetType();
-		string name = info.Name;
+		string name = info.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(name);
 		
@@ -400,7 +400,7 @@ public class PMComponent : PMCore
 	public static List<T> GetInstances<T>() where T:PMComponent
 	{
 		var type = typeof(T);
-		var typeName = type.Name;
+		var typeName = type.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(typeName);
 		
@@ -428,7 +428,7 @@ public class PMComponent : PMCore
 			{
 				var attributes = obj.GetType().GetCustomAttributes(typeof(AttType), true);
 				
-				if (attributes != null && attributes.Length > 0)
+				if (attributes != null && attributes.Length > 0 && !result.Contains(obj))
 				{
 					result.Add(obj);
 				}
@@ -441,7 +441,7 @@ public class PMComponent : PMCore
 	public static bool InstanceExists<T>() where T : PMComponent
 	{
 		var type = typeof(T);
-		var typeName = type.Name;
+		var typeName = type.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(typeName);
 		
@@ -464,7 +464,7 @@ public class PMComponent : PMCore
 	public static bool ReleaseInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name;
+		var typeName = type.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(typeName);
 		
@@ -483,7 +483,7 @@ public class PMComponent : PMCore
 	public static void EnableInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name;
+		var typeName = type.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(typeName);
 		
@@ -496,7 +496,7 @@ public class PMComponent : PMCore
 	public static void DisableInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name;
+		var typeName = type.Name.Split(new char[1]{'`'})[0];
 		
 		Cleanup(typeName);
 		
@@ -805,12 +805,14 @@ public class PMComponent : PMCore
 		get
 		{
 			int result = 0;
+			var counted = new HashSet<PMComponent>();
 
 			foreach (var kvp in instances)
 			{
 				foreach (var i in kvp.Value)
 				{
-					result += i.PendingCalls;
+					if (counted.Add(i))
+						result += i.PendingCalls;
 				}
 			}
 
