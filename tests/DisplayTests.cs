@@ -143,5 +143,6 @@ public class DisplayTests : EngineTest
 		value.Value = 11;
 		Assert.Equal(new[] { 5f, 7f }, seen);
 		Assert.Equal(11f, value.Value);
+		Assert.Equal("", new PMSharedString(null).ToString());
 	}
 }

@@ -24,7 +24,7 @@ public class PMSharedValue<T> : PMSharedStorage, PMNotifier
         if(this.listeners.Count > 0)
         {
             List<PMListener<T>> toRemove = new List<PMListener<T>>();
-            foreach(PMListener<T> listener in listeners)
+            foreach(PMListener<T> listener in listeners.ToArray())
             {
                 // Unity's overloaded equality makes a destroyed MonoBehaviour compare equal to
                 // null, so listeners of destroyed components are collected for removal instead of
@@ -69,7 +69,7 @@ public class PMSharedValue<T> : PMSharedStorage, PMNotifier
 	
     public override string ToString()
     {
-        return this.Value.ToString();
+        return this.Value == null ? string.Empty : this.Value.ToString();
     }
 	
     public virtual string ToString(string format)
@@ -89,7 +89,8 @@ public class PMSharedValue<T> : PMSharedStorage, PMNotifier
 	
     protected void Register()
     {
-        PMSharedStorage.sharedData.Add(this);
+        if (!PMSharedStorage.sharedData.Contains(this))
+            PMSharedStorage.sharedData.Add(this);
     }
 	
     ~PMSharedValue()
