@@ -2,6 +2,15 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
+/// <summary>Counts the transition callbacks that reach it.</summary>
+public class TransitionCallbackProbe : MonoBehaviour
+{
+	public static int staticCalls;
+	public int calls;
+	public static void StaticDone() { staticCalls++; }
+	public void Done() { calls++; }
+}
+
 /// <summary>The music channels, the transitions and the frame animations, on objects of their own.</summary>
 public class MotionTests : EngineTest
 {
@@ -70,6 +79,16 @@ public class MotionTests : EngineTest
 	public void SandTransitionShowsAndReleasesADialog()
 	{
 		ShowAndRelease<PMSandTransition>();
+
+		// The completion callback runs when static, and not when its component was destroyed.
+		TransitionCallbackProbe.staticCalls = 0;
+		var probe = new GameObject("Probe").AddComponent<TransitionCallbackProbe>();
+		PMTransition.CreateTransition<PMSandTransition>(() => { }).onTransitionCompleted = TransitionCallbackProbe.StaticDone;
+		PMTransition.CreateTransition<PMSandTransition>(() => { }).onTransitionCompleted = probe.Done;
+		Object.Destroy(probe.gameObject);
+		Assert.True(EngineLoop.RunUntil(() => !PMComponent.InstanceExists<PMTransition>(), 200));
+		Assert.Equal(1, TransitionCallbackProbe.staticCalls);
+		Assert.Equal(0, probe.calls);
 	}
 
 	[Fact]

@@ -72,4 +72,12 @@ public class PMSandTransition : PMTransition
         
         mesh.vertices = vertices;
     }
+    
+    public override void OnDestroy()
+    {
+        Destroy(material);
+        Destroy(mesh);
+        
+        base.OnDestroy();
+    }
 }

@@ -104,6 +104,11 @@ public class PMTransition:PMComponent {
 		maskMaterial = new Material(Shader.Find("TransitionMask"));
 	}
 
+	public override void OnDestroy() {
+		SafeDestroy(maskMaterial);
+		base.OnDestroy();
+	}
+
 	/// <summary>
 	/// Draws the captured before image as a full-screen quad so the screen keeps showing the old
 	/// frame while the scene underneath changes.
@@ -275,8 +280,8 @@ public class PMTransition:PMComponent {
 		
 		if (onTransitionCompleted != null) {
 			// If the callback's target object has been destroyed the callback is skipped with a
-			// warning.
-			if(onTransitionCompleted.Target == null)
+			// warning; a static callback has no target and runs.
+			if(onTransitionCompleted.Target is UnityEngine.Object && (onTransitionCompleted.Target as UnityEngine.Object).isNull())
 			{
 				Debug.LogWarning("Transition completed target is null");
 				yield break;
