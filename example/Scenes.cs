@@ -81,7 +81,7 @@ namespace Example
 			var tiles = Node("Games", ui);
 			foreach (var entry in GameInfo.Data)
 			{
-				// A tile goes by its game's short name: the registry's ids are not unique.
+				// A tile goes by its game's short name.
 				var tile = Node(entry.Value.GameName, tiles.transform, typeof(StartGame)).GetComponent<StartGame>();
 				tile.GameShortName = entry.Key;
 

@@ -126,7 +126,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches", new GameData {
-				GameIndex = 13,
+				GameIndex = 16,
 				GameName = "WildFireRiches",
 				GameTitle = "Wild Fire Riches",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
@@ -134,7 +134,7 @@ namespace PMGameInfo {
 				GamePaytableSS = FeatureGameNetwork.GetPaytableSS
 			}},
 			{ "wild_fire_riches_sap", new GameData {
-				GameIndex = 14,
+				GameIndex = 17,
 				GameName = "WildFireRichesSAP",
 				GameTitle = "Wild Fire Riches SAP",
 				GameSessionSS = BaseGameNetwork.StartGameSessionSS,
@@ -214,7 +214,7 @@ namespace PMGameInfo {
 		#region GetTitle
 		public static string GetGameTitle(int gameid) {
 			foreach (KeyValuePair<string, GameData> entry in Data) {
-				if (entry.Value.GameIndex + 1 == gameid) {
+				if (entry.Value.GameIndex == gameid) {
 					return entry.Value.GameTitle;
 				}
 			}
