@@ -110,6 +110,10 @@ public class LobbyTileTests : ClientTest
 		Example.Program.Click("UI Root/Games/KingCat");
 		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == "KingCat", 5000));
 		PMCore.LoadLobby();
-		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == PMSharedData.LobbyScene, 5000));
+		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == PMSharedData.LobbyScene && GameObject.Find("UI Root/Games") != null, 5000));
+
+		// A tile that names its game by id opens that game.
+		GameObject.Find("UI Root/Games/WildFireRiches").GetComponent<StartGame>().GameID = PMGameInfo.GameInfo.Data["wild_fire_riches"].GameIndex;
+		Assert.True(Example.Program.OpenGame("WildFireRiches"));
 	}
 }
