@@ -53,5 +53,12 @@ public class ClassicTests : ClientTest
 		Assert.True(EngineLoop.RunUntil(SpinDone, 5000));
 		// The free spins cost nothing: the server adds what the client paid itself for them.
 		Assert.True(EngineLoop.RunUntil(() => server.Players[0].balance == charged + PMSharedData.playerWin.Value - triggerWin, 500));
+
+		// The fourth free spin (stops are drawn a spin ahead) lands three scatters again: its extra
+		// games are added once.
+		int requests = SpinRequests;
+		server.SetNextStops("dragon_lines", server.StopsShowing("dragon_lines", 1, false, "SC", "SC", "SC", "NI", "TE"));
+		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= requests + 2 && SpinDone(), 20000));
+		Assert.Equal(handler.freeGamesBonus[0] - 4 + handler.extraGamesBonus[0], PMSharedData.freeGames);
 	}
 }

@@ -90,4 +90,23 @@ public class PaylineTests : EngineTest
 		var handler = reelset.GetComponent<TALLALOR.safarisunsetSS.EventHandler>();
 		Assert.Equal(40f, handler.UpdateWins(reelset));
 	}
+
+	[Fact]
+	public void OfflineSpinEndWithoutANetworkPaysAndFreesTheReels()
+	{
+		Line(PaylineOrder.Payline_LeftToRight, 1, 1, 1, 1, 1);
+		Show("NI NI NI NI NI",
+		     "A  WI A  K  Q ",
+		     "TE TE TE TE TE");
+		PMSharedData.gameTypeSS = false;
+		PMSharedData.playerWin.Value = 0;
+		reelset.currentBet = 20;
+		PMSharedData.lastSpinLines = 1;
+		new GameObject("Gameplay").AddComponent<TALLALOR.safarisunsetSS.Gameplay>();
+
+		reelset.GetComponent<TALLALOR.safarisunsetSS.EventHandler>().OnSpinEnd(reelset);
+
+		Assert.Equal(600f, PMSharedData.playerWin.Value);
+		Assert.True(reelset.canSpin);
+	}
 }

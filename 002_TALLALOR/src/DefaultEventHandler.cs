@@ -293,8 +293,15 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
             AwardFreeGames(reelset, ScatterCount(reelset));
 
             // Non-SS wins are computed locally first, then reported; SpinRegistered runs as the
-            // callback once the server answers.
-            StartCoroutine(PMNetwork.Instance.RegisterSpinData(currentWin, reelset, late, !ignoreWins, SpinRegistered));
+            // callback once the server answers, or at once when there is no network.
+            if (PMNetwork.Instance)
+            {
+                StartCoroutine(PMNetwork.Instance.RegisterSpinData(currentWin, reelset, late, !ignoreWins, SpinRegistered));
+            }
+            else
+            {
+                SpinRegistered(reelset);
+            }
         }
 
         if (PMNetwork.Instance)
@@ -326,7 +333,7 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
 
     /// <summary>
     /// Offline, wins are determined only here at spin end; online they were already determined when
-    /// the outcome was set, so only free games are awarded.
+    /// the outcome was set, with a non-SS game's free games, so only an SS game's are awarded.
     /// </summary>
     protected virtual void SpinCompleted(Reelset reelset)
     {
@@ -334,7 +341,7 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
         {
             DetermineWins(reelset, false);
         }
-        else
+        else if (PMSharedData.gameTypeSS)
         {
             AwardFreeGames(reelset, ScatterCount(reelset));
         }
@@ -459,9 +466,7 @@ public class DefaultEventHandler<GameplayType> : SoundHandler where GameplayType
             {
                 if (reelset.GetSpinState(i) == ReelsetTypes.eSpinState.SpinState_Spin)
                 {
-                    // Always passes extraSpin as length, even during free games where
-                    // extraSpinFeature decided the check.
-                    reelset.Spin(i, extraSpin, false, true);
+                    reelset.Spin(i, extra, false, true);
                     spinning = true;
                 }
             }
