@@ -42,6 +42,21 @@ public class BetTests : ClientTest
 		Assert.Equal(40f, Lines.TotalBet);
 		Assert.False(PMSharedData.autoPlay);
 	}
+
+	[Fact]
+	public void SavedStepBeyondTheServersStepsStartsAtTheirLast()
+	{
+		// The scene's bet lines keep step 5 of its own list; the server sends two steps.
+		server.Game("dragon_lines").bets = "1,2";
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (scene.name == "SafariSunset")
+				typeof(PlayerBetLines).GetField("activeBet", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(Lines, 5);
+		};
+		Open("SafariSunset");
+
+		Assert.Equal("BET 40", Text("UI Root/PlayerBetLines/TotalBet/Value"));
+	}
 }
 
 public class SpinTests : ClientTest

@@ -235,6 +235,9 @@ public class PlayerBetLines : PMComponent
 		{
 			Bets.Add((float)int.Parse(splits[i]));
 		}
+
+		// A step beyond the server's steps moves to their last one.
+		activeBet = Mathf.Min(activeBet, Bets.Count - 1);
 	}
 
 	/// <summary>
@@ -423,8 +426,11 @@ public class PlayerBetLines : PMComponent
 
 		if (!force)
 		{
-			// Adding lines raises the total, so the step is limited again against the max bet.
+			// Adding lines raises the total, so the step is limited again against the max bet, and
+			// whether the next step fits is checked again.
 			activeBet = LimitBet(activeBet);
+			decBetState = activeBet == 0;
+			incBetState = activeBet == Bets.Count - 1 || (LimitBet(activeBet + 1) != activeBet + 1);
 		}
 
 		// Update bet lines label text
