@@ -41,6 +41,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 			while ((double)(DateTime.Now - lastView).TotalHours < 8.0)
 			{
 				yield return new WaitForSeconds(10f);
+				lastView = DateTime.Parse(PMPlayerPrefs.GetString(LAST_VIEW_KEY, null));
 			}
 		}
 		// Holds the pop-in while any listed overlay exists or canShow is false, so it never stacks

@@ -983,15 +983,11 @@ namespace TALLALOR
                     {
                         if (!ProcessSub(reelset, sub))
                         {
-                            cashRoseTarget = cashRoseSymbol + "_" + sub.symbol;
-                            int cashRoseID = reelset.symbols.GetSymbolID(cashRoseTarget);
+                            int cashRoseID = reelset.symbols.GetSymbolID(cashRoseSymbol + "_" + sub.symbol);
                             if (cashRoseID >= 0)
                             {
+                                cashRoseTarget = cashRoseSymbol + "_" + sub.symbol;
                                 reelset.SetTargetReelItem(sub.reel, sub.pos, cashRoseID, true);
-                            }
-                            else
-                            {
-                                cashRoseTarget = null;
                             }
                         }
                     }
