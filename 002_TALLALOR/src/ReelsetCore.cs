@@ -143,7 +143,6 @@ public class ReelsetCore : PMComponent
 		if (symbol.material)
 		{
 			rS.material = materialPool.Get(symbol.material);
-			rS.material.renderQueue += symbol.depth;
 
 			if ((rS.material) != null)
 			{
@@ -267,7 +266,11 @@ public class ReelsetCore : PMComponent
 			else
 			{
 				while (reels.Count > value)
+				{
+					foreach (ReelsetTypes.ReelSymbol item in reels[reels.Count - 1].symbols)
+						materialPool.Release(item.material);
 					reels.RemoveAt(reels.Count - 1);
+				}
 				symbols.SyncMaxInstances(value);
 			}
 			// Each reel gets an equal share of the width, so 5 reels gives 0.2.
@@ -417,10 +420,12 @@ public class ReelsetCore : PMComponent
 		data.symbols[id].symbolID = symbolID;
 		materialPool.Release(data.symbols[id].material);
 		data.symbols[id].material = materialPool.Get(sym.material);
-		data.symbols[id].material.renderQueue += sym.depth;
 
 		if (sym.material)
+		{
+			data.symbols[id].material.renderQueue += sym.depth;
 			sym.animation.SetCurrentFrame(data.symbols[id].material, 0);
+		}
 
 		// The trailing cells of a multi-cell symbol are marked hidden with no material, matching
 		// SetDirectReelItem.
