@@ -21,6 +21,16 @@ public class ReelTests : EngineTest
 		get { return (List<ReelsetTypes.ReelData>)typeof(ReelsetCore).GetField("reels", Hidden).GetValue(reelset); }
 	}
 
+	/// <summary>Adds an overlay to the reelset's overlay manager and returns its id.</summary>
+	int NewOverlay(int symbolID)
+	{
+		var manager = reelset.overlays;
+		var list = (List<OverlayData>)typeof(OverlayManager).GetField("overlays", Hidden).GetValue(manager);
+		list.Add(new OverlayData { owner = manager });
+		list[list.Count - 1].SymbolID = symbolID;
+		return list.Count - 1;
+	}
+
 	[Fact]
 	public void CellsTakeTheirSymbolsDepthOnceAndSymbolsWithoutMaterialRandomize()
 	{
@@ -35,5 +45,26 @@ public class ReelTests : EngineTest
 			reelset.symbols.GetSymbolData(i).material = null;
 		reelset.RandomizeReels();
 		Assert.All(Reels, reel => Assert.All(reel.symbols, s => Assert.True(s.symbolID >= 0 && s.material == null)));
+	}
+
+	[Fact]
+	public void PermanentSymbolsKeepTheirQueueShiftAndTheirOverlayWhereTheReelStops()
+	{
+		int wild = reelset.symbols.GetSymbolID("WI");
+		reelset.symbols.GetSymbolData(wild).depth = 3;
+		reelset.SetReelItem(1, 1, wild, true);
+		reelset.StorePermanentSymbol(1, 1, false, true);
+		reelset.StorePermanentSymbol(1, 1, false, true);
+		var reel = Reels[1];
+		Assert.Equal(reel.symbols[reel.VisibleToReel(1)].material.renderQueue + 2, reel.permanentSymbols.Single().material.renderQueue);
+
+		// Placed while the reel spins, the wild and its own overlay land on the row it was kept on.
+		NewOverlay(wild);
+		reelset.Spin(1, 4, true);
+		reelset.PlacePermanentSymbols();
+		reelset.Terminate();
+		Assert.Equal(wild, reelset.GetSymbolID(1, 1));
+		Assert.Equal(reelset.symbols.GetSymbolData(wild).material.renderQueue + 3, reel.symbols[reel.VisibleToReel(1)].material.renderQueue);
+		Assert.Equal(1, reelset.GetOverlayLocation(1, reelset.GetOverlayCount(1) - 1));
 	}
 }

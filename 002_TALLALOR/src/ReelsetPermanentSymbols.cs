@@ -20,11 +20,15 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 					ReelsetTypes.ReelSymbol reelSymbol = fromtarget ? reel.symbols[reel.TargetToReel(symbolID)] : reel.symbols[reel.VisibleToReel(symbolID)];
 					pl.reelSymbol = reelSymbol.symbolID;
 					SymbolData sd = symbols.GetSymbolData(reelSymbol.symbolID);
+					// Release before Get so the pooled copy of the old material is returned,
+					// not leaked, when the row changes symbol; a 3D prefab symbol holds none.
+					materialPool.Release(pl.material);
+					pl.material = null;
 					if(!sd.prefab3d) {
-						// Release before Get so the pooled copy of the old material is returned,
-						// not leaked, when the row changes symbol.
-						materialPool.Release(pl.material);
 						pl.material = materialPool.Get(reelSymbol.material);
+						if(pl.material != null) {
+							pl.material.renderQueue += pl.onTop ? 2 : -2;
+						}
 					}
 					return;
 				}
@@ -98,6 +102,7 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 					string materialName = reel.id + ", " + p.symbolID + ", " + symboldata.name;
 					rs.material.name = materialName;
 					symboldata.animation.SetCurrentFrame(rs.material, 0);
+					rs.material.renderQueue += symboldata.depth;
 				}
 				foreach(ReelsetTypes.SymbolOverlay so in reel.overlays) {
 					// Spinning overlays are keyed by reel strip index, fixed ones by visible row,
@@ -121,7 +126,7 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 							so2.material = null;
 						}
 						so2.overlayID = j;
-						so2.symbolID = reel.VisibleToReel(p.symbolID);
+						so2.symbolID = sID;
 						so2.underlay = od.underlay;
 						so2.popup = od.popup;
 						so2.animationSpeed = od.animSpeed;
