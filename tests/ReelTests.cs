@@ -67,4 +67,28 @@ public class ReelTests : EngineTest
 		Assert.Equal(reelset.symbols.GetSymbolData(wild).material.renderQueue + 3, reel.symbols[reel.VisibleToReel(1)].material.renderQueue);
 		Assert.Equal(1, reelset.GetOverlayLocation(1, reelset.GetOverlayCount(1) - 1));
 	}
+
+	[Fact]
+	public void CascadeLandsEverySymbolWithItsMaterialAndItsOverlay()
+	{
+		var pool = typeof(ReelsetCore).GetField("materialPool", Hidden).GetValue(reelset);
+		var sources = (Dictionary<Material, Material>)typeof(PMObjectPool<Material>).GetField("sources", Hidden).GetValue(pool);
+		var free = (Dictionary<Material, List<Material>>)typeof(PMObjectPool<Material>).GetField("free", Hidden).GetValue(pool);
+		System.Func<int> inUse = () => sources.Count - free.Values.Sum(list => list.Count);
+		int before = inUse();
+
+		// Row 1 goes: the five symbols above it fall one row, the last of them from past the
+		// scanned rows to refill the top, with an overlay riding on it.
+		var reel = Reels[0];
+		reelset.AddOverlay(0, 6, NewOverlay(-1), true, true, 0, true, 0, 1, false, false, false, false);
+		reelset.RemoveReelItem(0, 1);
+		reelset.CascadeReel(0);
+		Assert.Equal(5, reel.fallingSymbols.Count);
+
+		Assert.True(EngineLoop.RunUntil(() => reel.fallingSymbols.Count == 0, 1000));
+		Assert.All(Enumerable.Range(0, 6), row => Assert.NotNull(reel.symbols[reel.VisibleToReel(row)].material));
+		Assert.Equal(5, reelset.GetOverlayLocation(0, 0));
+		// The fallers' pooled materials are given back: as many copies are in use as before.
+		Assert.Equal(before, inUse());
+	}
 }

@@ -178,6 +178,7 @@ public class ReelsetFallingSymbols : ReelsetPermanentSymbols
 			fSym.reelSymbol = rSym.symbolID;
 			fSym.delay = delay + (count + reelID) / 2.0f;
 			fSym.offset = gap;
+			fSym.material = materialPool.Get(rSym.material);
 			data.symbols[fSym.symbolID].symbolID = fSym.reelSymbol;
 			LinkOverlays(reelID, sID, data.fallingSymbols.Count);
 			data.fallingSymbols.Add(fSym);
@@ -237,6 +238,7 @@ public class ReelsetFallingSymbols : ReelsetPermanentSymbols
 					newSym.validPaylines.Clear();
 					materialPool.Release(newSym.material);
 					newSym.material = materialPool.Get(item.material);
+					materialPool.Release(item.material);
 
 					data.fallingSymbols.Remove(item);
 
@@ -249,7 +251,7 @@ public class ReelsetFallingSymbols : ReelsetPermanentSymbols
 							overlay.fallingID = -1;
 							overlay.symbolID = symbolID;
 						}
-						else if (overlay.fallingID > i && overlay.fallingID < data.fallingSymbols.Count)
+						else if (overlay.fallingID > i && overlay.fallingID <= data.fallingSymbols.Count)
 							--overlay.fallingID;
 					}
 				}
