@@ -4,16 +4,25 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The reels' own cells: their materials and depths, permanent symbols and cascades.</summary>
+/// <summary>
+/// A reelset of its own: its spin ends, its symbols, its cells' materials and depths, permanent
+/// symbols and cascades.
+/// </summary>
 public class ReelTests : EngineTest
 {
+	class SpinEnds : ReelsetEventHandler
+	{
+		public int count;
+		public override void OnSpinEnd(Reelset reelset) { count++; }
+	}
+
 	const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
 
 	readonly Reelset reelset;
 
 	public ReelTests()
 	{
-		reelset = Example.Scenes.BuildReelset("Reelset", null, Example.Scenes.GameData("safari_sunset"), null);
+		reelset = Example.Scenes.BuildReelset("Reelset", null, Example.Scenes.GameData("safari_sunset"), typeof(SpinEnds));
 	}
 
 	List<ReelsetTypes.ReelData> Reels
@@ -29,6 +38,42 @@ public class ReelTests : EngineTest
 		list.Add(new OverlayData { owner = manager });
 		list[list.Count - 1].SymbolID = symbolID;
 		return list.Count - 1;
+	}
+
+	void SpinAll(int amount)
+	{
+		for (int i = 0; i < reelset.ReelsCount; i++)
+			reelset.Spin(i, amount, true);
+	}
+
+	[Fact]
+	public void SpinEndsAfterABouncingTerminateAndAfterTheLastFallingSymbol()
+	{
+		var ends = reelset.GetComponent<SpinEnds>();
+
+		// Terminated right after the reset, on a symbol edge: the reels still land and bounce.
+		SpinAll(20);
+		reelset.Terminate(true);
+		Assert.True(EngineLoop.RunUntil(() => ends.count == 1, 100));
+		Assert.False(reelset.Spinning());
+
+		// A symbol still falling when the last reel stops: the spin ends once it lands.
+		reelset.ExplodeReelItem(0, 0);
+		SpinAll(10);
+		Assert.True(EngineLoop.RunUntil(() => ends.count == 2, 1000));
+	}
+
+	[Fact]
+	public void RenamingASymbolToATakenNameKeepsTheNameLookups()
+	{
+		var symbols = reelset.symbols;
+		int last = symbols.SymbolCount - 1;
+		string lastName = symbols.GetSymbolData(last).name;
+
+		symbols.GetSymbolData(0).name = "A";
+
+		Assert.Equal(last, symbols.GetSymbolID(lastName));
+		Assert.Equal(-1, symbols.GetSymbolID("NI"));
 	}
 
 	[Fact]
