@@ -19,6 +19,20 @@ public class StartTests : ClientTest
 	}
 
 	[Fact]
+	public void RequestAnsweredWithAnErrorStatusFailsWithoutBeingSentAgain()
+	{
+		Assert.True(Start());
+		// Once the lobby's own requests are over, a request for a path the server does not serve.
+		EngineLoop.RunFrames(300);
+		string failure = null;
+		PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.TalkToServer<PMNetworkCore.httpGenericData>("a/unknown.php", null, null, null, null, reason => failure = reason));
+
+		Assert.True(EngineLoop.RunUntil(() => failure != null, 2000));
+		lock (server.Requests)
+			Assert.Single(server.Requests, "a/unknown.php");
+	}
+
+	[Fact]
 	public void TileOpensTheGameWithTheSessionReelsAndPaytable()
 	{
 		var scenes = new System.Collections.Generic.List<string>();

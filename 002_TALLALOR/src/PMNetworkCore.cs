@@ -671,8 +671,9 @@ public class PMNetworkCore : PMComponent
                         deviceAuthed = false;
                         if (unhandledError != null) {
                             // "RELOGIN" is the signal TalkToServer checks to send the whole call
-                            // again. 503 and unknown statuses raise it too, and only the
-                            // user-session and disabled-account cases block further traffic.
+                            // again. 503 and unknown statuses hand on their status code instead,
+                            // and only the user-session and disabled-account cases block further
+                            // traffic.
                             unhandledError.Invoke("RELOGIN");
                         }
                     } else if (request.Response.DataAsText == "Expired User Session") {
@@ -681,11 +682,11 @@ public class PMNetworkCore : PMComponent
                 } else if (request.Response.StatusCode == 503) {
                     deviceAuthed = false;
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 } else {
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 }
 
@@ -895,11 +896,11 @@ public class PMNetworkCore : PMComponent
                 } else if (request.Response.StatusCode == 503) {
                     deviceAuthed = false;
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 } else {
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 }
 
