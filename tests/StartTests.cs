@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,8 +9,17 @@ public class StartTests : ClientTest
 	public void LoginTakesBalanceAndLevelFromTheServer()
 	{
 		server.StartBalance = 12345;
-
-		Assert.True(Start());
+		// The device writes decimals with a comma; the server's numbers are dotted all the same.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.True(Start());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 
 		var player = Assert.Single(server.Players);
 		Assert.Equal(12345.0, PMSharedData.playerBalance.Value, 2);

@@ -9,6 +9,7 @@ using System.Threading;
 using JsonFx.Json;
 using System.Security.Cryptography;
 using System.Text;
+using System.Globalization;
 
 public class PMNetworkCore : PMComponent
 {
@@ -305,7 +306,7 @@ public class PMNetworkCore : PMComponent
         }
 
         // Handle max bet increase
-        if (float.Parse(stats.Maximum_Bet) > PMSharedData.playerMaxBet.Value) {
+        if (float.Parse(stats.Maximum_Bet, CultureInfo.InvariantCulture) > PMSharedData.playerMaxBet.Value) {
             PMLevelProgress.maxBetChanged = true;
             PMLevelProgressTALLALOR.maxBetChanged = true;
         }
@@ -315,10 +316,10 @@ public class PMNetworkCore : PMComponent
         yield return StartCoroutine(PMCore.WaitForReelsets());
         
         if (updateBalance) {
-		    PMSharedData.playerBalance.Value = double.Parse(stats.Balance_Coins);
+		    PMSharedData.playerBalance.Value = double.Parse(stats.Balance_Coins, CultureInfo.InvariantCulture);
         }
 
-        PMSharedData.playerMaxBet.Value = float.Parse(stats.Maximum_Bet);
+        PMSharedData.playerMaxBet.Value = float.Parse(stats.Maximum_Bet, CultureInfo.InvariantCulture);
 
         PMSharedData.currentLevelID = int.Parse(stats.Current_Level);
         // An empty Next_Level means there is no next level, and -1 makes the code below zero the
