@@ -45,6 +45,18 @@ public class FeatureFlowTests : ClientTest
 		Assert.False(featureReelsets[0].gameObject.activeInHierarchy);
 		Assert.True(EngineLoop.RunUntil(() => PMSharedData.playerBalance.Value == server.Players[0].balance, 100));
 	}
+
+	[Fact]
+	public void FeatureSpinThatGetsNoAnswerGoesBackToTheLobbyRatherThanReplayingTheLastOne()
+	{
+		WinFeature("KingCat", "king_cat");
+		TapFeatureDialog();
+		Assert.True(EngineLoop.RunUntil(() => SpinRequests >= 2 && SpinDone(), 5000));
+
+		// The connection drops before the next feature spin.
+		PMNetworkCore.ForceTestServer("http://127.0.0.1:1/");
+		Assert.True(EngineLoop.RunUntil(() => PMCore.ActiveSceneName == PMSharedData.LobbyScene, 5000));
+	}
 }
 
 public class RespinTests : ClientTest

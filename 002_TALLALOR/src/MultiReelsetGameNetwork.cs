@@ -46,6 +46,8 @@ public class MultiReelsetGameNetwork : FeatureGameNetwork
         if (r.multiReelsetIndex == 0)
         {
             response_ready = false;
+            // The previous spin's response is dropped, so a failed request leaves nothing to hand on.
+            set(default(T));
 
             fillForm(form);
 
