@@ -1153,7 +1153,12 @@ public class PMNetworkCore : PMComponent
 
 		foreach (URLPair url in serverList) {
 			Uri uri = new Uri(url.url);
-			IPAddress[] addresses = Dns.GetHostAddresses(uri.Host);
+			IPAddress[] addresses = null;
+			try {
+				addresses = Dns.GetHostAddresses(uri.Host);
+			} catch (System.Net.Sockets.SocketException) {
+				// A host that cannot be resolved, as when the device is offline, keeps its plain URL.
+			}
 
             if (addresses != null) {
                 foreach (var address in addresses) {
@@ -1184,7 +1189,7 @@ public class PMNetworkCore : PMComponent
 
             yield return StartCoroutine(DnsServerLookup());
 
-            if (serverID < 0) {
+            if (serverID < 0 || serverID >= serverList.Length) {
                 serverID = 0;
             }
 
