@@ -1152,6 +1152,11 @@ public class PMNetworkCore : PMComponent
         List<URLPair> lookupResult = new List<URLPair>();
 
 		foreach (URLPair url in serverList) {
+			// An earlier lookup left one entry for each address of a URL. Each URL is looked up once,
+			// or the list would multiply with every login.
+			if (lookupResult.Any(item => item.url == url.url)) {
+				continue;
+			}
 			Uri uri = new Uri(url.url);
 			IPAddress[] addresses = null;
 			try {
