@@ -463,10 +463,10 @@ public class PMNetworkIAP : PMNetworkGame
         yield return StartCoroutine(TalkToServer<ProductListResponse>(GetProductListURL(), null, null,
             (value) => list = value));
 
-        if (list != null)
+        if (list != null && list.product_list != null)
         {
-            // productList is replaced with the server's dictionary, which may be null if the
-            // response has no product_list.
+            // productList is replaced with the server's dictionary; a response with no
+            // product_list leaves it empty.
             productList = list.product_list;
         }
 
