@@ -49,7 +49,7 @@ public class SubsSingleGameNetwork : FeatureGameNetwork
 		//subs was cancelled
 		if (data == null)
 		{
-			gameSubs[reelset.multiReelsetIndex] = null;
+			gameSubs.Clear();
 			
 			return false;
 		}
