@@ -402,7 +402,7 @@ public class PMNetworkPlayer : PMNetworkCore
 				string allFriends = string.Empty;
 
 				// get players who have an in game account first
-				if(result.friends != null)
+				if(result.game_friends != null)
 				{
 					string tab = "Friends";
 					foreach(KeyValuePair<string, FriendInfo> kv in result.game_friends)
@@ -653,6 +653,7 @@ public class PMNetworkPlayer : PMNetworkCore
 				break;
 
 				case "url":
+					GameObject.Destroy(tex);
 					var www = new WWW(kv.Value);
 					// URL thumbnails are downloaded one after another inside this loop, which
 					// holds up the callbacks for later IDs.
