@@ -1522,10 +1522,12 @@ public class PMNetworkCore : PMComponent
     ///////////////////// SIDE THREAD STUFF //////////////////////////
     private void UpdateSideThread() {
         // This loops while the component has not been destroyed; Unity's object truth test turns
-        // false after destruction. It blocks on the auto-reset handle until ExecuteOnSideThread
-        // signals.
+        // false after destruction. It waits on the auto-reset handle until ExecuteOnSideThread
+        // signals, waking each second to see whether the component is gone.
         while (this) {
-            waitForTask.WaitOne();
+            if (!waitForTask.WaitOne(1000)) {
+                continue;
+            }
 
             try {
                 if (doOnSideThread != null) {
