@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,14 +9,37 @@ public class StartTests : ClientTest
 	public void LoginTakesBalanceAndLevelFromTheServer()
 	{
 		server.StartBalance = 12345;
-
-		Assert.True(Start());
+		// The device writes decimals with a comma; the server's numbers are dotted all the same.
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Assert.True(Start());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 
 		var player = Assert.Single(server.Players);
 		Assert.Equal(12345.0, PMSharedData.playerBalance.Value, 2);
 		Assert.Equal(GameServer.Levels.Name(player.level), PMSharedData.currentLevel.Value);
 		Assert.Equal(player.id, PMSharedData.currentPlayerID.Value);
 		Assert.Equal(PMSharedData.LobbyScene, PMCore.ActiveSceneName);
+	}
+
+	[Fact]
+	public void RequestAnsweredWithAnErrorStatusFailsWithoutBeingSentAgain()
+	{
+		Assert.True(Start());
+		// Once the lobby's own requests are over, a request for a path the server does not serve.
+		EngineLoop.RunFrames(300);
+		string failure = null;
+		PMNetwork.Instance.StartCoroutine(PMNetwork.Instance.TalkToServer<PMNetworkCore.httpGenericData>("a/unknown.php", null, null, null, null, reason => failure = reason));
+
+		Assert.True(EngineLoop.RunUntil(() => failure != null, 2000));
+		lock (server.Requests)
+			Assert.Single(server.Requests, "a/unknown.php");
 	}
 
 	[Fact]

@@ -9,6 +9,7 @@ using System.Threading;
 using JsonFx.Json;
 using System.Security.Cryptography;
 using System.Text;
+using System.Globalization;
 
 public class PMNetworkCore : PMComponent
 {
@@ -305,7 +306,7 @@ public class PMNetworkCore : PMComponent
         }
 
         // Handle max bet increase
-        if (float.Parse(stats.Maximum_Bet) > PMSharedData.playerMaxBet.Value) {
+        if (float.Parse(stats.Maximum_Bet, CultureInfo.InvariantCulture) > PMSharedData.playerMaxBet.Value) {
             PMLevelProgress.maxBetChanged = true;
             PMLevelProgressTALLALOR.maxBetChanged = true;
         }
@@ -315,10 +316,10 @@ public class PMNetworkCore : PMComponent
         yield return StartCoroutine(PMCore.WaitForReelsets());
         
         if (updateBalance) {
-		    PMSharedData.playerBalance.Value = double.Parse(stats.Balance_Coins);
+		    PMSharedData.playerBalance.Value = double.Parse(stats.Balance_Coins, CultureInfo.InvariantCulture);
         }
 
-        PMSharedData.playerMaxBet.Value = float.Parse(stats.Maximum_Bet);
+        PMSharedData.playerMaxBet.Value = float.Parse(stats.Maximum_Bet, CultureInfo.InvariantCulture);
 
         PMSharedData.currentLevelID = int.Parse(stats.Current_Level);
         // An empty Next_Level means there is no next level, and -1 makes the code below zero the
@@ -671,8 +672,9 @@ public class PMNetworkCore : PMComponent
                         deviceAuthed = false;
                         if (unhandledError != null) {
                             // "RELOGIN" is the signal TalkToServer checks to send the whole call
-                            // again. 503 and unknown statuses raise it too, and only the
-                            // user-session and disabled-account cases block further traffic.
+                            // again. 503 and unknown statuses hand on their status code instead,
+                            // and only the user-session and disabled-account cases block further
+                            // traffic.
                             unhandledError.Invoke("RELOGIN");
                         }
                     } else if (request.Response.DataAsText == "Expired User Session") {
@@ -681,11 +683,11 @@ public class PMNetworkCore : PMComponent
                 } else if (request.Response.StatusCode == 503) {
                     deviceAuthed = false;
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 } else {
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 }
 
@@ -895,11 +897,11 @@ public class PMNetworkCore : PMComponent
                 } else if (request.Response.StatusCode == 503) {
                     deviceAuthed = false;
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 } else {
                     if (unhandledError != null) {
-                        unhandledError.Invoke("RELOGIN");
+                        unhandledError.Invoke(request.Response.StatusCode.ToString());
                     }
                 }
 
@@ -1150,8 +1152,18 @@ public class PMNetworkCore : PMComponent
         List<URLPair> lookupResult = new List<URLPair>();
 
 		foreach (URLPair url in serverList) {
+			// An earlier lookup left one entry for each address of a URL. Each URL is looked up once,
+			// or the list would multiply with every login.
+			if (lookupResult.Any(item => item.url == url.url)) {
+				continue;
+			}
 			Uri uri = new Uri(url.url);
-			IPAddress[] addresses = Dns.GetHostAddresses(uri.Host);
+			IPAddress[] addresses = null;
+			try {
+				addresses = Dns.GetHostAddresses(uri.Host);
+			} catch (System.Net.Sockets.SocketException) {
+				// A host that cannot be resolved, as when the device is offline, keeps its plain URL.
+			}
 
             if (addresses != null) {
                 foreach (var address in addresses) {
@@ -1182,7 +1194,7 @@ public class PMNetworkCore : PMComponent
 
             yield return StartCoroutine(DnsServerLookup());
 
-            if (serverID < 0) {
+            if (serverID < 0 || serverID >= serverList.Length) {
                 serverID = 0;
             }
 
@@ -1510,10 +1522,12 @@ public class PMNetworkCore : PMComponent
     ///////////////////// SIDE THREAD STUFF //////////////////////////
     private void UpdateSideThread() {
         // This loops while the component has not been destroyed; Unity's object truth test turns
-        // false after destruction. It blocks on the auto-reset handle until ExecuteOnSideThread
-        // signals.
+        // false after destruction. It waits on the auto-reset handle until ExecuteOnSideThread
+        // signals, waking each second to see whether the component is gone.
         while (this) {
-            waitForTask.WaitOne();
+            if (!waitForTask.WaitOne(1000)) {
+                continue;
+            }
 
             try {
                 if (doOnSideThread != null) {
