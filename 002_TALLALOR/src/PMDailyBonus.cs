@@ -36,7 +36,7 @@ public class PMDailyBonus : PMSpecialOffer
 		// The claim pays the day's coins times the day's multiplier.
 		if (data.multipliers == null || !data.multipliers.TryGetValue(day, out multiplier))
 			multiplier = "1";
-		coinsLabel.text = data.coins != null && data.coins.TryGetValue(day, out coins) ? (float.Parse(coins) * float.Parse(multiplier)).ToString() : string.Empty;
+		coinsLabel.text = data.coins != null && data.coins.TryGetValue(day, out coins) ? (float.Parse(coins, System.Globalization.CultureInfo.InvariantCulture) * float.Parse(multiplier, System.Globalization.CultureInfo.InvariantCulture)).ToString() : string.Empty;
 	}
 
 	void Collect()

@@ -93,7 +93,7 @@ public class PMNetwork : PMNetworkDuels
 		TData res = result.res;
 		sessionID = res.game_session_id;
 		PMSharedData.gameTypeSS = true;
-		PMSharedData.highestScore = res.max_win != null ? float.Parse(res.max_win) : 0f;
+		PMSharedData.highestScore = res.max_win != null ? float.Parse(res.max_win, System.Globalization.CultureInfo.InvariantCulture) : 0f;
 		PMSharedData.totalGameSpins = res.game_spins != null ? int.Parse(res.game_spins) : 0;
 		PMSharedData.spinID = res.spin_id;
 

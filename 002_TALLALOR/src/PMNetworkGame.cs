@@ -67,7 +67,7 @@ public class PMNetworkGame : PMNetworkPlayer
             /// The "coins" entry must exist and parse, or this throws. A missing extra_spins entry
             /// reads as 0.
             /// </summary>
-            public float coins{ get{ return float.Parse(this["coins"]); } }
+            public float coins{ get{ return float.Parse(this["coins"], System.Globalization.CultureInfo.InvariantCulture); } }
             public int extra_spins{ get{ return ContainsKey("extra_spins") ? int.Parse(this["extra_spins"]) : 0; } }
         }
         public string symbols;
@@ -238,7 +238,7 @@ public class PMNetworkGame : PMNetworkPlayer
             sessionID = result.res.game_session_id;
             // Missing numeric fields fall back to zero. Values that are present but cannot be
             // parsed throw.
-            PMSharedData.highestScore = result.res.max_win != null ? float.Parse(result.res.max_win) : 0f;
+            PMSharedData.highestScore = result.res.max_win != null ? float.Parse(result.res.max_win, System.Globalization.CultureInfo.InvariantCulture) : 0f;
             PMSharedData.totalGameSpins = result.res.game_spins != null ? int.Parse(result.res.game_spins) : 0;
             PMGamble.gambleHistory = result.res.gamble_history;
             PMGamble.gambleFinished = false;

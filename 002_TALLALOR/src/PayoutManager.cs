@@ -85,7 +85,7 @@ public class PayoutManager : MonoBehaviour {
             for (int i = 0; i < payouts[onlineIndex].symbols[symbolID].pays.Count; i++)
             {
                 if (i < values.Length)
-                    lastPay = float.Parse(values[i]);
+                    lastPay = float.Parse(values[i], System.Globalization.CultureInfo.InvariantCulture);
                 payouts[onlineIndex].symbols[symbolID].pays[i] = lastPay;
             }
 

@@ -383,7 +383,7 @@ namespace TALLALOR.PacMan
                             winBalance = jackpotprizeInfo["balance"] as string;
                     }
 
-                    this.jackpotPrize = float.Parse(winBalance);
+                    this.jackpotPrize = float.Parse(winBalance, System.Globalization.CultureInfo.InvariantCulture);
                     prizeWonLabel.text = jackpotPrize.ToString("###,###,###,###");
                 }
 
