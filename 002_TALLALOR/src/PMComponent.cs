@@ -289,10 +289,10 @@ public class PMComponent : PMCore
 		
 		// Parent order: a live instance of the attribute's parent type, otherwise the 3D or 2D
 		// runtime UI root by tag, otherwise no parent.
-		var parentObject = parentType != null && InstanceExists(parentType.Name.Split(new char[1]{'`'})[0]) ? GetInstance(parentType.Name.Split(new char[1]{'`'})[0]).transform:
+		var parentObject = parentType != null && InstanceExists(KeyName(parentType)) ? GetInstance(KeyName(parentType)).transform:
 			is3D ? GameObject.FindWithTag("RuntimeUI3D").transform: is2D ? GameObject.FindWithTag("RuntimeUI").transform : null;
 		
-		string keyName = info.Name.Split(new char[1]{'`'})[0];
+		string keyName = KeyName(info);
 		
 		// Get the current instance count
 		int counter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
@@ -324,7 +324,7 @@ public class PMComponent : PMCore
 	public static T GetInstance<T> (bool instantiate=true, bool inactive=true) where T : PMComponent
 	{
 		System.Type info = typeof(T);
-		string name = info.Name.Split(new char[1]{'`'})[0];
+		string name = KeyName(info);
 		
 		// Dead entries are purged first so that ContainsKey and index 0 refer to a live object.
 		Cleanup(name);
@@ -368,7 +368,7 @@ public class PMComponent : PMCore
 		}
 		
 		var info = prefab.GetType();
-		string name = info.Name.Split(new char[1]{'`'})[0];
+		string name = KeyName(info);
 		
 		Cleanup(name);
 		
@@ -400,7 +400,7 @@ public class PMComponent : PMCore
 	public static List<T> GetInstances<T>() where T:PMComponent
 	{
 		var type = typeof(T);
-		var typeName = type.Name.Split(new char[1]{'`'})[0];
+		var typeName = KeyName(type);
 		
 		Cleanup(typeName);
 		
@@ -441,7 +441,7 @@ public class PMComponent : PMCore
 	public static bool InstanceExists<T>() where T : PMComponent
 	{
 		var type = typeof(T);
-		var typeName = type.Name.Split(new char[1]{'`'})[0];
+		var typeName = KeyName(type);
 		
 		Cleanup(typeName);
 		
@@ -464,7 +464,7 @@ public class PMComponent : PMCore
 	public static bool ReleaseInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name.Split(new char[1]{'`'})[0];
+		var typeName = KeyName(type);
 		
 		Cleanup(typeName);
 		
@@ -483,7 +483,7 @@ public class PMComponent : PMCore
 	public static void EnableInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name.Split(new char[1]{'`'})[0];
+		var typeName = KeyName(type);
 		
 		Cleanup(typeName);
 		
@@ -496,7 +496,7 @@ public class PMComponent : PMCore
 	public static void DisableInstance<T>()
 	{
 		var type = typeof(T);
-		var typeName = type.Name.Split(new char[1]{'`'})[0];
+		var typeName = KeyName(type);
 		
 		Cleanup(typeName);
 		
@@ -639,6 +639,12 @@ public class PMComponent : PMCore
 
 	#region Instance Registration
 
+	/// <summary>The name a type is registered under: a generic name cut at the backtick.</summary>
+	static string KeyName(System.Type type)
+	{
+		return type.Name.Split(new char[1]{'`'})[0];
+	}
+
 	/// <summary>
 	/// With register-base set, the object is added under its own class name and under each base
 	/// class name up to PMComponent, so lookups by a base type find it too. Generic names are cut
@@ -653,7 +659,7 @@ public class PMComponent : PMCore
 		
 		while (true)
 		{
-			var className = baseClass.Name.Split(new char[1]{'`'})[0];
+			var className = KeyName(baseClass);
 			
 			if (baseClass.Name == "PMComponent")
 				break;
@@ -697,7 +703,7 @@ public class PMComponent : PMCore
 		
 		while (true)
 		{
-			var className = baseClass.Name.Split(new char[1]{'`'})[0];
+			var className = KeyName(baseClass);
 			
 			if (baseClass.Name == "PMComponent")
 				break;
