@@ -281,7 +281,7 @@ public class PMTransition:PMComponent {
 		if (onTransitionCompleted != null) {
 			// If the callback's target object has been destroyed the callback is skipped with a
 			// warning; a static callback has no target and runs.
-			if(onTransitionCompleted.Target is UnityEngine.Object && (onTransitionCompleted.Target as UnityEngine.Object).isNull())
+			if(onTransitionCompleted.Target is UnityEngine.Object target && target.isNull())
 			{
 				Debug.LogWarning("Transition completed target is null");
 				yield break;
