@@ -10,7 +10,6 @@ public partial class ChangeColor : MonoBehaviour
     }
     public virtual void Start()
     {
-        Renderer mat = this.GetComponent<Renderer>();
         // Sets "_TintColor" on this renderer's own material instance, so other objects sharing the
         // material keep their tint.
         this.GetComponent<Renderer>().material.SetColor("_TintColor", this.color);
