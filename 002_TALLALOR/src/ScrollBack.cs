@@ -26,7 +26,7 @@ public class ScrollBack : PMComponent
 	{
 		// With a 4:3 screen this gives 2.666666 - 1.333333 = 1.333333; wider screens get a smaller
 		// limit.
-		limit = 2.666666f - (float)Screen.width / (float)Screen.height;
+		limit = 2.666666f - (float)Screen.width / Screen.height;
 		target = backCamera.transform.localPosition.x;
 	}
 
@@ -37,19 +37,19 @@ public class ScrollBack : PMComponent
 			return;
 		}
 		Vector3 localPosition = backCamera.transform.localPosition;
-		if (!(localPosition.x == target))
+		if (localPosition.x != target)
 		{
-			float num = Mathf.Abs(target - localPosition.x);
+			float step = Mathf.Abs(target - localPosition.x);
 			// Moves a tenth of the remaining distance per step, at least 0.01, so the camera eases
 			// in and still arrives.
-			num = Mathf.Max(0.01f, num / 10f);
+			step = Mathf.Max(0.01f, step / 10f);
 			if (localPosition.x < target)
 			{
-				localPosition.x = Mathf.Min(limit, Mathf.Min(target, localPosition.x + num));
+				localPosition.x = Mathf.Min(limit, Mathf.Min(target, localPosition.x + step));
 			}
 			if (localPosition.x > target)
 			{
-				localPosition.x = Mathf.Max(0f - limit, Mathf.Max(target, localPosition.x - num));
+				localPosition.x = Mathf.Max(-limit, Mathf.Max(target, localPosition.x - step));
 			}
 			backCamera.transform.localPosition = localPosition;
 		}
@@ -60,9 +60,9 @@ public class ScrollBack : PMComponent
 		Vector3 localPosition = backCamera.transform.localPosition;
 		// Dividing by screen height turns pixel drag into the camera's units, independent of
 		// resolution.
-		float num = delta.x / (float)Screen.height;
-		localPosition.x = Mathf.Min(Mathf.Max((0f - leftPanels) * aspect, localPosition.x - num), rightPanels * aspect);
-		localPosition.x = Mathf.Min(limit, Mathf.Max(0f - limit, localPosition.x));
+		float moved = delta.x / Screen.height;
+		localPosition.x = Mathf.Min(Mathf.Max(-leftPanels * aspect, localPosition.x - moved), rightPanels * aspect);
+		localPosition.x = Mathf.Min(limit, Mathf.Max(-limit, localPosition.x));
 		backCamera.transform.localPosition = localPosition;
 	}
 
@@ -73,24 +73,24 @@ public class ScrollBack : PMComponent
 		{
 			Vector3 localPosition = backCamera.transform.localPosition;
 			target = localPosition.x / aspect;
-			float num = Mathf.Round(target);
-			float num2 = target - num;
+			float nearest = Mathf.Round(target);
+			float offset = target - nearest;
 			// A release past threshold from the nearest panel snaps onward; 1.15 panels with
 			// threshold 0.1 goes to panel 2.
-			if (Mathf.Abs(num2) >= threshold)
+			if (Mathf.Abs(offset) >= threshold)
 			{
-				if (num2 > 0f)
+				if (offset > 0f)
 				{
-					target = (num + 1f) * aspect;
+					target = (nearest + 1f) * aspect;
 				}
 				else
 				{
-					target = (num - 1f) * aspect;
+					target = (nearest - 1f) * aspect;
 				}
 			}
 			else
 			{
-				target = num * aspect;
+				target = nearest * aspect;
 			}
 		}
 	}
