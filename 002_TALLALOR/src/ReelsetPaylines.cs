@@ -433,10 +433,10 @@ public class ReelsetPaylines : ReelsetFallingSymbols
         // symbols_location is a comma-separated list of "reel:row" pairs with 0-based rows. The
         // row is stored +1 to keep the 1-based element convention.
         string[] symbols_location = localMatchData.symbols_location.Split(',');
-        foreach (string symbol in symbols_location) {
-          string[] coords = symbol.Split(':');
-          int symbol_id = Int32.Parse(coords[1]) + 1;
-          localPaylineData.elements.Add(symbol_id);
+        foreach (string location in symbols_location) {
+          string[] coords = location.Split(':');
+          int row = Int32.Parse(coords[1]) + 1;
+          localPaylineData.elements.Add(row);
         }
         //fill in padding
         for (int j = localPaylineData.elements.Count; j < reels.Count; j++) {
