@@ -705,7 +705,7 @@ public class ReelsetPaylines : ReelsetFallingSymbols
   // independently. This function animates a win for scatters
   // and returns true if one or more have won
   public bool AnimateWinningScatters() {
-    bool pays_ = false;
+    bool won = false;
     for (int i = 0; i < symbols.SymbolCount; ++i) { // go through all the symbols
       SymbolData symbol = symbols.GetSymbolData(i);
       if (!symbol.scatter && !symbol.animateOnLand && !symbol.forceAnimation)
@@ -714,13 +714,13 @@ public class ReelsetPaylines : ReelsetFallingSymbols
         foreach (ReelsetTypes.ReelData reel in reels) { // go through all the reels
           for (int ii = 0; ii < reel.visibleSymbols; ++ii) {
             int j = reel.TargetToReel(ii);
-            ReelsetTypes.ReelSymbol symbols_ = reel.symbols[j];
-            if (symbols_.symbolID == i) {
-              pays_ |= symbol.pays > 0f || symbol.forceAnimation;
-              symbols_.animated = true;
-              symbols_.animDirection = 1f;
-              symbols_.fullBright = true;
-              symbols_.resetAnimation = true;
+            ReelsetTypes.ReelSymbol reelSymbol = reel.symbols[j];
+            if (reelSymbol.symbolID == i) {
+              won |= symbol.pays > 0f || symbol.forceAnimation;
+              reelSymbol.animated = true;
+              reelSymbol.animDirection = 1f;
+              reelSymbol.fullBright = true;
+              reelSymbol.resetAnimation = true;
               if (symbol.animSound && !alreadyAnimated.ContainsKey(symbol.animSound.GetHashCode())) {
                 PMMusicSource.instance.PlayOneShot(symbol.animSound, 1.0f);
                 alreadyAnimated.Add(symbol.animSound.GetHashCode(), true);
@@ -748,7 +748,7 @@ public class ReelsetPaylines : ReelsetFallingSymbols
         }
       }
     }
-    return pays_;
+    return won;
   }
 
   // Stop the animation for the give payline, if the
