@@ -83,21 +83,21 @@ public class PMScrollviewPages : PMComponent
         // resize background
         Vector3 newSize = background.transform.localScale;
 		// The background grows by one tick spacing for each tick beyond the first.
-		float increase = backOriginalSize + (newTickQty - 1) * tickSize;
+		float backgroundLength = backOriginalSize + (newTickQty - 1) * tickSize;
 
 		if (direction == MoveDirection.Move_Horizontal)
 		{
-			newSize.x = increase;
+			newSize.x = backgroundLength;
 		}
 		else
 		{
-			newSize.y = increase;
+			newSize.y = backgroundLength;
 		}
 
 		background.transform.localScale = newSize;
 		
         // reposition
-        float initialPosition = -0.5f * (newTickQty - 1) * tickSize;
+        float tickPosition = -0.5f * (newTickQty - 1) * tickSize;
         
         for (int i = 0; i < ticks.Count; i++)
         {
@@ -105,16 +105,16 @@ public class PMScrollviewPages : PMComponent
             
 			if (direction == MoveDirection.Move_Horizontal)
 			{
-				pos.x = initialPosition;
+				pos.x = tickPosition;
 			}
 			else
 			{
-				pos.y = initialPosition;
+				pos.y = tickPosition;
 			}
 
             ticks[i].transform.localPosition = pos;
             
-            initialPosition += tickSize;
+            tickPosition += tickSize;
         }
     }
     
