@@ -233,7 +233,7 @@ public class PlayerBetLines : PMComponent
 
 		for (int i = 0; i < splits.Length; i++)
 		{
-			Bets.Add((float)int.Parse(splits[i]));
+			Bets.Add(int.Parse(splits[i]));
 		}
 
 		// A step beyond the server's steps moves to their last one.
