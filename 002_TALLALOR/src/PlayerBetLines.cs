@@ -699,32 +699,32 @@ public class PlayerBetLines : PMComponent
 	void FixedUpdate()
 	{
 		// Buttons are greyed out at their limits, and all of them during a spin or free games.
-		bool state = CanChange();
+		bool canChange = CanChange();
 
 		if (incBet != null)
 		{
-			incBet.IsInactive = incBetState || state == false;
+			incBet.IsInactive = incBetState || canChange == false;
 		}
 
 		if (decBet != null)
 		{
-			decBet.IsInactive = decBetState || state == false;
+			decBet.IsInactive = decBetState || canChange == false;
 		}
 
 		if (incLines != null)
 		{
-			incLines.IsInactive = incLinesState || state == false;
+			incLines.IsInactive = incLinesState || canChange == false;
 		}
 
 		if (decLines != null)
 		{
-			decLines.IsInactive = decLinesState || state == false;
+			decLines.IsInactive = decLinesState || canChange == false;
 		}
 
 		if (maxBet != null)
 		{
 			// Max bet is greyed out only when both bet and lines are at their upper limits.
-			maxBet.IsInactive = (incBetState && incLinesState) || state == false;
+			maxBet.IsInactive = (incBetState && incLinesState) || canChange == false;
 		}
 	}
 }
