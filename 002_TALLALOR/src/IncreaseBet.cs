@@ -6,7 +6,7 @@ using UnityEngine;
 public class IncreaseBet : MonoBehaviour {
 
 	void OnClick() {
-		PlayerBetLines s = transform.parent.gameObject.GetComponent<PlayerBetLines>();
-		s.ActiveBet++;
+		PlayerBetLines lines = transform.parent.gameObject.GetComponent<PlayerBetLines>();
+		lines.ActiveBet++;
 	}
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 public class IncreaseLines : MonoBehaviour {
 
 	void OnClick() {
-		PlayerBetLines s = transform.parent.gameObject.GetComponent<PlayerBetLines>();
-		s.BetLines++;
+		PlayerBetLines lines = transform.parent.gameObject.GetComponent<PlayerBetLines>();
+		lines.BetLines++;
 	}
 }

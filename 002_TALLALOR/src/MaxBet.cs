@@ -3,9 +3,9 @@ using UnityEngine;
 public class MaxBet : MonoBehaviour {
 
 	void OnClick() {
-		PlayerBetLines s = transform.parent.gameObject.GetComponent<PlayerBetLines>();
+		PlayerBetLines lines = transform.parent.gameObject.GetComponent<PlayerBetLines>();
 		// Requests 100 lines and selects the last entry in Bets, the highest index.
-		s.BetLines = 100;
-		s.ActiveBet = s.Bets.Count-1;
+		lines.BetLines = 100;
+		lines.ActiveBet = lines.Bets.Count-1;
 	}
 }
