@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[PMRegisterBaseAttribute(true)]
+[PMRegisterBase(true)]
 public class BaseSpinReelset : PMComponent, IDefaultSpinReelset {
 	bool mouseDown;
 	float startTime;
