@@ -160,7 +160,7 @@ namespace TALLALOR
 
             PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
-            StartCoroutine(ExecutePending(new BasicCoroutine(WaitForFeatureDialog), delegate () {
+            StartCoroutine(ExecutePending(WaitForFeatureDialog, delegate () {
                 StartFeature();
             }));
         }
@@ -344,7 +344,7 @@ namespace TALLALOR
 
             PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
-            StartCoroutine(ExecutePending(new BasicCoroutine(WaitForSugarFrenzyIntro), delegate () {
+            StartCoroutine(ExecutePending(WaitForSugarFrenzyIntro, delegate () {
                 StartSugarFrenzy();
             }));
         }
