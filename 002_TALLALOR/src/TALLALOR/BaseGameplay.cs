@@ -136,7 +136,7 @@ namespace TALLALOR
         /// dialog only exists once it has captured the screen), then until the dialog is gone or
         /// reports done; ends at once if no dialog comes.
         /// </summary>
-        private System.Collections.IEnumerator WaitForFeatureDialog()
+        private IEnumerator WaitForFeatureDialog()
         {
             while (PMComponent.InstanceExists<PMTransition>() || (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(true, false).done))
             {
@@ -324,7 +324,7 @@ namespace TALLALOR
         /// Unlike WaitForFeatureDialog there is no done flag here; the wait lasts until the intro
         /// instance is gone.
         /// </summary>
-        private System.Collections.IEnumerator WaitForSugarFrenzyIntro()
+        private IEnumerator WaitForSugarFrenzyIntro()
         {
             while (PMComponent.InstanceExists<TALLALOR.SugarFrenzySS.SugarFrenzyIntro>())
             {
