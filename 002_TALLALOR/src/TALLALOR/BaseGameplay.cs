@@ -123,8 +123,8 @@ namespace TALLALOR
 
             // The first active reelset takes the reel strips the server sent for the next spin; it
             // must be set before ApplyReelIDs or the old strips stay visible.
-            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
-            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
+            PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
+            PMSharedData.GetAllActiveReelsets().ElementAt(0).ApplyReelIDs();
 
             ExecutePendingModal(() => {
                 PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
@@ -181,8 +181,8 @@ namespace TALLALOR
 
                 SetObjectsState(true);
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).ApplyReelIDs();
             });
             // Runs after the fade; the modal block lifts here, so nothing modal interrupts the
             // switch.
@@ -279,7 +279,7 @@ namespace TALLALOR
 
                 base.DeactivateFeature();
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
             });
             transition.opaque = true;
         }
