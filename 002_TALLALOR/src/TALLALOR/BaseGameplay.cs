@@ -56,22 +56,22 @@ namespace TALLALOR
         /// </summary>
         public virtual void SetObjectsState(bool newState)
         {
-            foreach (GameObject obj in featureObjects)
+            foreach (GameObject featureObject in featureObjects)
             {
-                if (obj != null)
+                if (featureObject != null)
                 {
-                    obj.SetActive(newState);
+                    featureObject.SetActive(newState);
                 }
             }
 
             // Inverted so the second list gets the opposite state to the first.
             newState = !newState;
 
-            foreach(GameObject obj in normalPlayObjects)
+            foreach(GameObject normalPlayObject in normalPlayObjects)
             {
-                if(obj != null)
+                if(normalPlayObject != null)
                 {
-                    obj.SetActive(newState);
+                    normalPlayObject.SetActive(newState);
                 }
             }
         }
