@@ -56,22 +56,22 @@ namespace TALLALOR
         /// </summary>
         public virtual void SetObjectsState(bool newState)
         {
-            foreach (GameObject obj in featureObjects)
+            foreach (GameObject featureObject in featureObjects)
             {
-                if (obj != null)
+                if (featureObject != null)
                 {
-                    obj.SetActive(newState);
+                    featureObject.SetActive(newState);
                 }
             }
 
             // Inverted so the second list gets the opposite state to the first.
             newState = !newState;
 
-            foreach(GameObject obj in normalPlayObjects)
+            foreach(GameObject normalPlayObject in normalPlayObjects)
             {
-                if(obj != null)
+                if(normalPlayObject != null)
                 {
-                    obj.SetActive(newState);
+                    normalPlayObject.SetActive(newState);
                 }
             }
         }
@@ -123,8 +123,8 @@ namespace TALLALOR
 
             // The first active reelset takes the reel strips the server sent for the next spin; it
             // must be set before ApplyReelIDs or the old strips stay visible.
-            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
-            PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
+            PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
+            PMSharedData.GetAllActiveReelsets().ElementAt(0).ApplyReelIDs();
 
             ExecutePendingModal(() => {
                 PMComponent.GetInstance<BaseSpinReelset>(true, false).Spin();
@@ -136,7 +136,7 @@ namespace TALLALOR
         /// dialog only exists once it has captured the screen), then until the dialog is gone or
         /// reports done; ends at once if no dialog comes.
         /// </summary>
-        private System.Collections.IEnumerator WaitForFeatureDialog()
+        private IEnumerator WaitForFeatureDialog()
         {
             while (PMComponent.InstanceExists<PMTransition>() || (PMComponent.InstanceExists<PMFeatureDialog>() && !PMComponent.GetInstance<PMFeatureDialog>(true, false).done))
             {
@@ -160,7 +160,7 @@ namespace TALLALOR
 
             PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
-            StartCoroutine(ExecutePending(new BasicCoroutine(WaitForFeatureDialog), delegate () {
+            StartCoroutine(ExecutePending(WaitForFeatureDialog, delegate () {
                 StartFeature();
             }));
         }
@@ -181,8 +181,8 @@ namespace TALLALOR
 
                 SetObjectsState(true);
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).ApplyReelIDs();
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).ApplyReelIDs();
             });
             // Runs after the fade; the modal block lifts here, so nothing modal interrupts the
             // switch.
@@ -279,7 +279,7 @@ namespace TALLALOR
 
                 base.DeactivateFeature();
 
-                PMSharedData.GetAllActiveReelsets().ElementAt<Reelset>(0).reelIDs = BaseGameNetwork.nextReelIDs;
+                PMSharedData.GetAllActiveReelsets().ElementAt(0).reelIDs = BaseGameNetwork.nextReelIDs;
             });
             transition.opaque = true;
         }
@@ -324,7 +324,7 @@ namespace TALLALOR
         /// Unlike WaitForFeatureDialog there is no done flag here; the wait lasts until the intro
         /// instance is gone.
         /// </summary>
-        private System.Collections.IEnumerator WaitForSugarFrenzyIntro()
+        private IEnumerator WaitForSugarFrenzyIntro()
         {
             while (PMComponent.InstanceExists<TALLALOR.SugarFrenzySS.SugarFrenzyIntro>())
             {
@@ -344,7 +344,7 @@ namespace TALLALOR
 
             PMComponent.GetInstance<BaseSpinReelset>(true, false).RegisterStateUpdater(CheckBlockModal, true);
 
-            StartCoroutine(ExecutePending(new BasicCoroutine(WaitForSugarFrenzyIntro), delegate () {
+            StartCoroutine(ExecutePending(WaitForSugarFrenzyIntro, delegate () {
                 StartSugarFrenzy();
             }));
         }
