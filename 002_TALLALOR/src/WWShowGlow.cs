@@ -13,19 +13,19 @@ public class WWShowGlow : PMComponent
     // Methods
     private void Start()
     {
-        ((Behaviour)base.GetComponent<UITexture>()).enabled = false;
+        GetComponent<UITexture>().enabled = false;
     }
 
     public IEnumerator Glow()
     {
         // A glow already showing is left alone, so flashes never overlap.
-        if (((Behaviour)((Component)this).GetComponent<UITexture>()).enabled)
+        if (GetComponent<UITexture>().enabled)
         {
             yield break;
         }
-        ((Behaviour)((Component)this).GetComponent<UITexture>()).enabled = true;
-        yield return (object)new WaitForSeconds(1f);
-        ((Behaviour)((Component)this).GetComponent<UITexture>()).enabled = false;
+        GetComponent<UITexture>().enabled = true;
+        yield return new WaitForSeconds(1f);
+        GetComponent<UITexture>().enabled = false;
     }
 
     /// <summary>
@@ -33,20 +33,16 @@ public class WWShowGlow : PMComponent
     /// </summary>
     private void Update()
     {
-        if (!((Behaviour)base.GetComponent<UITexture>()).enabled)
+        if (!GetComponent<UITexture>().enabled)
         {
-            if ((PMComponent.InstanceExists<PMWinEffect>() || (PMSharedData.freeGames > 0)) && this.canGlow)
+            if ((PMComponent.InstanceExists<PMWinEffect>() || (PMSharedData.freeGames > 0)) && canGlow)
             {
-                ((Behaviour)base.GetComponent<UITexture>()).enabled = true;
+                GetComponent<UITexture>().enabled = true;
             }
         }
-        else if ((!PMComponent.InstanceExists<PMWinEffect>() && (PMSharedData.freeGames == 0)) || !this.canGlow)
+        else if ((!PMComponent.InstanceExists<PMWinEffect>() && (PMSharedData.freeGames == 0)) || !canGlow)
         {
-            ((Behaviour)base.GetComponent<UITexture>()).enabled = false;
+            GetComponent<UITexture>().enabled = false;
         }
-    }
-
-    public WWShowGlow()
-    {
     }
 }
