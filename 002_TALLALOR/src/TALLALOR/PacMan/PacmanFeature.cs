@@ -182,11 +182,10 @@ namespace TALLALOR.PacMan
 
 
                     //Search mover's PathInfo.
-                    string nStr = key.ToString();
                     for (int i = 0; i < pool.Count; i++)
                     {
                         GameObject path = pool[i];
-                        if (path.name != nStr) continue;
+                        if (path.name != key) continue;
 
                         //Found
                         newPath.pathData = path;
