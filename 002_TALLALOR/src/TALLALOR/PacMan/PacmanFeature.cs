@@ -497,7 +497,7 @@ namespace TALLALOR.PacMan
 		public IEnumerator WaitSeconds(float seconds)
 		{
 			//estimate number of frames
-			int waitFrames = Mathf.RoundToInt(seconds * (float)framesPerSecond);
+			int waitFrames = Mathf.RoundToInt(seconds * framesPerSecond);
 
 			// Frames are counted rather than seconds so that a pause holds the timer; 8 seconds at
 			// 50 fps is 400 unpaused frames.
