@@ -636,10 +636,10 @@ namespace TALLALOR.PacMan
             pacmanSelected = true;
 
             //follow selected pacman     
-            FeaturePacman[] fpArr = GetComponentsInChildren<FeaturePacman>(true);
+            FeaturePacman[] pacmen = GetComponentsInChildren<FeaturePacman>(true);
             // Runner ids are shifted by the same rotation so they match their new screen slots and
             // dotCounters indices.
-            for (int i = 0; i < fpArr.Length; i++) fpArr[i].id = (4 + fpArr[i].id - delta) % 4;
+            for (int i = 0; i < pacmen.Length; i++) pacmen[i].id = (4 + pacmen[i].id - delta) % 4;
             pacmanID = id;
         }
 		
