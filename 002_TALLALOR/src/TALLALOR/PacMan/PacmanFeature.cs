@@ -122,8 +122,8 @@ namespace TALLALOR.PacMan
             pacmanID = pm.id;
 
             //get dot prize
-            int n = (choosed.totalDots - (jackpot != "NONE" ? 25 : 0));
-            dotPrize = prize * PMComponent.GetInstance<PlayerBetLines>(true).TotalBet / n;
+            int paidDots = (choosed.totalDots - (jackpot != "NONE" ? 25 : 0));
+            dotPrize = prize * PMComponent.GetInstance<PlayerBetLines>(true).TotalBet / paidDots;
             // A ghost is worth 25 dots, the same count held back above.
             ghostPrize = 25 * dotPrize;
 		}
