@@ -77,10 +77,10 @@ namespace TALLALOR.PacMan
             transform.FindChild("Body").gameObject.SetActive(true);
             transform.FindChild("Eyes").gameObject.SetActive(true);
             // The named prize child may not exist, so it is checked before hiding.
-            var anObject = transform.FindChild("Jackpot/" + jackpot);
-            if (anObject)
+            var prize = transform.FindChild("Jackpot/" + jackpot);
+            if (prize)
             {
-                anObject.gameObject.SetActive(false);
+                prize.gameObject.SetActive(false);
             }
         }
 
