@@ -41,7 +41,7 @@ public class WWGamble : PMGamble {
 		
 		anims = GetInstance<WWMainAnimations>(true);
 		anims.StopAnims();
-		(anims as MonoBehaviour).enabled = false;
+		anims.enabled = false;
 		PMMusicSource.instance.PlayDelayedSound(dropDownSound, 0.5f, false, true);
 		
 		maxGambles = 5;
@@ -100,7 +100,7 @@ public class WWGamble : PMGamble {
 			updateBalance = true;
 		PlayEndAnim();
 		yield return new WaitForSeconds(1.0f);
-		(anims as MonoBehaviour).enabled = true;
+		anims.enabled = true;
 		this.Release();
 		PMSharedData.playerBalance.UpdateListeners();
 		PMSharedData.playerWin.UpdateListeners();
