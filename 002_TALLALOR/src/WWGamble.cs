@@ -72,7 +72,7 @@ public class WWGamble : PMGamble {
 		if(includeText)
 			gamble_amount = redBlackPrefix;
 		// The double value shows twice the current win in the same number format.
-		transform.GetChild(0).FindChild("DoubleValue").GetComponent<UILabel>().text = gamble_amount + ((float)PMSharedData.playerWin * 2f).ToString(format);
+		transform.GetChild(0).FindChild("DoubleValue").GetComponent<UILabel>().text = gamble_amount + (PMSharedData.playerWin * 2f).ToString(format);
 	}
 
 	
