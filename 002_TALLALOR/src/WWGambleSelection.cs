@@ -107,7 +107,7 @@ public class WWGambleSelection : PMComponent {
 	
 	IEnumerator SelectOutcome()
 	{		
-		float bet = (float)PMSharedData.playerWin;
+		float bet = PMSharedData.playerWin;
 		string playerChoice = "";
 		string choiceType = "";
 		string[] cards = new string[3];
