@@ -78,12 +78,12 @@ public class WWGamble : PMGamble {
 	
 	public void PlayEndAnim()
 	{
-		var v = transform.GetChild(0).GetComponents<iTweenEvent>();
+		var panelTweens = transform.GetChild(0).GetComponents<iTweenEvent>();
 		var background_tweens = background.GetComponents<TweenAlpha>();
 		// Uses the second TweenAlpha and the second iTweenEvent, so the component order on those
 		// objects matters.
 		background_tweens[1].enabled = true;
-		v[1].Play();
+		panelTweens[1].Play();
 		
 		PMMusicSource.instance.StopSound();
 		
