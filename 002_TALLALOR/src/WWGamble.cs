@@ -41,7 +41,7 @@ public class WWGamble : PMGamble {
 		
 		anims = GetInstance<WWMainAnimations>(true);
 		anims.StopAnims();
-		(anims as MonoBehaviour).enabled = false;
+		anims.enabled = false;
 		PMMusicSource.instance.PlayDelayedSound(dropDownSound, 0.5f, false, true);
 		
 		maxGambles = 5;
@@ -72,18 +72,18 @@ public class WWGamble : PMGamble {
 		if(includeText)
 			gamble_amount = redBlackPrefix;
 		// The double value shows twice the current win in the same number format.
-		transform.GetChild(0).FindChild("DoubleValue").GetComponent<UILabel>().text = gamble_amount + ((float)PMSharedData.playerWin * 2f).ToString(format);
+		transform.GetChild(0).FindChild("DoubleValue").GetComponent<UILabel>().text = gamble_amount + (PMSharedData.playerWin * 2f).ToString(format);
 	}
 
 	
 	public void PlayEndAnim()
 	{
-		var v = transform.GetChild(0).GetComponents<iTweenEvent>();
+		var panelTweens = transform.GetChild(0).GetComponents<iTweenEvent>();
 		var background_tweens = background.GetComponents<TweenAlpha>();
 		// Uses the second TweenAlpha and the second iTweenEvent, so the component order on those
 		// objects matters.
 		background_tweens[1].enabled = true;
-		v[1].Play();
+		panelTweens[1].Play();
 		
 		PMMusicSource.instance.StopSound();
 		
@@ -100,7 +100,7 @@ public class WWGamble : PMGamble {
 			updateBalance = true;
 		PlayEndAnim();
 		yield return new WaitForSeconds(1.0f);
-		(anims as MonoBehaviour).enabled = true;
+		anims.enabled = true;
 		this.Release();
 		PMSharedData.playerBalance.UpdateListeners();
 		PMSharedData.playerWin.UpdateListeners();

@@ -122,8 +122,8 @@ namespace TALLALOR.PacMan
             pacmanID = pm.id;
 
             //get dot prize
-            int n = (choosed.totalDots - (jackpot != "NONE" ? 25 : 0));
-            dotPrize = prize * PMComponent.GetInstance<PlayerBetLines>(true).TotalBet / n;
+            int paidDots = (choosed.totalDots - (jackpot != "NONE" ? 25 : 0));
+            dotPrize = prize * PMComponent.GetInstance<PlayerBetLines>(true).TotalBet / paidDots;
             // A ghost is worth 25 dots, the same count held back above.
             ghostPrize = 25 * dotPrize;
 		}
@@ -182,11 +182,10 @@ namespace TALLALOR.PacMan
 
 
                     //Search mover's PathInfo.
-                    string nStr = key.ToString();
                     for (int i = 0; i < pool.Count; i++)
                     {
                         GameObject path = pool[i];
-                        if (path.name != nStr) continue;
+                        if (path.name != key) continue;
 
                         //Found
                         newPath.pathData = path;
@@ -498,7 +497,7 @@ namespace TALLALOR.PacMan
 		public IEnumerator WaitSeconds(float seconds)
 		{
 			//estimate number of frames
-			int waitFrames = Mathf.RoundToInt(seconds * (float)framesPerSecond);
+			int waitFrames = Mathf.RoundToInt(seconds * framesPerSecond);
 
 			// Frames are counted rather than seconds so that a pause holds the timer; 8 seconds at
 			// 50 fps is 400 unpaused frames.
@@ -637,10 +636,10 @@ namespace TALLALOR.PacMan
             pacmanSelected = true;
 
             //follow selected pacman     
-            FeaturePacman[] fpArr = GetComponentsInChildren<FeaturePacman>(true);
+            FeaturePacman[] pacmen = GetComponentsInChildren<FeaturePacman>(true);
             // Runner ids are shifted by the same rotation so they match their new screen slots and
             // dotCounters indices.
-            for (int i = 0; i < fpArr.Length; i++) fpArr[i].id = (4 + fpArr[i].id - delta) % 4;
+            for (int i = 0; i < pacmen.Length; i++) pacmen[i].id = (4 + pacmen[i].id - delta) % 4;
             pacmanID = id;
         }
 		
