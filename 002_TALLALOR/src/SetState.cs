@@ -15,12 +15,12 @@ public class SetState : MonoBehaviour
 
 	private void OnClick()
 	{
-		foreach (StatePair target in targets)
+		foreach (StatePair pair in targets)
 		{
 			// Empty entries are skipped so one unset slot does not stop the rest.
-			if (!(target.target == null))
+			if (!(pair.target == null))
 			{
-				target.target.SetActive(target.newState);
+				pair.target.SetActive(pair.newState);
 			}
 		}
 	}
