@@ -18,7 +18,7 @@ public class SetState : MonoBehaviour
 		foreach (StatePair pair in targets)
 		{
 			// Empty entries are skipped so one unset slot does not stop the rest.
-			if (!(pair.target == null))
+			if (pair.target != null)
 			{
 				pair.target.SetActive(pair.newState);
 			}
