@@ -68,8 +68,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PM3DAttribute)
 			{
-				var prefabAttribute = (PM3DAttribute)attributes[i];
-				return prefabAttribute.is3D;
+				var attribute3D = (PM3DAttribute)attributes[i];
+				return attribute3D.is3D;
 			}
 		}
 		
@@ -82,8 +82,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PM2DAttribute)
 			{
-				var prefabAttribute = (PM2DAttribute)attributes[i];
-				return prefabAttribute.is2D;
+				var attribute2D = (PM2DAttribute)attributes[i];
+				return attribute2D.is2D;
 			}
 		}
 		
@@ -96,8 +96,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PMParentAttribute)
 			{
-				var prefabAttribute = (PMParentAttribute)attributes[i];
-				return prefabAttribute.parentType;
+				var parentAttribute = (PMParentAttribute)attributes[i];
+				return parentAttribute.parentType;
 			}
 		}
 		
