@@ -177,12 +177,12 @@ public class PMComponent : PMCore
 	
 	public static GameObject InstantiatePrefab(GameObject prefab, Transform newParent)
 	{
-		var newObject = (GameObject)Instantiate(prefab);
+		var newObject = Instantiate(prefab);
 		newObject.transform.parent = newParent;
 		newObject.transform.localPosition = prefab.transform.localPosition;
 		newObject.transform.localScale = prefab.transform.localScale;
 		newObject.transform.localRotation = prefab.transform.localRotation;
-		(newObject).SetActive(true);
+		newObject.SetActive(true);
 		return newObject;
 	}
       
