@@ -295,7 +295,7 @@ public class PMComponent : PMCore
 		string keyName = KeyName(info);
 		
 		// Get the current instance count
-		int counter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
+		int countBefore = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
 		
 		// Instantiate the prefab
 		InstantiatePrefab(fromPrefab, parentObject);
@@ -303,18 +303,18 @@ public class PMComponent : PMCore
 		// See how many instances we have now. Since Awake() should be called
 		// right away, we should have an extra instance by now, unless the user
 		// did not call the base Awake().
-		int counter2 = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
+		int countAfter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
 		
 		// Registration happens in Awake during Instantiate, so an unchanged count means the base
 		// Awake never ran.
-		if (counter == counter2)
+		if (countBefore == countAfter)
 		{
 			Debug.LogError(info.Name + " did not register. Awake might not be overridden correclty.");
 			return null;
 		}
 		
 		// Return the last instance
-		return (T)instances[keyName][counter2-1];
+		return (T)instances[keyName][countAfter-1];
 	}
 	
 	/// <summary>
