@@ -609,9 +609,9 @@ public class PMComponent : PMCore
 				break;
 			}
 			
-			foreach (var i in kvp.Value)
+			foreach (var component in kvp.Value)
 			{
-				if (i.blockingModal)
+				if (component.blockingModal)
 				{
 					state = true;
 					break;
@@ -815,10 +815,10 @@ public class PMComponent : PMCore
 
 			foreach (var kvp in instances)
 			{
-				foreach (var i in kvp.Value)
+				foreach (var component in kvp.Value)
 				{
-					if (counted.Add(i))
-						result += i.PendingCalls;
+					if (counted.Add(component))
+						result += component.PendingCalls;
 				}
 			}
 
