@@ -642,7 +642,7 @@ public class PMComponent : PMCore
 	/// <summary>The name a type is registered under: a generic name cut at the backtick.</summary>
 	static string KeyName(System.Type type)
 	{
-		return type.Name.Split(new char[1]{'`'})[0];
+		return type.Name.Split('`')[0];
 	}
 
 	/// <summary>
