@@ -69,8 +69,7 @@ public class PMCore : PMSharedData
 	
 	public static System.DateTime UTCNow()
 	{
-		var now = System.DateTime.UtcNow.Subtract(timeOffset);
-		return now;
+		return System.DateTime.UtcNow.Subtract(timeOffset);
 	}
 	
 	/// <summary>
