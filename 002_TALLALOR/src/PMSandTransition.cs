@@ -14,8 +14,8 @@ public class PMSandTransition : PMTransition
     {
         // Offsets the plane by half of how much the texture is larger than the screen. Example: a
         // 1024 texture on a 960 screen gives 0.5 × (1.0667 − 1) ≈ 0.033.
-        float translateMatrixX = 0.5f * ((float)before.width / (float)Screen.width - 1.0f);
-        float translateMatrixY = 0.5f * ((float)before.height / (float)Screen.height - 1.0f);
+        float translateMatrixX = 0.5f * ((float)before.width / Screen.width - 1.0f);
+        float translateMatrixY = 0.5f * ((float)before.height / Screen.height - 1.0f);
         
         Matrix4x4 translateMatrix = Matrix4x4.TRS(new Vector3(translateMatrixX, translateMatrixY, 0.0f),
                                                   Quaternion.identity,
@@ -51,8 +51,8 @@ public class PMSandTransition : PMTransition
         material.mainTexture = after;
         
         // The plane size is the texture size relative to the screen, so it is 1×1 when they match.
-        float planeWidth = (float)after.width / (float)Screen.width;
-        float planeHeight = (float)after.height / (float)Screen.height;
+        float planeWidth = (float)after.width / Screen.width;
+        float planeHeight = (float)after.height / Screen.height;
         
         after.filterMode = FilterMode.Point;
         
