@@ -83,8 +83,8 @@ public class PMSlicesTransition : PMTransition
             afterMaterials[i].SetTextureOffset("_MainTex", new Vector2(x, 0));
         }
 
-        float planeWidth = (float)after.width / (float)Screen.width;
-        float planeHeight = (float)after.height / (float)Screen.height;
+        float planeWidth = (float)after.width / Screen.width;
+        float planeHeight = (float)after.height / Screen.height;
 
         mesh = Primitive.CreatePlaneMesh(planeWidth, planeHeight, 1, 1);
         
