@@ -51,7 +51,7 @@ public class PMFadeTransition : PMTransition {
         // create our render material
         if (renderMaterial == null) {
             renderMaterial = new Material(Shader.Find("FadeTransitionShader"));
-            beforeMaterial = GameObject.Instantiate(renderMaterial) as Material;
+            beforeMaterial = GameObject.Instantiate(renderMaterial);
         }
         // Show fades in the after image from alpha 0. Hide fades out the before image from alpha
         // 1.
