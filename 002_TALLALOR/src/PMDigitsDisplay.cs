@@ -30,7 +30,7 @@ public class PMDigitsDisplay : MonoBehaviour
 	{
 		if (digitCount != currentValues.Count)
 		{
-			for (int i = (int)currentValues.Count; i < digitCount; i++)
+			for (int i = currentValues.Count; i < digitCount; i++)
 			{
 				currentValues.Add(null);
 				Transform ch = transform.FindChild((i + 1).ToString());
