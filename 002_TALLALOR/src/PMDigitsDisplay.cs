@@ -57,10 +57,10 @@ public class PMDigitsDisplay : MonoBehaviour
 		
 		for (int i=0; i<digitCount; i++)
 		{
-			var twig = currentChildren[i];
+			var label = currentChildren[i];
 			
 			// stop at the first child without a label
-			if (!twig)
+			if (!label)
 			{
 				break;
 			}
@@ -78,7 +78,7 @@ public class PMDigitsDisplay : MonoBehaviour
 			}
 			
 			currentValues[i] = text;
-			twig.text = text;
+			label.text = text;
 		}
 		
 		lastValue = displayValue;
