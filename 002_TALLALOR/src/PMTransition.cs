@@ -340,8 +340,7 @@ public class PMTransition:PMComponent {
 		root.manualHeight = 768;
 		GameObject trans = new GameObject("Transition");
 		trans.transform.parent = go.transform;
-		TransitionType t = trans.AddComponent<TransitionType>();
-		return t;
+		return trans.AddComponent<TransitionType>();
 	}
 	
 	public static TransitionType CreateTransition<TransitionType,ObjectType>(ObjectType prefab=null) where TransitionType:PMTransition where ObjectType:PMComponent {
