@@ -68,8 +68,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PM3DAttribute)
 			{
-				var prefabAttribute = (PM3DAttribute)attributes[i];
-				return prefabAttribute.is3D;
+				var attribute3D = (PM3DAttribute)attributes[i];
+				return attribute3D.is3D;
 			}
 		}
 		
@@ -82,8 +82,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PM2DAttribute)
 			{
-				var prefabAttribute = (PM2DAttribute)attributes[i];
-				return prefabAttribute.is2D;
+				var attribute2D = (PM2DAttribute)attributes[i];
+				return attribute2D.is2D;
 			}
 		}
 		
@@ -96,8 +96,8 @@ public class PMComponent : PMCore
 		{
 			if (attributes[i] is PMParentAttribute)
 			{
-				var prefabAttribute = (PMParentAttribute)attributes[i];
-				return prefabAttribute.parentType;
+				var parentAttribute = (PMParentAttribute)attributes[i];
+				return parentAttribute.parentType;
 			}
 		}
 		
@@ -177,12 +177,12 @@ public class PMComponent : PMCore
 	
 	public static GameObject InstantiatePrefab(GameObject prefab, Transform newParent)
 	{
-		var newObject = (GameObject)Instantiate(prefab);
+		var newObject = Instantiate(prefab);
 		newObject.transform.parent = newParent;
 		newObject.transform.localPosition = prefab.transform.localPosition;
 		newObject.transform.localScale = prefab.transform.localScale;
 		newObject.transform.localRotation = prefab.transform.localRotation;
-		(newObject).SetActive(true);
+		newObject.SetActive(true);
 		return newObject;
 	}
       
@@ -295,7 +295,7 @@ public class PMComponent : PMCore
 		string keyName = KeyName(info);
 		
 		// Get the current instance count
-		int counter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
+		int countBefore = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
 		
 		// Instantiate the prefab
 		InstantiatePrefab(fromPrefab, parentObject);
@@ -303,18 +303,18 @@ public class PMComponent : PMCore
 		// See how many instances we have now. Since Awake() should be called
 		// right away, we should have an extra instance by now, unless the user
 		// did not call the base Awake().
-		int counter2 = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
+		int countAfter = instances.ContainsKey(keyName) ? instances[keyName].Count : 0;
 		
 		// Registration happens in Awake during Instantiate, so an unchanged count means the base
 		// Awake never ran.
-		if (counter == counter2)
+		if (countBefore == countAfter)
 		{
 			Debug.LogError(info.Name + " did not register. Awake might not be overridden correclty.");
 			return null;
 		}
 		
 		// Return the last instance
-		return (T)instances[keyName][counter2-1];
+		return (T)instances[keyName][countAfter-1];
 	}
 	
 	/// <summary>
@@ -609,9 +609,9 @@ public class PMComponent : PMCore
 				break;
 			}
 			
-			foreach (var i in kvp.Value)
+			foreach (var component in kvp.Value)
 			{
-				if (i.blockingModal)
+				if (component.blockingModal)
 				{
 					state = true;
 					break;
@@ -642,7 +642,7 @@ public class PMComponent : PMCore
 	/// <summary>The name a type is registered under: a generic name cut at the backtick.</summary>
 	static string KeyName(System.Type type)
 	{
-		return type.Name.Split(new char[1]{'`'})[0];
+		return type.Name.Split('`')[0];
 	}
 
 	/// <summary>
@@ -815,10 +815,10 @@ public class PMComponent : PMCore
 
 			foreach (var kvp in instances)
 			{
-				foreach (var i in kvp.Value)
+				foreach (var component in kvp.Value)
 				{
-					if (counted.Add(i))
-						result += i.PendingCalls;
+					if (counted.Add(component))
+						result += component.PendingCalls;
 				}
 			}
 
