@@ -242,11 +242,11 @@ namespace PMGameInfo {
 		/// start at 1, so 0 never collides with a real game.
 		/// </summary>
 		public static int GetGameID( string name) {
-			string gamenumber = GameInfo.GetGameShortName(name);
-			if (gamenumber == null)
+			string shortName = GameInfo.GetGameShortName(name);
+			if (shortName == null)
 				return 0;
 			else
-				return GameInfo.Data[gamenumber].GameIndex;
+				return GameInfo.Data[shortName].GameIndex;
 		}
 		#endregion
 
