@@ -295,8 +295,8 @@ public class BaseGameNetwork : PMNetwork {
 		
 		PMSharedData.pendingWinSS = 0;
 		
-		reelset.nextSpinStops = (string)result.res.stop_stops;
-		reelset.reelIDs = PMSharedData.pendingReels = (string)result.res.stop_reels;
+		reelset.nextSpinStops = result.res.stop_stops;
+		reelset.reelIDs = PMSharedData.pendingReels = result.res.stop_reels;
 		reelset.currentWin = result.res.paytable_win;
 		reelset.currentPaylineMatches = result.res.matches;
 		// Bet lines are replaced only when the server sends a non-empty list.
