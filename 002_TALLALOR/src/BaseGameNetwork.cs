@@ -83,7 +83,7 @@ public class BaseGameNetwork : PMNetwork {
 		// A late post already has this spin's win inside playerWin, so the win is added only when
 		// the post is not late. The format always gives two decimals and at least one whole digit,
 		// so 5 is sent as "5.00".
-		form.AddField("win_counter", ((late ? PMSharedData.playerWin : PMSharedData.playerWin + transport.winValue)).ToString("###########0.00"));
+		form.AddField("win_counter", (late ? PMSharedData.playerWin : PMSharedData.playerWin + transport.winValue).ToString("###########0.00"));
 		form.AddField("reel_stops", transport.reelset.nextSpinStops);
 		form.AddField("reels", transport.reelset.currentReelIDs);
 
