@@ -35,7 +35,7 @@ namespace TALLALOR.pureplatinumSS
                 platinum_roses = data.platinum_roses
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace TALLALOR.pureplatinumSS
                 platinum_roses = res.res.platinum_roses
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
         #endregion
         #region Network
