@@ -32,7 +32,7 @@ namespace TALLALOR.RumbleRumbleSS
                 rumble_subs = data.rumble_subs
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace TALLALOR.RumbleRumbleSS
                 rumble_subs = res.res.rumble_subs
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
         #endregion
         #region Network
