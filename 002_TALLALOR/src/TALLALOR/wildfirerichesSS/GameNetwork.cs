@@ -32,7 +32,7 @@ namespace TALLALOR.wildfirerichesSS
                 wild_subs = data.wild_subs
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
 
         private PMNetworkGame.SSSpinResponse ExtractNormal(MGKingSpinResponse res)
@@ -43,7 +43,7 @@ namespace TALLALOR.wildfirerichesSS
                 wild_subs = res.res.wild_subs
             };
 
-            return (PMNetworkGame.SSSpinResponse)converted;
+            return converted;
         }
         #endregion
         #region Network
