@@ -61,13 +61,13 @@ namespace TALLALOR.flyinghorseSS
 		{
 			// Uses triggerReelset when assigned, otherwise the given reelset, and checks target
 			// symbols.
-			var res = triggerReelset ? triggerReelset : reelset;
-			int trigger = res.symbols.GetSymbolID(sweetZoneTrigger);
-			for (int i = 0; i < res.ReelsCount; ++i)
+			var source = triggerReelset ? triggerReelset : reelset;
+			int trigger = source.symbols.GetSymbolID(sweetZoneTrigger);
+			for (int i = 0; i < source.ReelsCount; ++i)
 			{
-				for (int j = 0; j < res.GetVisibleSymbols(i); ++j)
+				for (int j = 0; j < source.GetVisibleSymbols(i); ++j)
 				{
-					if (res.GetTargetSymbolID(i, j) == trigger)
+					if (source.GetTargetSymbolID(i, j) == trigger)
 						return true;
 				}
 			}
