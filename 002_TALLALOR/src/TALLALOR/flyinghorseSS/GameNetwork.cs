@@ -201,8 +201,7 @@ namespace TALLALOR.flyinghorseSS
 			if (!string.IsNullOrEmpty(result.res.valid_line_bets))
 			{
 				PlayerBetLines.server_bets = result.res.valid_line_bets;
-				PlayerBetLines lines = PMComponent.GetInstance<PlayerBetLines>(true, true);
-				lines.UpdateFromServer();
+				PMComponent.GetInstance<PlayerBetLines>(true, true).UpdateFromServer();
 			}
 		}
 
