@@ -23,7 +23,7 @@ public class SubsSingleGameNetwork : FeatureGameNetwork
 		foreach (var rowColSymbol in data)//for each row-col-symbol
 		{
 			
-			if ((rowColSymbol.Value as Dictionary<string, object> == null))
+			if (rowColSymbol.Value as Dictionary<string, object> == null)
 				continue;
 			
 			var rcs = (Dictionary<string, object>)rowColSymbol.Value;
