@@ -220,7 +220,7 @@ public class Reelset : ReelsetPaylines
 			ReelsetTypes.ReelData data = this.reels[i];
 			// Reels with fewer visible rows than the tallest reel are centred vertically. For
 			// example, max 4 and visible 3 give an offset of 0.5.
-			float offset = (float)maxVisibleSymbols * 0.5f - (float)data.visibleSymbols * 0.5f;
+			float offset = maxVisibleSymbols * 0.5f - data.visibleSymbols * 0.5f;
 			if ( spinBackground ) {
 				offset -= data.offset;
 			}
