@@ -159,17 +159,17 @@ public class Reelset : ReelsetPaylines
 				string[] symbolsOnReel = PMPlayerPrefs.GetString( "reel" + allReelIDs[i] , null ).Split( new char[1] { ',' } );
 				// First pass counts only known names, so the reel is sized before it is filled.
 				// Unknown names are dropped rather than aborting, unlike MergeWithReelIDs.
-				int symbols = 0;
+				int knownSymbols = 0;
 				for ( int j = 0; j < symbolsOnReel.Length; j++ ) {
 					int symID = this.symbols.GetSymbolID( symbolsOnReel[j] );
 					if ( symID >= 0 ) {
-						symbols++;
+						knownSymbols++;
 					}
 				}
-				if ( symbols < symbolsOnReel.Length ) {
-					Debug.LogError( String.Format( "{0} incorrect symbols on reel {1}" , ( symbolsOnReel.Length - symbols ) , allReelIDs[i] ) );
+				if ( knownSymbols < symbolsOnReel.Length ) {
+					Debug.LogError( String.Format( "{0} incorrect symbols on reel {1}" , ( symbolsOnReel.Length - knownSymbols ) , allReelIDs[i] ) );
 				}
-				SetReelHeight( i , symbols , false );
+				SetReelHeight( i , knownSymbols , false );
 				int offset = 0;
 				for ( int j = 0; j < symbolsOnReel.Length; j++ ) {
 					int symID = this.symbols.GetSymbolID( symbolsOnReel[j] );
