@@ -647,8 +647,7 @@ public class Reelset : ReelsetPaylines
 				if ( data.spin == 0.0f ) {
 					continue;
 				}
-				int offset = (int)data.spin;
-				data.OffsetStartup( offset );
+				data.OffsetStartup( (int)data.spin );
 				data.offset = 0;
 				data.spin = 0;
 				foreach ( ReelsetEventHandler handler in this.handlers ) {
@@ -681,8 +680,7 @@ public class Reelset : ReelsetPaylines
 			}
 		} else {
 			// The fraction of spin is dropped along with offset; only whole steps move the strip.
-			int offset = (int)data.spin;
-			data.OffsetStartup( offset );
+			data.OffsetStartup( (int)data.spin );
 			data.offset = 0;
 			data.spin = 0;
 			foreach ( ReelsetEventHandler handler in this.handlers ) {
