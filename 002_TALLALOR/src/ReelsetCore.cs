@@ -802,12 +802,12 @@ public class ReelsetCore : PMComponent
 		reel.symbols[idB] = tmp;
 		// Overlays flagged as spinning store reel indices, the others store visible rows, so each
 		// is matched in its own coordinates.
-		foreach (ReelsetTypes.SymbolOverlay overlays in reel.overlays)
+		foreach (ReelsetTypes.SymbolOverlay overlay in reel.overlays)
 		{
-			if (overlays.symbolID == (overlays.spin ? idA : rowA))
-				overlays.symbolID = overlays.spin ? idB : rowB;
-			else if (overlays.symbolID == (overlays.spin ? idB : rowB))
-				overlays.symbolID = overlays.spin ? idA : rowA;
+			if (overlay.symbolID == (overlay.spin ? idA : rowA))
+				overlay.symbolID = overlay.spin ? idB : rowB;
+			else if (overlay.symbolID == (overlay.spin ? idB : rowB))
+				overlay.symbolID = overlay.spin ? idA : rowA;
 		}
 		foreach (ReelsetTypes.PermanentSymbol pSymbol in reel.permanentSymbols)
 		{
