@@ -144,10 +144,9 @@ public class ReelsetCore : PMComponent
 		{
 			rS.material = materialPool.Get(symbol.material);
 
-			if ((rS.material) != null)
+			if (rS.material != null)
 			{
-				string materialName = rID + ", " + sID + ", " + symbol.name;
-				(rS.material).name = materialName;
+				rS.material.name = rID + ", " + sID + ", " + symbol.name;
 				symbol.animation.SetCurrentFrame(rS.material, 0);
 				rS.material.renderQueue += symbol.depth;
 			}
