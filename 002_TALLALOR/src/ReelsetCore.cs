@@ -621,9 +621,9 @@ public class ReelsetCore : PMComponent
 		if (top > bottom)
 			top -= reels[rID].Height;
 		// The visible window grows by the borders; only positive values widen it.
-		int wt = Math.Min(0, -border - borderTop);
-		int wb = Math.Max(0, border + borderBottom);
-		bool isFullyVisible = top >= wt && bottom <= reels[rID].visibleSymbols + wb;
+		int windowTop = Math.Min(0, -border - borderTop);
+		int windowBottom = Math.Max(0, border + borderBottom);
+		bool isFullyVisible = top >= windowTop && bottom <= reels[rID].visibleSymbols + windowBottom;
 		return isFullyVisible;
 	}
 
