@@ -623,8 +623,7 @@ public class ReelsetCore : PMComponent
 		// The visible window grows by the borders; only positive values widen it.
 		int windowTop = Math.Min(0, -border - borderTop);
 		int windowBottom = Math.Max(0, border + borderBottom);
-		bool isFullyVisible = top >= windowTop && bottom <= reels[rID].visibleSymbols + windowBottom;
-		return isFullyVisible;
+		return top >= windowTop && bottom <= reels[rID].visibleSymbols + windowBottom;
 	}
 
 	public bool IsInactive
