@@ -450,23 +450,23 @@ public class ReelsetRendering : ReelsetCore {
 				bool hasOffset = dw != 0 || dh != 0;
 				bool hasScale = sw != 0 || sh != 0;
 				if(hasOffset) {
-					Matrix4x4 matrix2 = Matrix4x4.TRS(new Vector3(dw, dh, 0), 
+					Matrix4x4 displacement = Matrix4x4.TRS(new Vector3(dw, dh, 0), 
 					                                  Quaternion.identity, 
 					                                  new Vector3(sw, sh, 1));
-					m *= matrix2;
+					m *= displacement;
 				} else if(hasScale) {
-					Matrix4x4 matrix2 = Matrix4x4.Scale(
+					Matrix4x4 displacement = Matrix4x4.Scale(
 						new Vector3(sw, sh, 1));
-					m *= matrix2;
+					m *= displacement;
 				}
 			}
 			float rotation = hasDisplacement ? material.GetFloat("rotation") : 0;
 			bool hasRotation = rotationY != 0 || rotation != 0;
 			if(hasRotation) {
-				Matrix4x4 matrix3 = Matrix4x4.TRS(new Vector3(0, 0, 0),
+				Matrix4x4 rotationMatrix = Matrix4x4.TRS(new Vector3(0, 0, 0),
 				                                  Quaternion.Euler(new Vector3(0, rotationY, rotation)), 
 				                                  new Vector3(1, 1, 1));
-				m *= matrix3;
+				m *= rotationMatrix;
 			}
 			Graphics.DrawMesh(mesh, m, material, layer);
 		}
