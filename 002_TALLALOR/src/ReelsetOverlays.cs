@@ -483,7 +483,7 @@ public class ReelsetOverlays : ReelsetRendering
 
     Mesh mesh = data.mesh ? data.mesh : (doubleSided?defaultMesh2Sides:defaultMesh);
 
-    bool scaleWidth = overlay.material.HasProperty("scaleWidth");
+    bool hasDisplacement = overlay.material.HasProperty("scaleWidth");
     float width = data.scale.x*overlay.scale.x,height = data.scale.y*overlay.scale.y;
     Vector3 position = new Vector3(
       (reelID+data.offset.x*width)*symbolWidth,
@@ -522,10 +522,10 @@ public class ReelsetOverlays : ReelsetRendering
 
     Matrix4x4 matrix = Matrix4x4.TRS(position,Quaternion.identity,new Vector3(width,height,1f));
     Matrix4x4 rotation = Matrix4x4.TRS(new Vector3(0f,0f,0f),Quaternion.Euler(0f,0f,
-      overlay.rotation+(scaleWidth?overlay.material.GetFloat("rotation"):0f)),new Vector3(1f,1f,1f));
+      overlay.rotation+(hasDisplacement?overlay.material.GetFloat("rotation"):0f)),new Vector3(1f,1f,1f));
     // Materials with a "scaleWidth" property also read offset, scale and rotation floats from the
     // material and apply them in overlay space.
-    Matrix4x4 wallpaperMatrix = scaleWidth?
+    Matrix4x4 wallpaperMatrix = hasDisplacement?
       Matrix4x4.TRS(new Vector3(overlay.material.GetFloat("offsetWidth"),overlay.material.GetFloat("offsetHeight"),0f),
       Quaternion.identity,new Vector3(overlay.material.GetFloat("scaleWidth"),overlay.material.GetFloat("scaleHeight"),1f))
       : Matrix4x4.identity;
