@@ -564,9 +564,9 @@ public class ReelsetOverlays : ReelsetRendering
             {
               // Ping-pong: clamp to [startFrame, MaxFrames-1], and if clamping moved the value,
               // flip the sign of the speed so the next update runs the other way.
-              float tmp = overlay.currentFrame;
+              float unclampedFrame = overlay.currentFrame;
               overlay.currentFrame = Mathf.Max(overlay.startFrame,Mathf.Min(overlay.currentFrame,overlayData.animation.MaxFrames-1));
-              if(overlay.currentFrame!=tmp) overlay.animationSpeed = -overlay.animationSpeed;
+              if(overlay.currentFrame!=unclampedFrame) overlay.animationSpeed = -overlay.animationSpeed;
             }
           }
           else
