@@ -114,27 +114,27 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 				for (int j=0; j<overlays.OverlayCount; j++) {
 					OverlayData od = overlays.GetOverlayData (j);
 					if (od.SymbolID == p.reelSymbol && od.AutoGenerate) {
-						ReelsetTypes.SymbolOverlay so2 = new ReelsetTypes.SymbolOverlay();
+						ReelsetTypes.SymbolOverlay overlay = new ReelsetTypes.SymbolOverlay();
 						if(od.material) {
-							so2.material = materialPool.Get(od.material);
+							overlay.material = materialPool.Get(od.material);
 							// Overlays sit one queue step above the symbol, or below it for
 							// underlays, plus their own depth.
-							so2.material.renderQueue += od.depth + (od.underlay ? -1 : 1);
-							so2.renderQueue = so2.material.renderQueue;
-							od.animation.SetCurrentFrame(so2.material, 0);
+							overlay.material.renderQueue += od.depth + (od.underlay ? -1 : 1);
+							overlay.renderQueue = overlay.material.renderQueue;
+							od.animation.SetCurrentFrame(overlay.material, 0);
 						} else {
-							so2.material = null;
+							overlay.material = null;
 						}
-						so2.overlayID = j;
-						so2.symbolID = sID;
-						so2.underlay = od.underlay;
-						so2.popup = od.popup;
-						so2.animationSpeed = od.animSpeed;
-						so2.triggerAnimEnd = true;
-						so2.spin = true;
-						so2.fullBright = true;
-						so2.clip = false;
-						reel.overlays.Add (so2);
+						overlay.overlayID = j;
+						overlay.symbolID = sID;
+						overlay.underlay = od.underlay;
+						overlay.popup = od.popup;
+						overlay.animationSpeed = od.animSpeed;
+						overlay.triggerAnimEnd = true;
+						overlay.spin = true;
+						overlay.fullBright = true;
+						overlay.clip = false;
+						reel.overlays.Add (overlay);
 					}
 				}
 			}
