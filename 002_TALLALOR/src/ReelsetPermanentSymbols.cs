@@ -99,8 +99,7 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 				if(rs.material != null) {
 					// Name reads as "reel, row, symbol", e.g. "2, 1, Wild", for telling pooled
 					// copies apart.
-					string materialName = reel.id + ", " + p.symbolID + ", " + symboldata.name;
-					rs.material.name = materialName;
+					rs.material.name = reel.id + ", " + p.symbolID + ", " + symboldata.name;
 					symboldata.animation.SetCurrentFrame(rs.material, 0);
 					rs.material.renderQueue += symboldata.depth;
 				}
