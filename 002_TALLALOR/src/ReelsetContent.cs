@@ -26,7 +26,7 @@ public class ReelsetContent : PMComponent {
 		content.Clear();
 		SymbolManager symbols = reelset.symbols;
 		for(int i = 0; i < reelset.ReelsCount; i++) {
-			List<string> s = new List<string>();
+			List<string> reelNames = new List<string>();
 			for(int j = 0; j < reelset.GetReelHeight(i); j++) {
 				int id = reelset.GetSymbolID(i, j);
 				SymbolData sd = symbols.GetSymbolData(id);
@@ -34,12 +34,12 @@ public class ReelsetContent : PMComponent {
 					// Symbols with no name are listed by their numeric ID, which Set also accepts.
 					string name = symbols.GetSymbolData(reelset.GetSymbolID(i, j)).name;
 					if(string.IsNullOrEmpty(name)) name = reelset.GetSymbolID(i, j).ToString();
-					s.Add(name);
+					reelNames.Add(name);
 				}
 				else
 					Debug.LogError("Error getting symbol data:" + i + ", " + j + ", " + id);
 			}
-			content.Add(s);
+			content.Add(reelNames);
 		}
 	}
 
