@@ -13,21 +13,21 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 		if (reelID < ReelsCount && symbolID < reels [reelID].visibleSymbols) {
 			ReelsetTypes.ReelData reel = reels[reelID];
 			for(int i=0; i<reel.permanentSymbols.Count; i++) {
-				ReelsetTypes.PermanentSymbol pl = reel.permanentSymbols[i];
-				if(symbolID == pl.symbolID) {
+				ReelsetTypes.PermanentSymbol stored = reel.permanentSymbols[i];
+				if(symbolID == stored.symbolID) {
 					// fromtarget reads the symbol at the row the reel will stop on rather than the
 					// row shown now.
 					ReelsetTypes.ReelSymbol reelSymbol = fromtarget ? reel.symbols[reel.TargetToReel(symbolID)] : reel.symbols[reel.VisibleToReel(symbolID)];
-					pl.reelSymbol = reelSymbol.symbolID;
+					stored.reelSymbol = reelSymbol.symbolID;
 					SymbolData sd = symbols.GetSymbolData(reelSymbol.symbolID);
 					// Release before Get so the pooled copy of the old material is returned,
 					// not leaked, when the row changes symbol; a 3D prefab symbol holds none.
-					materialPool.Release(pl.material);
-					pl.material = null;
+					materialPool.Release(stored.material);
+					stored.material = null;
 					if(!sd.prefab3d) {
-						pl.material = materialPool.Get(reelSymbol.material);
-						if(pl.material != null) {
-							pl.material.renderQueue += pl.onTop ? 2 : -2;
+						stored.material = materialPool.Get(reelSymbol.material);
+						if(stored.material != null) {
+							stored.material.renderQueue += stored.onTop ? 2 : -2;
 						}
 					}
 					return;
