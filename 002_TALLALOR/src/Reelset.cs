@@ -159,17 +159,17 @@ public class Reelset : ReelsetPaylines
 				string[] symbolsOnReel = PMPlayerPrefs.GetString( "reel" + allReelIDs[i] , null ).Split( new char[1] { ',' } );
 				// First pass counts only known names, so the reel is sized before it is filled.
 				// Unknown names are dropped rather than aborting, unlike MergeWithReelIDs.
-				int symbols = 0;
+				int knownSymbols = 0;
 				for ( int j = 0; j < symbolsOnReel.Length; j++ ) {
 					int symID = this.symbols.GetSymbolID( symbolsOnReel[j] );
 					if ( symID >= 0 ) {
-						symbols++;
+						knownSymbols++;
 					}
 				}
-				if ( symbols < symbolsOnReel.Length ) {
-					Debug.LogError( String.Format( "{0} incorrect symbols on reel {1}" , ( symbolsOnReel.Length - symbols ) , allReelIDs[i] ) );
+				if ( knownSymbols < symbolsOnReel.Length ) {
+					Debug.LogError( String.Format( "{0} incorrect symbols on reel {1}" , ( symbolsOnReel.Length - knownSymbols ) , allReelIDs[i] ) );
 				}
-				SetReelHeight( i , symbols , false );
+				SetReelHeight( i , knownSymbols , false );
 				int offset = 0;
 				for ( int j = 0; j < symbolsOnReel.Length; j++ ) {
 					int symID = this.symbols.GetSymbolID( symbolsOnReel[j] );
@@ -220,7 +220,7 @@ public class Reelset : ReelsetPaylines
 			ReelsetTypes.ReelData data = this.reels[i];
 			// Reels with fewer visible rows than the tallest reel are centred vertically. For
 			// example, max 4 and visible 3 give an offset of 0.5.
-			float offset = (float)maxVisibleSymbols * 0.5f - (float)data.visibleSymbols * 0.5f;
+			float offset = maxVisibleSymbols * 0.5f - data.visibleSymbols * 0.5f;
 			if ( spinBackground ) {
 				offset -= data.offset;
 			}
@@ -647,8 +647,7 @@ public class Reelset : ReelsetPaylines
 				if ( data.spin == 0.0f ) {
 					continue;
 				}
-				int offset = (int)data.spin;
-				data.OffsetStartup( offset );
+				data.OffsetStartup( (int)data.spin );
 				data.offset = 0;
 				data.spin = 0;
 				foreach ( ReelsetEventHandler handler in this.handlers ) {
@@ -681,8 +680,7 @@ public class Reelset : ReelsetPaylines
 			}
 		} else {
 			// The fraction of spin is dropped along with offset; only whole steps move the strip.
-			int offset = (int)data.spin;
-			data.OffsetStartup( offset );
+			data.OffsetStartup( (int)data.spin );
 			data.offset = 0;
 			data.spin = 0;
 			foreach ( ReelsetEventHandler handler in this.handlers ) {

@@ -144,10 +144,9 @@ public class ReelsetCore : PMComponent
 		{
 			rS.material = materialPool.Get(symbol.material);
 
-			if ((rS.material) != null)
+			if (rS.material != null)
 			{
-				string materialName = rID + ", " + sID + ", " + symbol.name;
-				(rS.material).name = materialName;
+				rS.material.name = rID + ", " + sID + ", " + symbol.name;
 				symbol.animation.SetCurrentFrame(rS.material, 0);
 				rS.material.renderQueue += symbol.depth;
 			}
@@ -622,10 +621,9 @@ public class ReelsetCore : PMComponent
 		if (top > bottom)
 			top -= reels[rID].Height;
 		// The visible window grows by the borders; only positive values widen it.
-		int wt = Math.Min(0, -border - borderTop);
-		int wb = Math.Max(0, border + borderBottom);
-		bool isFullyVisible = top >= wt && bottom <= reels[rID].visibleSymbols + wb;
-		return isFullyVisible;
+		int windowTop = Math.Min(0, -border - borderTop);
+		int windowBottom = Math.Max(0, border + borderBottom);
+		return top >= windowTop && bottom <= reels[rID].visibleSymbols + windowBottom;
 	}
 
 	public bool IsInactive
@@ -802,12 +800,12 @@ public class ReelsetCore : PMComponent
 		reel.symbols[idB] = tmp;
 		// Overlays flagged as spinning store reel indices, the others store visible rows, so each
 		// is matched in its own coordinates.
-		foreach (ReelsetTypes.SymbolOverlay overlays in reel.overlays)
+		foreach (ReelsetTypes.SymbolOverlay overlay in reel.overlays)
 		{
-			if (overlays.symbolID == (overlays.spin ? idA : rowA))
-				overlays.symbolID = overlays.spin ? idB : rowB;
-			else if (overlays.symbolID == (overlays.spin ? idB : rowB))
-				overlays.symbolID = overlays.spin ? idA : rowA;
+			if (overlay.symbolID == (overlay.spin ? idA : rowA))
+				overlay.symbolID = overlay.spin ? idB : rowB;
+			else if (overlay.symbolID == (overlay.spin ? idB : rowB))
+				overlay.symbolID = overlay.spin ? idA : rowA;
 		}
 		foreach (ReelsetTypes.PermanentSymbol pSymbol in reel.permanentSymbols)
 		{

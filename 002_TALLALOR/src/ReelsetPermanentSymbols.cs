@@ -13,21 +13,21 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 		if (reelID < ReelsCount && symbolID < reels [reelID].visibleSymbols) {
 			ReelsetTypes.ReelData reel = reels[reelID];
 			for(int i=0; i<reel.permanentSymbols.Count; i++) {
-				ReelsetTypes.PermanentSymbol pl = reel.permanentSymbols[i];
-				if(symbolID == pl.symbolID) {
+				ReelsetTypes.PermanentSymbol stored = reel.permanentSymbols[i];
+				if(symbolID == stored.symbolID) {
 					// fromtarget reads the symbol at the row the reel will stop on rather than the
 					// row shown now.
 					ReelsetTypes.ReelSymbol reelSymbol = fromtarget ? reel.symbols[reel.TargetToReel(symbolID)] : reel.symbols[reel.VisibleToReel(symbolID)];
-					pl.reelSymbol = reelSymbol.symbolID;
+					stored.reelSymbol = reelSymbol.symbolID;
 					SymbolData sd = symbols.GetSymbolData(reelSymbol.symbolID);
 					// Release before Get so the pooled copy of the old material is returned,
 					// not leaked, when the row changes symbol; a 3D prefab symbol holds none.
-					materialPool.Release(pl.material);
-					pl.material = null;
+					materialPool.Release(stored.material);
+					stored.material = null;
 					if(!sd.prefab3d) {
-						pl.material = materialPool.Get(reelSymbol.material);
-						if(pl.material != null) {
-							pl.material.renderQueue += pl.onTop ? 2 : -2;
+						stored.material = materialPool.Get(reelSymbol.material);
+						if(stored.material != null) {
+							stored.material.renderQueue += stored.onTop ? 2 : -2;
 						}
 					}
 					return;
@@ -99,8 +99,7 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 				if(rs.material != null) {
 					// Name reads as "reel, row, symbol", e.g. "2, 1, Wild", for telling pooled
 					// copies apart.
-					string materialName = reel.id + ", " + p.symbolID + ", " + symboldata.name;
-					rs.material.name = materialName;
+					rs.material.name = reel.id + ", " + p.symbolID + ", " + symboldata.name;
 					symboldata.animation.SetCurrentFrame(rs.material, 0);
 					rs.material.renderQueue += symboldata.depth;
 				}
@@ -114,27 +113,27 @@ public class ReelsetPermanentSymbols : ReelsetOverlays   {
 				for (int j=0; j<overlays.OverlayCount; j++) {
 					OverlayData od = overlays.GetOverlayData (j);
 					if (od.SymbolID == p.reelSymbol && od.AutoGenerate) {
-						ReelsetTypes.SymbolOverlay so2 = new ReelsetTypes.SymbolOverlay();
+						ReelsetTypes.SymbolOverlay overlay = new ReelsetTypes.SymbolOverlay();
 						if(od.material) {
-							so2.material = materialPool.Get(od.material);
+							overlay.material = materialPool.Get(od.material);
 							// Overlays sit one queue step above the symbol, or below it for
 							// underlays, plus their own depth.
-							so2.material.renderQueue += od.depth + (od.underlay ? -1 : 1);
-							so2.renderQueue = so2.material.renderQueue;
-							od.animation.SetCurrentFrame(so2.material, 0);
+							overlay.material.renderQueue += od.depth + (od.underlay ? -1 : 1);
+							overlay.renderQueue = overlay.material.renderQueue;
+							od.animation.SetCurrentFrame(overlay.material, 0);
 						} else {
-							so2.material = null;
+							overlay.material = null;
 						}
-						so2.overlayID = j;
-						so2.symbolID = sID;
-						so2.underlay = od.underlay;
-						so2.popup = od.popup;
-						so2.animationSpeed = od.animSpeed;
-						so2.triggerAnimEnd = true;
-						so2.spin = true;
-						so2.fullBright = true;
-						so2.clip = false;
-						reel.overlays.Add (so2);
+						overlay.overlayID = j;
+						overlay.symbolID = sID;
+						overlay.underlay = od.underlay;
+						overlay.popup = od.popup;
+						overlay.animationSpeed = od.animSpeed;
+						overlay.triggerAnimEnd = true;
+						overlay.spin = true;
+						overlay.fullBright = true;
+						overlay.clip = false;
+						reel.overlays.Add (overlay);
 					}
 				}
 			}
