@@ -52,7 +52,7 @@ public class PMNetworkFB : PMNetworkIAP
     // device.
     if (!PMNetworkCore.deviceAuthed)
     {
-      Debug.LogError((object) "Device unauthorized");
+      Debug.LogError("Device unauthorized");
     }
     else
     {
@@ -72,7 +72,7 @@ public class PMNetworkFB : PMNetworkIAP
       // dropped to force a fresh login.
       if (response == null)
       {
-        Debug.LogError((object) "Failed to login user. Null response from server");
+        Debug.LogError("Failed to login user. Null response from server");
         PMNetworkCore.deviceAuthed = false;
         PMNetworkCore.playerAuthed = false;
       }
@@ -139,7 +139,7 @@ public class PMNetworkFB : PMNetworkIAP
 
   private void FBCallback(IResult result)
   {
-    Debug.Log((object) result.RawResult);
+    Debug.Log(result.RawResult);
   }
 
   private IEnumerator FBLoginCallback(IResult result)
@@ -157,7 +157,7 @@ public class PMNetworkFB : PMNetworkIAP
     }
     else
     {
-      Debug.LogError((object) ("FBError: " + result.Error));
+      Debug.LogError("FBError: " + result.Error);
       // Logging out after an error keeps FB.IsLoggedIn from reporting a half-finished login.
       FB.LogOut();
     }
@@ -187,7 +187,7 @@ public class PMNetworkFB : PMNetworkIAP
   {
     // After a 2 second grace period, polls every 0.5 seconds until init succeeds, skipping the
     // app-link probe in the editor.
-    yield return (object) new WaitForSeconds(2f);
+    yield return new WaitForSeconds(2f);
     while (!PMNetworkFB.fbInitialized)
     {
       try
@@ -198,9 +198,9 @@ public class PMNetworkFB : PMNetworkIAP
       catch (System.Exception ex)
       {
         if (Debug.isDebugBuild)
-          Debug.LogError((object) ex.Message);
+          Debug.LogError(ex.Message);
       }
-      yield return (object) new WaitForSeconds(0.5f);
+      yield return new WaitForSeconds(0.5f);
     }
   }
 
