@@ -66,7 +66,7 @@ public class PMNetworkFB : PMNetworkIAP
       // Captured before the request so the avatar is reset only when this login newly connects the
       // account.
       bool wasConnected = PMSharedData.connectedToFB;
-      PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = (PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>) null;
+      PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = null;
       yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action<string>) null, 0.0f));
       // A null response means the request produced nothing, so both device and player auth are
       // dropped to force a fresh login.
@@ -92,7 +92,7 @@ public class PMNetworkFB : PMNetworkIAP
         PMSharedData.currentPlayerID.UpdateListeners();
         yield return this.StartCoroutine(RetrieveUserData());
         this.VerifyBalance(0.0);
-        PMNetworkFB.pendingFBToken = (string) null;
+        PMNetworkFB.pendingFBToken = null;
         // RetrieveUserData can clear playerAuthed, so listeners are refreshed only if the player
         // is still authed.
         if (PMNetworkCore.playerAuthed)
@@ -108,7 +108,7 @@ public class PMNetworkFB : PMNetworkIAP
     FB.LogOut();
     // Ticking is paused while the session changes and re-enabled at the end.
     this.canTick = false;
-    PMNetworkCore.httpGenericData result = (PMNetworkCore.httpGenericData) null;
+    PMNetworkCore.httpGenericData result = null;
     yield return this.StartCoroutine(this.TalkToServer<PMNetworkCore.httpGenericData>("a/logoff_facebook.php", null, null, value => result = value));
     // The avatar is reset and the player re-checked only when the server call left the account
     // disconnected.
@@ -131,7 +131,7 @@ public class PMNetworkFB : PMNetworkIAP
     // key.
     this.ResetPreferences();
     PMNetworkCore.playerAuthed = false;
-    yield return this.StartCoroutine(AnonymousLogin((System.Action) null));
+    yield return this.StartCoroutine(AnonymousLogin(null));
     if (PMNetworkCore.playerAuthed)
       PMSharedData.refreshPlayerInfo.UpdateListeners();
     this.canTick = true;
@@ -179,7 +179,7 @@ public class PMNetworkFB : PMNetworkIAP
   private void FBInitSucceeded()
   {
     FB.ActivateApp();
-    FB.Mobile.FetchDeferredAppLinkData((FacebookDelegate<IAppLinkResult>) null);
+    FB.Mobile.FetchDeferredAppLinkData(null);
     PMNetworkFB.fbInitialized = true;
   }
 
@@ -234,6 +234,6 @@ public class PMNetworkFB : PMNetworkIAP
   }
 
   private static List<string> fb_permissions = new List<string>((IEnumerable<string>) new string[2]{ "email", "user_friends" });
-  private static string pendingFBToken = (string) null;
+  private static string pendingFBToken = null;
   private static bool fbInitialized = false;
 }
