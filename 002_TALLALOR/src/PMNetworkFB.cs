@@ -67,7 +67,7 @@ public class PMNetworkFB : PMNetworkIAP
       // account.
       bool wasConnected = PMSharedData.connectedToFB;
       PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = null;
-      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action<string>) null, 0.0f));
+      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, value => response = value, true, () => PMSharedData.currentLevel.Value = string.Empty, null, 0.0f));
       // A null response means the request produced nothing, so both device and player auth are
       // dropped to force a fresh login.
       if (response == null)
@@ -193,7 +193,7 @@ public class PMNetworkFB : PMNetworkIAP
       try
       {
         if (!Application.isEditor)
-          FB.GetAppLink((FacebookDelegate<IAppLinkResult>) (r => this.DeepLinkCallback(r, onInit)));
+          FB.GetAppLink(r => this.DeepLinkCallback(r, onInit));
       }
       catch (System.Exception ex)
       {
@@ -218,22 +218,22 @@ public class PMNetworkFB : PMNetworkIAP
     // FB.Init is skipped once initialized, so repeated starts do not re-init the SDK.
     if (PMNetworkFB.fbInitialized)
       return;
-    FB.Init(new InitDelegate(this.FBInitSucceeded), new HideUnityDelegate(this.FBHideUnity), (string) null);
+    FB.Init(this.FBInitSucceeded, this.FBHideUnity, null);
   }
 
   public void FBLogin(bool newsletter = false)
   {
     this.canTick = false;
     this.joinNewsletter = newsletter;
-    FB.LogInWithReadPermissions((IEnumerable<string>) PMNetworkFB.fb_permissions, (FacebookDelegate<ILoginResult>) (r => this.StartCoroutine(this.FBLoginCallback((IResult) r))));
+    FB.LogInWithReadPermissions(PMNetworkFB.fb_permissions, r => this.StartCoroutine(this.FBLoginCallback(r)));
   }
 
   public void SendFBInvite(string friendID)
   {
-    FB.AppRequest((string) PMSharedData.fullPlayerName + " invites you to play the amazing Players Paradise Slots!", (IEnumerable<string>) new string[1]{ friendID });
+    FB.AppRequest((string) PMSharedData.fullPlayerName + " invites you to play the amazing Players Paradise Slots!", new string[1]{ friendID });
   }
 
-  private static List<string> fb_permissions = new List<string>((IEnumerable<string>) new string[2]{ "email", "user_friends" });
+  private static List<string> fb_permissions = new List<string>(new string[2]{ "email", "user_friends" });
   private static string pendingFBToken = null;
   private static bool fbInitialized = false;
 }
