@@ -35,8 +35,8 @@ public class PMNetworkFB : PMNetworkIAP
 
   protected void ResetAvatar()
   {
-    if ((bool) PMSharedData.thumbnailCache.ContainsKey((string) PMSharedData.currentPlayerID))
-      PMSharedData.thumbnailCache.Remove((string) PMSharedData.currentPlayerID);
+    if (PMSharedData.thumbnailCache.ContainsKey(PMSharedData.currentPlayerID))
+      PMSharedData.thumbnailCache.Remove(PMSharedData.currentPlayerID);
     if (!PMPlayerPrefs.HasKey("thumbnail"))
       return;
     PMPlayerPrefs.DeleteKey("thumbnail");
@@ -44,7 +44,7 @@ public class PMNetworkFB : PMNetworkIAP
 
   public IEnumerator PostFacebookAccessToken(string token, bool newsletter)
   {
-    if ((bool) ((Object) Analytics.Instance))
+    if (Analytics.Instance)
       Analytics.Instance.SendEventHit("facebook.login", "Facebook Events");
     if (!PMNetworkCore.deviceAuthed)
       yield return this.StartCoroutine(LoginDevice());
@@ -84,7 +84,7 @@ public class PMNetworkFB : PMNetworkIAP
         this.CheckPrefsReset();
         this.tokenKey = response.data.auth.device_player_key;
         PMPlayerPrefs.SetString("tokenkey", PMNetworkCore.Encode(this.tokenKey));
-        PMPlayerPrefs.SetString("id", (string) PMSharedData.currentPlayerID);
+        PMPlayerPrefs.SetString("id", PMSharedData.currentPlayerID);
         PMPlayerPrefs.Save();
         if (!wasConnected)
           this.ResetAvatar();
