@@ -417,7 +417,7 @@ public class PMNetworkGame : PMNetworkPlayer
         // A late spin sends the current win counter as it stands; otherwise this spin's win is
         // added first, e.g. a counter of 10.00 with a win of 2.50 sends "12.50". The format always
         // has at least one integer digit and exactly two decimals.
-        form.AddField("win_counter", (late ? ((float)PMSharedData.playerWin) : ((float)PMSharedData.playerWin)+transport.winValue).ToString("###########0.00"));
+        form.AddField("win_counter", (late ? PMSharedData.playerWin : PMSharedData.playerWin+transport.winValue).ToString("###########0.00"));
         form.AddField("reel_stops", transport.reelset.nextSpinStops);
         form.AddField("reels", transport.reelset.currentReelIDs);
         // Marks a normal spin sent while free games remain.
@@ -434,7 +434,7 @@ public class PMNetworkGame : PMNetworkPlayer
                 form,
                 queue,
                 (SpinResponse value) => { res = value; }));
-        result((BaseSpinResponse)res);
+        result(res);
     }
 
     protected virtual IEnumerator PostFeatureSpinToServer(WWWForm form, List<SpinDataTransport> queue, Action<BaseSpinResponse> result)
@@ -446,7 +446,7 @@ public class PMNetworkGame : PMNetworkPlayer
                 form,
                 queue,
                 (SpinResponse value) => { res = value; }));
-        result((BaseSpinResponse)res);
+        result(res);
     }
 
     protected virtual void ProcessSpinResponse(BaseSpinResponse baseResult, Reelset reelset)
