@@ -1051,10 +1051,10 @@ public class PMNetworkGame : PMNetworkPlayer
         if(uniRateInitialised)
             return;
         uniRateInitialised = true;
-        UniRate.Instance.OnUserAttemptToRate += (UniRate.OnUserAttemptToRateDelegate)OnUserAttemptToRate;
-        UniRate.Instance.OnUserDeclinedToRate += (UniRate.OnUserDeclinedToRateDelegate)OnUserDeclinedToRate;
-        UniRate.Instance.OnUserWantReminderToRate += (UniRate.OnUserWantReminderToRateDelegate)OnUserWantReminder;
-        UniRate.Instance.OnDetectAppUpdated += (UniRate.OnDetectAppUpdatedDelegate)OnDetectAppUpdated;
+        UniRate.Instance.OnUserAttemptToRate += OnUserAttemptToRate;
+        UniRate.Instance.OnUserDeclinedToRate += OnUserDeclinedToRate;
+        UniRate.Instance.OnUserWantReminderToRate += OnUserWantReminder;
+        UniRate.Instance.OnDetectAppUpdated += OnDetectAppUpdated;
     }
 
     protected virtual void CustomStart() {}
