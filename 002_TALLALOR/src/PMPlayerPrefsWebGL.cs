@@ -93,12 +93,12 @@ public class PMPlayerPrefsWebGL : PMPlayerPrefs.IPlayerPrefs
 
     public void SetFloat(string key, float value)
     {
-        Set(key, (float)value);
+        Set(key, value);
     }
 
     public void SetString(string key, string value)
     {
-        Set(key, (string)value);
+        Set(key, value);
     }
 
     public int GetInt(string key, int defaultValue)
@@ -108,12 +108,12 @@ public class PMPlayerPrefsWebGL : PMPlayerPrefs.IPlayerPrefs
 
     public float GetFloat(string key, float defaultValue)
     {
-        return Get(key, (float)defaultValue);
+        return Get(key, defaultValue);
     }
 
     public string GetString(string key, string defaultValue)
     {
-        return Get(key, (string)defaultValue);
+        return Get(key, defaultValue);
     }
 
     public bool HasKey(string key)
