@@ -181,8 +181,7 @@ public class PMPlayerPrefsWebGL : PMPlayerPrefs.IPlayerPrefs
         {
             this.instance = prefsInstance;
             GetProductName();
-            string str = loadPrefs.Replace("$objName", EscapeJs(gameObject.name)).Replace("$productName", EscapeJs(productName));
-            Application.ExternalEval(str);
+            Application.ExternalEval(loadPrefs.Replace("$objName", EscapeJs(gameObject.name)).Replace("$productName", EscapeJs(productName)));
         }
 
         public void LoadData(string prefsData)
