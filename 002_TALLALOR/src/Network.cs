@@ -178,7 +178,7 @@ public class PMNetworkPlayer : PMNetworkCore
 				continue;
 			
 			var dialog = bundle.LoadAsset<GameObject>("00.SidebarBundle");
-			var _sb = dialog.GetComponent<PMSidebarBundle>();
+			var sidebarBundle = dialog.GetComponent<PMSidebarBundle>();
 			
 			while(PMCore.ActiveSceneName != PMSharedData.LobbyScene)
 			{
@@ -193,7 +193,7 @@ public class PMNetworkPlayer : PMNetworkCore
 				var exists = false;
 				for(var a = 0; a < existingBundles.Count; a++)
 				{
-					if(existingBundles[a].bundleID == _sb.bundleID)
+					if(existingBundles[a].bundleID == sidebarBundle.bundleID)
 					{
 						Debug.LogError("already exists");
 						exists = true;
