@@ -1502,7 +1502,7 @@ public class PMNetworkCore : PMComponent
         Analytics.setPlayerPref_disableAnalyticsByUserOptOut(true);
 
 		Application.targetFrameRate = 60;
-		Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
         base.Awake();
         // instance must be set before any request runs, because all the request coroutines read
         // instance.online and instance.canTalk.
