@@ -271,7 +271,7 @@ public class PMNetworkCore : PMComponent
         if (response.meta.next_request_id != 0) {
             requestID = response.meta.next_request_id;
         } else if (UnityEngine.Debug.isDebugBuild) {
-            UnityEngine.Debug.LogWarning("No valid request id in " + url + string.Empty);
+            UnityEngine.Debug.LogWarning("No valid request id in " + url);
         }
     }
 
@@ -351,7 +351,7 @@ public class PMNetworkCore : PMComponent
         if (stats != null && instance != null) {
             StartCoroutine(UpdatePlayerStats(stats));
         } else if (UnityEngine.Debug.isDebugBuild) {
-            UnityEngine.Debug.LogWarning("No valid stats data in " + url + string.Empty);
+            UnityEngine.Debug.LogWarning("No valid stats data in " + url);
         }
     }
 
