@@ -61,7 +61,7 @@ public class PMNetworkFB : PMNetworkIAP
       PMNetworkCore.playerAuthed = false;
       WWWForm form = new WWWForm();
       form.AddField("token", token);
-      form.AddField("email_opt_in", !newsletter ? "false" : "true");
+      form.AddField("email_opt_in", newsletter ? "true" : "false");
       form.AddField("appID", FB.AppId);
       // Captured before the request so the avatar is reset only when this login newly connects the
       // account.
