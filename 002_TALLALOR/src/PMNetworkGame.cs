@@ -384,9 +384,9 @@ public class PMNetworkGame : PMNetworkPlayer
                 onFailure));
         if(result != null)
         {
-            foreach(KeyValuePair<string, ReelData> i in result.reels)
+            foreach(KeyValuePair<string, ReelData> reel in result.reels)
             {
-                PMPlayerPrefs.SetString("reel"+i.Value.Reel_ID, i.Value.Reel);
+                PMPlayerPrefs.SetString("reel"+reel.Value.Reel_ID, reel.Value.Reel);
             }
             PMPlayerPrefs.Save();
 
