@@ -973,8 +973,8 @@ public class PMNetworkGame : PMNetworkPlayer
         }
 
         WWWForm form = new WWWForm();
-        string game_name = PMGameInfo.GameInfo.GetGameShortName(PMCore.ActiveSceneName);
-        if(game_name == null)
+        string shortName = PMGameInfo.GameInfo.GetGameShortName(PMCore.ActiveSceneName);
+        if(shortName == null)
         {
             PMAward.BuildAwardsListSS(null);
             yield break;
