@@ -271,7 +271,7 @@ public class PMNetworkCore : PMComponent
         if (response.meta.next_request_id != 0) {
             requestID = response.meta.next_request_id;
         } else if (UnityEngine.Debug.isDebugBuild) {
-            UnityEngine.Debug.LogWarning("No valid request id in " + url + string.Empty);
+            UnityEngine.Debug.LogWarning("No valid request id in " + url);
         }
     }
 
@@ -351,7 +351,7 @@ public class PMNetworkCore : PMComponent
         if (stats != null && instance != null) {
             StartCoroutine(UpdatePlayerStats(stats));
         } else if (UnityEngine.Debug.isDebugBuild) {
-            UnityEngine.Debug.LogWarning("No valid stats data in " + url + string.Empty);
+            UnityEngine.Debug.LogWarning("No valid stats data in " + url);
         }
     }
 
@@ -1502,7 +1502,7 @@ public class PMNetworkCore : PMComponent
         Analytics.setPlayerPref_disableAnalyticsByUserOptOut(true);
 
 		Application.targetFrameRate = 60;
-		Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
         base.Awake();
         // instance must be set before any request runs, because all the request coroutines read
         // instance.online and instance.canTalk.

@@ -35,8 +35,8 @@ public class PMNetworkFB : PMNetworkIAP
 
   protected void ResetAvatar()
   {
-    if ((bool) PMSharedData.thumbnailCache.ContainsKey((string) PMSharedData.currentPlayerID))
-      PMSharedData.thumbnailCache.Remove((string) PMSharedData.currentPlayerID);
+    if (PMSharedData.thumbnailCache.ContainsKey(PMSharedData.currentPlayerID))
+      PMSharedData.thumbnailCache.Remove(PMSharedData.currentPlayerID);
     if (!PMPlayerPrefs.HasKey("thumbnail"))
       return;
     PMPlayerPrefs.DeleteKey("thumbnail");
@@ -44,7 +44,7 @@ public class PMNetworkFB : PMNetworkIAP
 
   public IEnumerator PostFacebookAccessToken(string token, bool newsletter)
   {
-    if ((bool) ((Object) Analytics.Instance))
+    if (Analytics.Instance)
       Analytics.Instance.SendEventHit("facebook.login", "Facebook Events");
     if (!PMNetworkCore.deviceAuthed)
       yield return this.StartCoroutine(LoginDevice());
@@ -52,7 +52,7 @@ public class PMNetworkFB : PMNetworkIAP
     // device.
     if (!PMNetworkCore.deviceAuthed)
     {
-      Debug.LogError((object) "Device unauthorized");
+      Debug.LogError("Device unauthorized");
     }
     else
     {
@@ -61,18 +61,18 @@ public class PMNetworkFB : PMNetworkIAP
       PMNetworkCore.playerAuthed = false;
       WWWForm form = new WWWForm();
       form.AddField("token", token);
-      form.AddField("email_opt_in", !newsletter ? "false" : "true");
+      form.AddField("email_opt_in", newsletter ? "true" : "false");
       form.AddField("appID", FB.AppId);
       // Captured before the request so the avatar is reset only when this login newly connects the
       // account.
       bool wasConnected = PMSharedData.connectedToFB;
-      PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = (PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>) null;
-      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, (System.Action<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>) (value => response = value), true, (System.Action) (() => PMSharedData.currentLevel.Value = string.Empty), (System.Action<string>) null, 0.0f));
+      PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData> response = null;
+      yield return this.StartCoroutine(this.httpPost<PMNetworkCore.httpResponse<PMNetworkCore.DeviceKeyData>>(PMNetworkCore.BuildURL("a/link_facebook.php"), form, value => response = value, true, () => PMSharedData.currentLevel.Value = string.Empty, null, 0.0f));
       // A null response means the request produced nothing, so both device and player auth are
       // dropped to force a fresh login.
       if (response == null)
       {
-        Debug.LogError((object) "Failed to login user. Null response from server");
+        Debug.LogError("Failed to login user. Null response from server");
         PMNetworkCore.deviceAuthed = false;
         PMNetworkCore.playerAuthed = false;
       }
@@ -84,7 +84,7 @@ public class PMNetworkFB : PMNetworkIAP
         this.CheckPrefsReset();
         this.tokenKey = response.data.auth.device_player_key;
         PMPlayerPrefs.SetString("tokenkey", PMNetworkCore.Encode(this.tokenKey));
-        PMPlayerPrefs.SetString("id", (string) PMSharedData.currentPlayerID);
+        PMPlayerPrefs.SetString("id", PMSharedData.currentPlayerID);
         PMPlayerPrefs.Save();
         if (!wasConnected)
           this.ResetAvatar();
@@ -92,7 +92,7 @@ public class PMNetworkFB : PMNetworkIAP
         PMSharedData.currentPlayerID.UpdateListeners();
         yield return this.StartCoroutine(RetrieveUserData());
         this.VerifyBalance(0.0);
-        PMNetworkFB.pendingFBToken = (string) null;
+        PMNetworkFB.pendingFBToken = null;
         // RetrieveUserData can clear playerAuthed, so listeners are refreshed only if the player
         // is still authed.
         if (PMNetworkCore.playerAuthed)
@@ -108,7 +108,7 @@ public class PMNetworkFB : PMNetworkIAP
     FB.LogOut();
     // Ticking is paused while the session changes and re-enabled at the end.
     this.canTick = false;
-    PMNetworkCore.httpGenericData result = (PMNetworkCore.httpGenericData) null;
+    PMNetworkCore.httpGenericData result = null;
     yield return this.StartCoroutine(this.TalkToServer<PMNetworkCore.httpGenericData>("a/logoff_facebook.php", null, null, value => result = value));
     // The avatar is reset and the player re-checked only when the server call left the account
     // disconnected.
@@ -131,7 +131,7 @@ public class PMNetworkFB : PMNetworkIAP
     // key.
     this.ResetPreferences();
     PMNetworkCore.playerAuthed = false;
-    yield return this.StartCoroutine(AnonymousLogin((System.Action) null));
+    yield return this.StartCoroutine(AnonymousLogin(null));
     if (PMNetworkCore.playerAuthed)
       PMSharedData.refreshPlayerInfo.UpdateListeners();
     this.canTick = true;
@@ -139,7 +139,7 @@ public class PMNetworkFB : PMNetworkIAP
 
   private void FBCallback(IResult result)
   {
-    Debug.Log((object) result.RawResult);
+    Debug.Log(result.RawResult);
   }
 
   private IEnumerator FBLoginCallback(IResult result)
@@ -157,7 +157,7 @@ public class PMNetworkFB : PMNetworkIAP
     }
     else
     {
-      Debug.LogError((object) ("FBError: " + result.Error));
+      Debug.LogError("FBError: " + result.Error);
       // Logging out after an error keeps FB.IsLoggedIn from reporting a half-finished login.
       FB.LogOut();
     }
@@ -179,7 +179,7 @@ public class PMNetworkFB : PMNetworkIAP
   private void FBInitSucceeded()
   {
     FB.ActivateApp();
-    FB.Mobile.FetchDeferredAppLinkData((FacebookDelegate<IAppLinkResult>) null);
+    FB.Mobile.FetchDeferredAppLinkData(null);
     PMNetworkFB.fbInitialized = true;
   }
 
@@ -187,20 +187,20 @@ public class PMNetworkFB : PMNetworkIAP
   {
     // After a 2 second grace period, polls every 0.5 seconds until init succeeds, skipping the
     // app-link probe in the editor.
-    yield return (object) new WaitForSeconds(2f);
+    yield return new WaitForSeconds(2f);
     while (!PMNetworkFB.fbInitialized)
     {
       try
       {
         if (!Application.isEditor)
-          FB.GetAppLink((FacebookDelegate<IAppLinkResult>) (r => this.DeepLinkCallback(r, onInit)));
+          FB.GetAppLink(r => this.DeepLinkCallback(r, onInit));
       }
       catch (System.Exception ex)
       {
         if (Debug.isDebugBuild)
-          Debug.LogError((object) ex.Message);
+          Debug.LogError(ex.Message);
       }
-      yield return (object) new WaitForSeconds(0.5f);
+      yield return new WaitForSeconds(0.5f);
     }
   }
 
@@ -218,22 +218,22 @@ public class PMNetworkFB : PMNetworkIAP
     // FB.Init is skipped once initialized, so repeated starts do not re-init the SDK.
     if (PMNetworkFB.fbInitialized)
       return;
-    FB.Init(new InitDelegate(this.FBInitSucceeded), new HideUnityDelegate(this.FBHideUnity), (string) null);
+    FB.Init(this.FBInitSucceeded, this.FBHideUnity, null);
   }
 
   public void FBLogin(bool newsletter = false)
   {
     this.canTick = false;
     this.joinNewsletter = newsletter;
-    FB.LogInWithReadPermissions((IEnumerable<string>) PMNetworkFB.fb_permissions, (FacebookDelegate<ILoginResult>) (r => this.StartCoroutine(this.FBLoginCallback((IResult) r))));
+    FB.LogInWithReadPermissions(PMNetworkFB.fb_permissions, r => this.StartCoroutine(this.FBLoginCallback(r)));
   }
 
   public void SendFBInvite(string friendID)
   {
-    FB.AppRequest((string) PMSharedData.fullPlayerName + " invites you to play the amazing Players Paradise Slots!", (IEnumerable<string>) new string[1]{ friendID });
+    FB.AppRequest((string) PMSharedData.fullPlayerName + " invites you to play the amazing Players Paradise Slots!", new string[1]{ friendID });
   }
 
-  private static List<string> fb_permissions = new List<string>((IEnumerable<string>) new string[2]{ "email", "user_friends" });
-  private static string pendingFBToken = (string) null;
+  private static List<string> fb_permissions = new List<string>(new string[2]{ "email", "user_friends" });
+  private static string pendingFBToken = null;
   private static bool fbInitialized = false;
 }

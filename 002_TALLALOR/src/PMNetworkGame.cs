@@ -384,9 +384,9 @@ public class PMNetworkGame : PMNetworkPlayer
                 onFailure));
         if(result != null)
         {
-            foreach(KeyValuePair<string, ReelData> i in result.reels)
+            foreach(KeyValuePair<string, ReelData> reel in result.reels)
             {
-                PMPlayerPrefs.SetString("reel"+i.Value.Reel_ID, i.Value.Reel);
+                PMPlayerPrefs.SetString("reel"+reel.Value.Reel_ID, reel.Value.Reel);
             }
             PMPlayerPrefs.Save();
 
@@ -417,7 +417,7 @@ public class PMNetworkGame : PMNetworkPlayer
         // A late spin sends the current win counter as it stands; otherwise this spin's win is
         // added first, e.g. a counter of 10.00 with a win of 2.50 sends "12.50". The format always
         // has at least one integer digit and exactly two decimals.
-        form.AddField("win_counter", (late ? ((float)PMSharedData.playerWin) : ((float)PMSharedData.playerWin)+transport.winValue).ToString("###########0.00"));
+        form.AddField("win_counter", (late ? PMSharedData.playerWin : PMSharedData.playerWin+transport.winValue).ToString("###########0.00"));
         form.AddField("reel_stops", transport.reelset.nextSpinStops);
         form.AddField("reels", transport.reelset.currentReelIDs);
         // Marks a normal spin sent while free games remain.
@@ -434,7 +434,7 @@ public class PMNetworkGame : PMNetworkPlayer
                 form,
                 queue,
                 (SpinResponse value) => { res = value; }));
-        result((BaseSpinResponse)res);
+        result(res);
     }
 
     protected virtual IEnumerator PostFeatureSpinToServer(WWWForm form, List<SpinDataTransport> queue, Action<BaseSpinResponse> result)
@@ -446,7 +446,7 @@ public class PMNetworkGame : PMNetworkPlayer
                 form,
                 queue,
                 (SpinResponse value) => { res = value; }));
-        result((BaseSpinResponse)res);
+        result(res);
     }
 
     protected virtual void ProcessSpinResponse(BaseSpinResponse baseResult, Reelset reelset)
@@ -973,8 +973,8 @@ public class PMNetworkGame : PMNetworkPlayer
         }
 
         WWWForm form = new WWWForm();
-        string game_name = PMGameInfo.GameInfo.GetGameShortName(PMCore.ActiveSceneName);
-        if(game_name == null)
+        string shortName = PMGameInfo.GameInfo.GetGameShortName(PMCore.ActiveSceneName);
+        if(shortName == null)
         {
             PMAward.BuildAwardsListSS(null);
             yield break;
@@ -1051,10 +1051,10 @@ public class PMNetworkGame : PMNetworkPlayer
         if(uniRateInitialised)
             return;
         uniRateInitialised = true;
-        UniRate.Instance.OnUserAttemptToRate += (UniRate.OnUserAttemptToRateDelegate)OnUserAttemptToRate;
-        UniRate.Instance.OnUserDeclinedToRate += (UniRate.OnUserDeclinedToRateDelegate)OnUserDeclinedToRate;
-        UniRate.Instance.OnUserWantReminderToRate += (UniRate.OnUserWantReminderToRateDelegate)OnUserWantReminder;
-        UniRate.Instance.OnDetectAppUpdated += (UniRate.OnDetectAppUpdatedDelegate)OnDetectAppUpdated;
+        UniRate.Instance.OnUserAttemptToRate += OnUserAttemptToRate;
+        UniRate.Instance.OnUserDeclinedToRate += OnUserDeclinedToRate;
+        UniRate.Instance.OnUserWantReminderToRate += OnUserWantReminder;
+        UniRate.Instance.OnDetectAppUpdated += OnDetectAppUpdated;
     }
 
     protected virtual void CustomStart() {}
