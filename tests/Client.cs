@@ -122,7 +122,7 @@ public abstract class ClientTest : EngineTest
 	/// <summary>The client's static state that outlives a scene, back to a fresh start.</summary>
 	static void ForgetClient()
 	{
-		foreach (var name in new[] { "deviceAuthed", "playerAuthed", "sessionExists", "pendingRequest", "pendingRequest2", "deviceLoginPending" })
+		foreach (var name in new[] { "deviceAuthed", "playerAuthed", "sessionExists", "pendingRequest", "pendingSimplePost", "deviceLoginPending" })
 			Set(typeof(PMNetworkCore), name, false);
 		Set(typeof(PMNetworkCore), "sessionSalt", null);
 		Set(typeof(PMNetworkCore), "instanceID", string.Empty);

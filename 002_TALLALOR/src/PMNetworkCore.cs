@@ -251,7 +251,7 @@ public class PMNetworkCore : PMComponent
 	private static long requestID = 0;
     private static bool pendingRequest = false;
     private static bool deviceLoginPending = false;
-    private static bool pendingRequest2 = false;
+    private static bool pendingSimplePost = false;
     public static long lastRequest = 0;
     public static bool sessionExists = false;
 
@@ -734,11 +734,11 @@ public class PMNetworkCore : PMComponent
         yield return PMStaticCoroutineInstance.Instance.StartCoroutine(WaitForConnection());
 
         // wait for session to login if it's not already
-        while (deviceLoginPending || pendingRequest2) {
+        while (deviceLoginPending || pendingSimplePost) {
             yield return 0;
         }
 
-        pendingRequest2 = true;
+        pendingSimplePost = true;
 
         int attemptID = 0;
 
@@ -786,7 +786,7 @@ public class PMNetworkCore : PMComponent
 
         // This is cleared on every exit after the flag was set. The early yield break above leaves
         // the flag untouched.
-        pendingRequest2 = false;
+        pendingSimplePost = false;
 	}
 
 	public IEnumerator httpPost<T>(URLPair url, WWWForm form, Action<T> result, bool hasStats = true, Action beforeStats = null, Action<string> unhandledError = null, float forceDelay = 0) where T : httpResponseBase {
@@ -1300,7 +1300,7 @@ public class PMNetworkCore : PMComponent
         // This is set before waiting so that no new simple post can start while login is waiting
         // for the current one to finish.
         deviceLoginPending = true;
-        while (pendingRequest2) {
+        while (pendingSimplePost) {
             yield return 0;
         }
 
