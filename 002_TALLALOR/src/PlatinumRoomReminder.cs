@@ -38,7 +38,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 			DateTime lastView = DateTime.Parse(PMPlayerPrefs.GetString(LAST_VIEW_KEY, null));
 			// Waits until eight hours have passed since the last stored view, polling every 10
 			// seconds; a view stored at 09:00 releases the pop-in at 17:00.
-			while ((double)(DateTime.Now - lastView).TotalHours < 8.0)
+			while ((DateTime.Now - lastView).TotalHours < 8.0)
 			{
 				yield return new WaitForSeconds(10f);
 				lastView = DateTime.Parse(PMPlayerPrefs.GetString(LAST_VIEW_KEY, null));
@@ -55,7 +55,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 		{
 			yield break;
 		}
-		if ((bool)content)
+		if (content)
 		{
 			Object.Destroy(content);
 		}
@@ -80,7 +80,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 	private void FixedUpdate()
 	{
 		// Starts the one-second recorder only once, the first time the room is seen active.
-		if (!startedRecording && (bool)platinumRoom && platinumRoom.activeInHierarchy)
+		if (!startedRecording && platinumRoom && platinumRoom.activeInHierarchy)
 		{
 			startedRecording = true;
 			StartCoroutine(StoreLastView());
@@ -89,7 +89,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 
 	public void ShowPopOut()
 	{
-		if ((bool)content)
+		if (content)
 		{
 			Object.Destroy(content);
 		}
@@ -98,7 +98,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 
 	private void OnClick()
 	{
-		if ((bool)platinumRoomButton)
+		if (platinumRoomButton)
 		{
 			platinumRoomButton.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			ShowPopOut();
