@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class PlatinumRoomReminder : MonoBehaviour
 {
@@ -57,9 +56,9 @@ public class PlatinumRoomReminder : MonoBehaviour
 		}
 		if (content)
 		{
-			Object.Destroy(content);
+			Destroy(content);
 		}
-		content = PMComponent.InstantiatePrefab(inSrc, base.transform);
+		content = PMComponent.InstantiatePrefab(inSrc, transform);
 	}
 
 	private IEnumerator StoreLastView()
@@ -91,9 +90,9 @@ public class PlatinumRoomReminder : MonoBehaviour
 	{
 		if (content)
 		{
-			Object.Destroy(content);
+			Destroy(content);
 		}
-		content = PMComponent.InstantiatePrefab(outSrc, base.transform);
+		content = PMComponent.InstantiatePrefab(outSrc, transform);
 	}
 
 	private void OnClick()
