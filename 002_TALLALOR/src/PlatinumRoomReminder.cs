@@ -69,8 +69,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 			{
 				// Stored with the current culture's format and read back with DateTime.Parse, so
 				// both sides must run under the same culture.
-				string value = DateTime.Now.ToString();
-				PMPlayerPrefs.SetString(LAST_VIEW_KEY, value);
+				PMPlayerPrefs.SetString(LAST_VIEW_KEY, DateTime.Now.ToString());
 			}
 			yield return new WaitForSeconds(1f);
 		}
