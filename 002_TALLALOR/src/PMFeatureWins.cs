@@ -23,7 +23,7 @@ public class PMFeatureWins : PMComponent
 
 	protected virtual void Start()
 	{
-		target = (float)PMSharedData.playerWin;
+		target = PMSharedData.playerWin;
 		current = 0;
 		
 		// Smallest increment per step. Example: a win of 1200 gives 0.2.
@@ -88,7 +88,7 @@ public class PMFeatureWins : PMComponent
 		{	
 			return;
 		}
-		float step = Mathf.Abs((float)target - current);
+		float step = Mathf.Abs(target - current);
 		// Step is a 45th of the remainder, but at least minDecrease and never more than the
 		// remainder. The last step lands exactly on target, so the equality check below fires.
 		// Example: 1000 remaining gives about 22.2.
