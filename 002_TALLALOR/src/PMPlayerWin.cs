@@ -25,7 +25,7 @@ public class PMPlayerWin : PMComponent
 			return;
 		
 		// The argument is ignored and the current shared win is read again.
-		value = (float)PMSharedData.playerWin;
+		value = PMSharedData.playerWin;
 		
 		if (winCounter)
 		{
