@@ -69,7 +69,7 @@ public class PMGambleSelection : PMComponent
     private IEnumerator SelectOutcome()
     {
         // The whole current win is staked.
-        float bet = (float) PMSharedData.playerWin;
+        float bet = PMSharedData.playerWin;
         string playerChoice = string.Empty;
         string choiceType = string.Empty;
         
