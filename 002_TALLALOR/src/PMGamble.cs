@@ -93,10 +93,10 @@ public class PMGamble : PMComponent
         if (includeText)
             prefix = redBlackPrefix;
         // Colour pays double and suit pays four times: a 100 win shows 200 and 400.
-        transform.FindChild("RedBlackValue").GetComponent<UILabel>().text = prefix + ((float) PMSharedData.playerWin * 2.0f).ToString(format);
+        transform.FindChild("RedBlackValue").GetComponent<UILabel>().text = prefix + (PMSharedData.playerWin * 2.0f).ToString(format);
         if (includeText)
             prefix = suitPrefix;
-        transform.FindChild("SuitValue").GetComponent<UILabel>().text = prefix + ((float) PMSharedData.playerWin * 4.0f).ToString(format);
+        transform.FindChild("SuitValue").GetComponent<UILabel>().text = prefix + (PMSharedData.playerWin * 4.0f).ToString(format);
     }
     
     public virtual void ShowResult(string newResult)
