@@ -65,12 +65,12 @@ public class PMDownloadProgress : MonoBehaviour
         }
         
         // checking of already loaded factories bundles
-        bool check = Application.CanStreamedLevelBeLoaded(gameName);
+        bool sceneInBuild = Application.CanStreamedLevelBeLoaded(gameName);
         // Needs download when the bundle isn't cached and either the server lists a bundle for
         // this game or the scene isn't in the build.
         if (!PMBundleLoader.IsCached(gameName) && (
                 PMNetworkPlayer.gameBundles.ContainsKey(gameName) ||
-                !check
+                !sceneInBuild
             ))
         {
             startGame.locked = true;
@@ -80,15 +80,15 @@ public class PMDownloadProgress : MonoBehaviour
             // showing download progress if any
             if (PMBundleLoader.IsDownloading(gameName))
             {
-                float val = PMBundleLoader.LoadingProgress(gameName);
+                float progress = PMBundleLoader.LoadingProgress(gameName);
                 // The slider is touched only when the progress has changed.
-                if (val != progressValue)
+                if (progress != progressValue)
                 {
-                    progressValue = val;
+                    progressValue = progress;
                     // When reversedProgressBar is set, the bar empties as the download goes on:
                     // 0.3 loaded shows 0.7.
                     transform.FindChild("ProgressBar").GetComponent<UISlider>().sliderValue = 
-                        reversedProgressBar ? 1 - val : val;
+                        reversedProgressBar ? 1 - progress : progress;
                     transform.FindChild("ProgressBar/Button").gameObject.SetActive(false);
                     transform.FindChild("ProgressBar/Text").gameObject.SetActive(true);
                 }
