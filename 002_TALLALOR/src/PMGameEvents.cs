@@ -44,14 +44,14 @@ public class PMGameEvents : PMComponent
     {
         if (eventsViewed.Count <= 0)
             return string.Empty;
-        string _param = string.Empty;
+        string eventIds = string.Empty;
         foreach (var kv in eventsViewed)
         {
-            if (_param != string.Empty)
-                _param += ",";
-            _param += kv.Key;
+            if (eventIds != string.Empty)
+                eventIds += ",";
+            eventIds += kv.Key;
         }
-        return _param;
+        return eventIds;
     }
     public static void RegisterHandler(Func<PMNetworkCore.EventData, bool> handler)
     {
