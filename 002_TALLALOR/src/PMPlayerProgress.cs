@@ -40,16 +40,16 @@ public class PMPlayerProgress : PMComponent
 		{
 			// Random.Range with ints excludes the upper bound, so keys run from levelcomment-1 to
 			// levelcomment-38.
-			var baseText = "levelcomment-" + Random.Range(1,39);
-			var val = PMStrings.stringFromKey(baseText, "en");
+			var commentKey = "levelcomment-" + Random.Range(1,39);
+			var comment = PMStrings.stringFromKey(commentKey, "en");
 
 			// If nextLevel stays empty and every key returns a %nextlevel text, this loop never
 			// ends.
-			if (val != null && (string)PMSharedData.nextLevel == string.Empty && val.Contains("%nextlevel"))
+			if (comment != null && (string)PMSharedData.nextLevel == string.Empty && comment.Contains("%nextlevel"))
 			{
 				continue;
 			}
-			else if (val == null)
+			else if (comment == null)
 			{
 				SetProgressText(string.Empty);
 				return;
@@ -65,10 +65,10 @@ public class PMPlayerProgress : PMComponent
 				
 				string rep = PMStrings.stringFromKey(split[0]);
 				
-				val = val.Replace("%nextlevel%", rep + " " + split[1]);
+				comment = comment.Replace("%nextlevel%", rep + " " + split[1]);
 			}			
 			
-			SetProgressText(val);
+			SetProgressText(comment);
 			break;
 		}
 	}
