@@ -61,7 +61,7 @@ public class PMPlayerProgress : PMComponent
 				// makes split[1] throw.
 				string[] split = PMSharedData.nextLevel.Value.Split(new char[]{' '});
 				
-				split[0] = split[0].ToString().ToLower();
+				split[0] = split[0].ToLower();
 				
 				string rep = PMStrings.stringFromKey(split[0]);
 				
