@@ -100,8 +100,7 @@ public class PMFeatureWins : PMComponent
 		
 		if (current == target)
 		{
-			PMPlayerWin win = PMPlayerWin.GetInstance<PMPlayerWin>(true, true);
-			win.CompleteCount();
+			PMPlayerWin.GetInstance<PMPlayerWin>(true, true).CompleteCount();
 			
 			StartCoroutine(DelayedDismiss());
 		}
