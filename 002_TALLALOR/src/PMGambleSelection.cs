@@ -62,8 +62,7 @@ public class PMGambleSelection : PMComponent
     private IEnumerator AddHistory(PMGambleSelection.SelectionType result, float delay)
     {
         if (delay > 0) yield return new WaitForSeconds(delay);
-        PMGamble gamble = PMComponent.GetInstance<PMGamble>();
-    	gamble.AddHistory(result);
+        PMComponent.GetInstance<PMGamble>().AddHistory(result);
     }
     
     private IEnumerator SelectOutcome()
