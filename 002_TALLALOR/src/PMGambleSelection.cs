@@ -62,14 +62,13 @@ public class PMGambleSelection : PMComponent
     private IEnumerator AddHistory(PMGambleSelection.SelectionType result, float delay)
     {
         if (delay > 0) yield return new WaitForSeconds(delay);
-        PMGamble gamble = PMComponent.GetInstance<PMGamble>();
-    	gamble.AddHistory(result);
+        PMComponent.GetInstance<PMGamble>().AddHistory(result);
     }
     
     private IEnumerator SelectOutcome()
     {
         // The whole current win is staked.
-        float bet = (float) PMSharedData.playerWin;
+        float bet = PMSharedData.playerWin;
         string playerChoice = string.Empty;
         string choiceType = string.Empty;
         

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class PlatinumRoomReminder : MonoBehaviour
 {
@@ -38,7 +37,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 			DateTime lastView = DateTime.Parse(PMPlayerPrefs.GetString(LAST_VIEW_KEY, null));
 			// Waits until eight hours have passed since the last stored view, polling every 10
 			// seconds; a view stored at 09:00 releases the pop-in at 17:00.
-			while ((double)(DateTime.Now - lastView).TotalHours < 8.0)
+			while ((DateTime.Now - lastView).TotalHours < 8.0)
 			{
 				yield return new WaitForSeconds(10f);
 				lastView = DateTime.Parse(PMPlayerPrefs.GetString(LAST_VIEW_KEY, null));
@@ -55,11 +54,11 @@ public class PlatinumRoomReminder : MonoBehaviour
 		{
 			yield break;
 		}
-		if ((bool)content)
+		if (content)
 		{
-			Object.Destroy(content);
+			Destroy(content);
 		}
-		content = PMComponent.InstantiatePrefab(inSrc, base.transform);
+		content = PMComponent.InstantiatePrefab(inSrc, transform);
 	}
 
 	private IEnumerator StoreLastView()
@@ -70,8 +69,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 			{
 				// Stored with the current culture's format and read back with DateTime.Parse, so
 				// both sides must run under the same culture.
-				string value = DateTime.Now.ToString();
-				PMPlayerPrefs.SetString(LAST_VIEW_KEY, value);
+				PMPlayerPrefs.SetString(LAST_VIEW_KEY, DateTime.Now.ToString());
 			}
 			yield return new WaitForSeconds(1f);
 		}
@@ -80,7 +78,7 @@ public class PlatinumRoomReminder : MonoBehaviour
 	private void FixedUpdate()
 	{
 		// Starts the one-second recorder only once, the first time the room is seen active.
-		if (!startedRecording && (bool)platinumRoom && platinumRoom.activeInHierarchy)
+		if (!startedRecording && platinumRoom && platinumRoom.activeInHierarchy)
 		{
 			startedRecording = true;
 			StartCoroutine(StoreLastView());
@@ -89,16 +87,16 @@ public class PlatinumRoomReminder : MonoBehaviour
 
 	public void ShowPopOut()
 	{
-		if ((bool)content)
+		if (content)
 		{
-			Object.Destroy(content);
+			Destroy(content);
 		}
-		content = PMComponent.InstantiatePrefab(outSrc, base.transform);
+		content = PMComponent.InstantiatePrefab(outSrc, transform);
 	}
 
 	private void OnClick()
 	{
-		if ((bool)platinumRoomButton)
+		if (platinumRoomButton)
 		{
 			platinumRoomButton.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			ShowPopOut();
