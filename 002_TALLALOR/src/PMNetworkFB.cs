@@ -5,10 +5,6 @@ using Facebook.Unity;
 
 public class PMNetworkFB : PMNetworkIAP
 {
-  public PMNetworkFB()
-  {
-  }
-
   protected override void CustomStart()
   {
     InitFacebook();

@@ -16,8 +16,6 @@ public class PMPlayerWin : PMComponent
 	Transform bigWinFX = null;
 	
 	public float terminateInSeconds;
-	
-	public PMPlayerWin() : base() { }
 		
 	void UpdateValue(float value)
 	{

@@ -7,8 +7,6 @@ public class PMScrollView : PMNonStretch
 	public GameObject highlightedItem = null;
     protected int itemsCount;
     
-	public PMScrollView() { }
-    
     /// <summary>
     /// Children are collected first because destroying them while enumerating the transform would
     /// change the collection. Detaching unparents them at once, in case destruction is deferred.

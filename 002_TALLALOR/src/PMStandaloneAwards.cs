@@ -9,5 +9,4 @@ using UnityEngine;
 [PMModalComponent(true)]
 public class PMStandaloneAwards : PMComponent
 {
-    public PMStandaloneAwards() : base() { }
 }

@@ -5,8 +5,6 @@ using UnityEngine;
 /// </summary>
 public class PMStaticCoroutineInstance : MonoBehaviour
 {
-    public PMStaticCoroutineInstance() : base() { }
-    
     static PMStaticCoroutineInstance instance = null;
     
     public static PMStaticCoroutineInstance Instance
