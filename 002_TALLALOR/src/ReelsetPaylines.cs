@@ -441,7 +441,7 @@ public class ReelsetPaylines : ReelsetFallingSymbols
         //fill in padding
         for (int j = localPaylineData.elements.Count; j < reels.Count; j++) {
           if (localPaylineData.elements[j - 1] <= reels[j].visibleSymbols) {
-            localPaylineData.elements.Add(localPaylineData.elements[j - 1]); ;
+            localPaylineData.elements.Add(localPaylineData.elements[j - 1]);
           } else {
             localPaylineData.elements.Add(reels[j].visibleSymbols);
           }

@@ -573,11 +573,11 @@ namespace TALLALOR.PacMan
  			transform.FindChild("UI/Result/stats-Jackpot-Type").gameObject.SetActive(false); else
  			{
  			transform.FindChild("UI/Result/stats-Jackpot-Type/" + jackpot).gameObject.SetActive(true);
-            transform.FindChild("UI/Result/labelJackpotWin").GetComponent<UILabel>().text = jackpotPrize.ToString("###,###,###,##0");;
+            transform.FindChild("UI/Result/labelJackpotWin").GetComponent<UILabel>().text = jackpotPrize.ToString("###,###,###,##0");
  			}
 
 			//other stats
-			transform.FindChild("UI/Result/labelTriggerWin").GetComponent<UILabel>().text = triggerWin.ToString("###,###,###,##0");;
+			transform.FindChild("UI/Result/labelTriggerWin").GetComponent<UILabel>().text = triggerWin.ToString("###,###,###,##0");
 			transform.FindChild("UI/Result/labelPrizeWin").GetComponent<UILabel>().text = currentPrize.ToString("###,###,###,##0");
 			transform.FindChild("UI/Result/labelExtraFreeGames").GetComponent<UILabel>().text = extraspins.ToString();
 
