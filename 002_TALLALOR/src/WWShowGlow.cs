@@ -7,10 +7,8 @@ using UnityEngine;
 /// </summary>
 public class WWShowGlow : PMComponent
 {
-    // Fields
     public bool canGlow = true;
 
-    // Methods
     private void Start()
     {
         GetComponent<UITexture>().enabled = false;
